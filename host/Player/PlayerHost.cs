@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+
+/// <summary>
+/// Does the Unity player's part: creates the GameObject that holds Main, runs frames, and acts as the user
+/// from typed commands, one a line:
+///   frames N          run N frames (60 a second)
+///   key NAME          press and release a key (UnityEngine.InputSystem.Key name, e.g. Escape)
+///   action NAME       press and release a named input action of Main.reader.inputs
+///   click PATH        click the button or toggle at an object path (names separated by '/')
+///   type PATH TEXT    type TEXT into the input field at PATH and press Enter
+///   screen            print the active UI tree with its texts, toggles and values
+///   quit              quit the program
+/// </summary>
+public static class PlayerHost
+{
+    public static GameObject Start()
+    {
+        GameObject main = new GameObject("Main");
+        main.AddComponent<Main>();
+        EngineLoop.Frame();
+        return main;
+    }
+
+    public static int Run(TextReader input, TextWriter output)
+    {
+        Start();
+        string line;
+        while (!Application.quitRequested && (line = input.ReadLine()) != null) {
+            output.Write(Execute(line));
+            output.Flush();
+        }
+        return 0;
+    }
+
+    /// <summary>Runs one command and returns what it prints.</summary>
+    public static string Execute(string line)
+    {
+        string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) {
+            return "";
+        }
+        string arg = line.Trim().Substring(words[0].Length).Trim();
+        switch (words[0]) {
+            case "frames":
+                int n;
+                if (!int.TryParse(arg, out n)) {
+                    return "frames takes a number\n";
+                }
+                Frames(n);
+                return "";
+            case "key":
+                Key key;
+                if (!Enum.TryParse(arg, true, out key)) {
+                    return "no key " + arg + "\n";
+                }
+                Keyboard.current[key].SetPressed(true);
+                Frames(1);
+                Keyboard.current[key].SetPressed(false);
+                Frames(1);
+                return "";
+            case "click":
+                return Click(arg);
+            case "type":
+                return Type(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
+            case "screen":
+                return Screen();
+            case "quit":
+                Application.Quit();
+                return "";
+            default:
+                return "unknown command " + words[0] + "\n";
+        }
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n && !Application.quitRequested; i++) {
+            EngineLoop.Frame();
+        }
+    }
+
+    static string Click(string path)
+    {
+        GameObject target = GameObject.Find(path);
+        if (target == null) {
+            return "nothing at " + path + "\n";
+        }
+        Button button = target.GetComponent<Button>();
+        Toggle toggle = target.GetComponent<Toggle>();
+        if (button != null) {
+            button.Press();
+        }
+        else if (toggle != null && toggle.IsInteractable()) {
+            toggle.isOn = !toggle.isOn;
+        }
+        else {
+            return "no button or toggle at " + path + "\n";
+        }
+        Frames(1);
+        return "";
+    }
+
+    static string Type(string path, string text)
+    {
+        GameObject target = GameObject.Find(path);
+        InputField field = target != null ? target.GetComponent<InputField>() : null;
+        if (field == null) {
+            return "no input field at " + path + "\n";
+        }
+        field.Submit(text);
+        Frames(1);
+        return "";
+    }
+
+    /// <summary>The active UI: each object under a RectTransform root, indented, with what it shows.</summary>
+    public static string Screen()
+    {
+        StringBuilder sb = new StringBuilder();
+        foreach (GameObject root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t is RectTransform).Select(t => t.gameObject)) {
+            Print(root.transform, 0, sb);
+        }
+        return sb.ToString();
+    }
+
+    static void Print(Transform t, int depth, StringBuilder sb)
+    {
+        if (!t.gameObject.activeInHierarchy) {
+            return;
+        }
+        sb.Append(' ', depth * 2).Append(t.name);
+        Text text = t.GetComponent<Text>();
+        if (text != null && text.enabled) {
+            sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+        }
+        if (t.GetComponent<Button>() != null) {
+            sb.Append(" [button]");
+        }
+        Toggle toggle = t.GetComponent<Toggle>();
+        if (toggle != null) {
+            sb.Append(toggle.isOn ? " [x]" : " [ ]");
+        }
+        InputField field = t.GetComponent<InputField>();
+        if (field != null) {
+            sb.Append(" <").Append(field.text).Append('>');
+        }
+        Slider slider = t.GetComponent<Slider>();
+        if (slider != null) {
+            sb.Append(" =").Append(slider.value);
+        }
+        Dropdown dropdown = t.GetComponent<Dropdown>();
+        if (dropdown != null && dropdown.options.Count > 0) {
+            sb.Append(" {").Append(dropdown.options[dropdown.value].text).Append('}');
+        }
+        sb.Append('\n');
+        foreach (Transform child in t) {
+            Print(child, depth + 1, sb);
+        }
+    }
+}

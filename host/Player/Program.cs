@@ -1,0 +1,3 @@
+using System;
+
+return PlayerHost.Run(Console.In, Console.Out);
