@@ -10,9 +10,7 @@ using Mech3DotNet.Types.Anim;
 using UnityEngine.Rendering;
 using Mech3DotNet.Types.Anim.Events;
 using Mech3DotNet.Types;
-using static ZLocation;
 using Mech3DotNet.Types.World;
-using static Location;
 
 /// <summary>
 /// Runtime form of one animation definition from an anim.zbd: the library record plus resolved

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.TextCore;
 
 /// <summary>
 /// Per-node network state; pdu is excluded from serialization, so it has to be set again on every

@@ -80,8 +80,8 @@ public class HTALPanel : MonoBehaviour
                             default:
                                 extras2.text = value.chassis.ToString();
                                 break;
-                            case UnitEntity.ControlMode.Unit:
-                            case UnitEntity.ControlMode.Mech:
+                            case UnitEntity.ControlMode.AI:
+                            case UnitEntity.ControlMode.Networked:
                                 if (extras2 != null){
                                     string desig = value.mechUser.chassis.ToString();
                                     if (Main.reader.playerMech != null)
@@ -520,8 +520,8 @@ public class HTALPanel : MonoBehaviour
                     {
                         default:
                             break;
-                        case UnitEntity.ControlMode.Unit:
-                        case UnitEntity.ControlMode.Mech:
+                        case UnitEntity.ControlMode.AI:
+                        case UnitEntity.ControlMode.Networked:
                             if (extras2 != null)
                             {
                                 string desig = subject.mechUser.chassis.ToString();

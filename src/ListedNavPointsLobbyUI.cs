@@ -25,7 +25,7 @@ public class ListedNavPointsLobbyUI : MonoBehaviour {
             Destroy(navs[n].gameObject);
         }
         foreach(AreaAsset op in reader.netBenchWrapper.customAreaAssets.Values){
-            if (op.type == AreaAsset.AreaType.STATIC){
+            if (op.type == AreaAsset.AssetType.OpPoint){
                 if (op.pdu.shardChannel == lobbyUI.area.ID){
                     if (op.selectable){
                         

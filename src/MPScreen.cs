@@ -323,8 +323,8 @@ public class MPScreen : MonoBehaviour
 			{
 				switch (Mech.ChassisFromGame(Main.variantSelection[i].chassis))
 				{
-				case Mech.ChassisGame.BS1:
-				case Mech.ChassisGame.UrbanWarrior:
+				case Mech.ChassisGame.Mech3:
+				case Mech.ChassisGame.PM:
 					chasIconName = MainUI.MechIcon_Yellow(Main.variantSelection[i].chassis);
 					hasMech = true;
 					image.sprite = ui.cachedSprites.GetByName(chasIconName);
@@ -378,8 +378,8 @@ public class MPScreen : MonoBehaviour
 							{
 								switch (Mech.ChassisFromGame(Main.variantSelection[index].chassis))
 								{
-								case Mech.ChassisGame.BS1:
-								case Mech.ChassisGame.UrbanWarrior:
+								case Mech.ChassisGame.Mech3:
+								case Mech.ChassisGame.PM:
 									chasIconName = MainUI.MechIcon_Yellow(Main.variantSelection[index].chassis);
 									icon.sprite = ui.cachedSprites.GetByName(chasIconName);
 									break;
@@ -805,7 +805,7 @@ public class MPScreen : MonoBehaviour
 					{
 						// Spawn assets are counted when launch is pressed rather than when the
 						// area is shown, so assets that arrive later are included.
-						if (asset.type == AreaAsset.AssetType.MPSpawn && asset.pdu.shardChannel == value.ID)
+						if (asset.type == AreaAsset.AssetType.OpPoint && asset.pdu.shardChannel == value.ID)
 						{
 							spawnAssets++;
 						}
@@ -912,7 +912,7 @@ public class MPScreen : MonoBehaviour
 			int teamSpawnCount = 0;
 			foreach (AreaAsset areaAsset in reader.netBenchWrapper.customAreaAssets.Values)
 			{
-				if (areaAsset.type == AreaAsset.AssetType.MPSpawn && areaAsset.pdu.shardChannel == value.ID)
+				if (areaAsset.type == AreaAsset.AssetType.OpPoint && areaAsset.pdu.shardChannel == value.ID)
 				{
 					teamSpawnCount++;
 				}

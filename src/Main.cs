@@ -35,12 +35,17 @@ public partial class Main : MonoBehaviour
         public float axisZdeadZone = 0.1f;
         public float torsoTwistMouseSens = 1f;
         public bool torsoAutoReturn = true;
+        public Mech.Chassis chassis = Mech.Chassis.Puma;
     }
 
     public QuickSettings quickSettings = new QuickSettings();
 
     /// <summary>The folder that holds the game's data archives (its "zbd" folder): MECH3_GAME_LOCATION, else the program's folder.</summary>
     public string mech3GameLocation;
+
+    /// <summary>Developer console switches: the mech lab lists the stock variants; inflicted damage shows on the HUD.</summary>
+    public bool loadStockMechs = true;
+    public bool debugDamage = false;
 
     static string settingsPath { get { return Application.persistentDataPath + "/settings.json"; } }
 

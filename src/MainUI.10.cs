@@ -11,7 +11,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using Ookii.Dialogs;
 
 public partial class MainUI : MonoBehaviour
 {

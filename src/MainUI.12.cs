@@ -1,6 +1,5 @@
 using Mech3DotNet;
 using System;
-using Ookii.Dialogs;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
@@ -18,7 +17,7 @@ public partial class MainUI : MonoBehaviour {
         /// clicked. A Stockpile row tries to install a new copy into the part currently shown in
         /// the lab diagram.
         /// </summary>
-        public CriticalLabItem(Critical c, PanelData pnl, MainUI.CriticalLabItem.ItemTabSizes tabSize, CriticalLabItem.Storage fromStorage, bool allowFatCritical = true) {
+        public CriticalLabItem(object c, object pnl, MainUI.CriticalLabItem.ItemTabSizes tabSize, CriticalLabItem.Storage fromStorage, bool allowFatCritical = true) {
             this.storage = fromStorage;
             this.fatCritical = allowFatCritical;
             this.parentContainer = pnl;
@@ -369,7 +368,7 @@ public partial class MainUI : MonoBehaviour {
                             // critical.
                             if (mechLab.page != MechLab.Page.Groups && critical != null) {
                                 switch (critical.blueprint.specificType) {
-                                    case CriticalBlueprint.SpecificType.AntiMissileSystem:
+                                    case CriticalBlueprint.SpecificType.AMS:
                                     case CriticalBlueprint.SpecificType.TargetingComputer: {
                                         bool itemMoveSuccessful = false;
                                         // Relocation needs a split modular part and free critical
@@ -658,7 +657,7 @@ public partial class MainUI : MonoBehaviour {
                                         }
                                         break;
                                     }
-                                    case CriticalBlueprint.SpecificType.AntiMissileSystem:
+                                    case CriticalBlueprint.SpecificType.AMS:
                                     case CriticalBlueprint.SpecificType.TargetingComputer: {
                                         // This switches the diagram to the left torso as a side
                                         // effect, before the install runs through
@@ -707,7 +706,7 @@ public partial class MainUI : MonoBehaviour {
                                             }
                                             break;
                                         }
-                                        case CriticalBlueprint.SpecificType.AntiMissileSystem:
+                                        case CriticalBlueprint.SpecificType.AMS:
                                         case CriticalBlueprint.SpecificType.TargetingComputer: {
                                             // Split modular anti-missile and targeting parts
                                             // switch the second cue to the ballistic clip.

@@ -246,7 +246,7 @@ public partial class MainUI : MonoBehaviour
 									switch (a.specificType)
 									{
 										case CriticalBlueprint.SpecificType.MachineGun:
-										case CriticalBlueprint.SpecificType.AutoCannon:
+										case CriticalBlueprint.SpecificType.BulletCannon:
 											range = a.ammoRange;
 											if (ammo.damageGradient != null)
 											{
@@ -463,7 +463,7 @@ public partial class MainUI : MonoBehaviour
 								case CriticalBlueprint.SpecificType.MediumLaser:
 								case CriticalBlueprint.SpecificType.LargeLaser:
 								case CriticalBlueprint.SpecificType.MachineGun:
-								case CriticalBlueprint.SpecificType.AutoCannon:
+								case CriticalBlueprint.SpecificType.BulletCannon:
 								case CriticalBlueprint.SpecificType.MissileLauncher:
 									tarH = minMaxHeight.minSize;
 									break;
@@ -538,7 +538,7 @@ public partial class MainUI : MonoBehaviour
 							switch (blueprint.specificType)
 							{
 								case CriticalBlueprint.SpecificType.MachineGun:
-								case CriticalBlueprint.SpecificType.AutoCannon:
+								case CriticalBlueprint.SpecificType.BulletCannon:
 								case CriticalBlueprint.SpecificType.MissileLauncher:
 									if (critical.currentAmmo != null) allLabelsColor = textColorGreen; else allLabelsColor = textColorYellow;
 									break;
@@ -726,6 +726,13 @@ public partial class MainUI : MonoBehaviour
 		Pause,
 
 		MultiplayerSetup_BackToMain,
-		InGameHighLight
+		InGameHighLight,
+
+		InitSplash,
+		EngineSplash,
+		InGameEscapeQuit,
+		Salvage_DestroyAllergicCriticals,
+		Salvage_Map4b_InterimMenu,
+		Salvage_Map4b_SummaryScreen
 	}
 }

@@ -1,8 +1,6 @@
 using UnityEngine;
 
 using UnityEngine.UI;
-using Ookii.Dialogs;
-using System.Windows.Forms;
 using UnityEngine.Events;
 
 public partial class MainUI

@@ -71,12 +71,12 @@ public partial class MainUI : MonoBehaviour
         MainUI.SetRectSize(component.transform as RectTransform, width, MainUI.uiHeight - 256f);
     }
 
-    public static void UISoundPlayback(AudioSource UIaudio, AudioClip clip, float pitch = 1f, float delay = 0f)
+    public static void UISoundPlayback(AudioSource UIaudio, AudioClip clip, float pitch = 1f, float delay = 0f, float volume = 1f)
     {
         UIaudio.pitch = pitch;
         UIaudio.clip = clip;
         // Volume is read from the settings at each play, so a change applies to the next sound.
-        UIaudio.volume = Main.reader.soundVolume;
+        UIaudio.volume = Main.reader.soundVolume * volume;
         UIaudio.PlayDelayed(delay);
     }
 

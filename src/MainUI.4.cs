@@ -81,6 +81,7 @@ public partial class MainUI : MonoBehaviour {
 		switch (stage) {
 			case Stage.InitSplash:
 			case Stage.EngineSplash:
+			case Stage.InGame:
 				HUD.gameObject.SetActive(true);
 				rGUI.gameObject.SetActive(false);
 				break;
@@ -517,7 +518,7 @@ public partial class MainUI : MonoBehaviour {
 				if (htalOther == null) {
 					// Target panels are made only for mech targets; any other kind of target
 					// removes the panel.
-					if (targeting.targetedUnit.unitType == Unit.UnitType.Mech) {
+					if (targeting.targetedUnit.unitType == UnitEntity.UnitType.Mech) {
 						htalOther = HTALPanel.Create();
 						htalOther.transform.SetParent(HUD.transform, false);
 						htalOther.rectTransform.pivot = new Vector2(-0.25f, -0.25f);
@@ -525,7 +526,7 @@ public partial class MainUI : MonoBehaviour {
 						htalOther.subject = targeting.targetedUnit.mechOwner.variant;
 					}
 				} else {
-					if (targeting.targetedUnit.unitType == Unit.UnitType.Mech) {
+					if (targeting.targetedUnit.unitType == UnitEntity.UnitType.Mech) {
 						if (htalOther.subject != targeting.targetedUnit.mechOwner.variant) {
 							Destroy(htalOther.gameObject);
 						}

@@ -86,7 +86,7 @@ public partial class MainUI : MonoBehaviour {
 						break;
 					if(r.playerMech != null)
 					{
-						if(r.playerMech.targetUnit == null || r.playerMech.targetUnit.unitType != UnitType.Mech)
+						if(r.playerMech.targetUnit == null || r.playerMech.targetUnit.unitType != UnitEntity.UnitType.Mech)
 							break;
 						r.playerMech.targetUnit.mechOwner.state = Mech.State.Destroyed;
 						ConsoleAddLine("Target mech " + r.playerMech.targetUnit.mechOwner.chassis + " destroyed.");

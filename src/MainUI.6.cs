@@ -627,7 +627,7 @@ public partial class MainUI : MonoBehaviour
 							// rotated and enlarged.
 							pip.rectTransform.localRotation = Quaternion.identity;
 							pip.rectTransform.localScale = Vector3.one;
-							if(owner.fireMode == Mech.FireMode.Individual)
+							if(owner.fireMode == UnitEntity.FireMode.Linked)
 							{
 								if(containsCurrentWeapon)
 								{

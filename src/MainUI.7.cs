@@ -1,9 +1,7 @@
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
-using Ookii.Dialogs;
 using System;
-using Cmp = MW.Shapes.Computations;
 using static Mech;
 using static Radar;
 
@@ -60,7 +58,7 @@ public partial class MainUI : MonoBehaviour
 			{
 				switch(wep.mechOwner.fireMode)
 				{
-				case UnitEntity.FireMode.Chained:
+				case UnitEntity.FireMode.Linked:
 				case UnitEntity.FireMode.Single:
 				if(wep.mechOwner.currentWeapon == wep)
 				{
@@ -71,7 +69,7 @@ public partial class MainUI : MonoBehaviour
 				else
 				{
 					redArrow.gameObject.SetActive(false);
-					if (wep.mechOwner.fireMode == UnitEntity.FireMode.Chained)
+					if (wep.mechOwner.fireMode == UnitEntity.FireMode.Linked)
 						chainArrow.gameObject.SetActive(true);
 					else
 						chainArrow.gameObject.SetActive(false);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ookii.Dialogs;
 using Mech3AxInterop;
 using SimpleJSON;
 using UnityEngine;

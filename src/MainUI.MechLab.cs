@@ -376,9 +376,9 @@ public partial class MainUI : MonoBehaviour {
                                     // ammoTypesUsed. Otherwise they keep their current visibility,
                                     // since nothing here hides them.
                                     switch (item.blueprint.specificType) {
-                                        case CriticalBlueprint.SpecificType.AmmoBallistic:
-                                        case CriticalBlueprint.SpecificType.AmmoMissile:
-                                        case CriticalBlueprint.SpecificType.AmmoPlasma:
+                                        case CriticalBlueprint.SpecificType.BallisticAmmo:
+                                        case CriticalBlueprint.SpecificType.MissileAmmo:
+                                        case CriticalBlueprint.SpecificType.PlasmaAmmo:
                                             ammoCheck = true;
                                             ammoCheckFlag = false;
                                             //Display ammo if the user is using weapons that it matches

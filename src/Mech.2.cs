@@ -604,7 +604,7 @@ public partial class Mech : MonoBehaviour
         set
         {
             // Writes are ignored unless the mech is alive, so the value freezes at death.
-            if (state == State.Alive)
+            if (state == State.Motion)
             {
                 _instability = value;
             }

@@ -96,7 +96,7 @@ public partial class Mech : MonoBehaviour
 				// headlight handling below still runs.
 				if(cockpit != null)
 				{
-					if(value == CameraMode.FirstPerson)
+					if(value == CameraMode.First)
 					{
 						cockpit.gameObject.SetActive(true);
                         // The player's own torso mesh is hidden in first person and shown again in
@@ -130,11 +130,11 @@ public partial class Mech : MonoBehaviour
                 // leaving first person and set when entering it.
                 if(controlMode != UnitEntity.ControlMode.Player && headLightComponent != null)
                 {
-                    if(_cameraMode == CameraMode.FirstPerson)
+                    if(_cameraMode == CameraMode.First)
                     {
                         headLightComponent.flare = null;
                     }
-                    else if(value == CameraMode.FirstPerson)
+                    else if(value == CameraMode.First)
                     {
                         headLightComponent.flare = reader.prefabs[2] as Flare;
                     }
@@ -796,7 +796,7 @@ public partial class Mech : MonoBehaviour
                             // A first-person camera must leave the cockpit. Clan pilots get a side
                             // view and everyone else gets Ejected, which through the cameraMode
                             // setter spawns the eject trail.
-                            if(cameraMode == CameraMode.FirstPerson)
+                            if(cameraMode == CameraMode.First)
                             {
                                 if (iff.teamType == IFF.TeamType.Clan)
                                 {

@@ -263,7 +263,7 @@ public partial class Mech : MonoBehaviour
 
         // Playing the stand pose first puts the feet in their resting place before the foot leaves
         // are copied from them.
-        myAnimator.PlaySimple(myAnimator.animComp[anim_Stand.name]);
+        myAnimator.PlaySimple(myAnimator.animComp[anim_Stand.name], 0);
 
         rFootLeaf.position = rFoot.position;
         lFootLeaf.position = lFoot.position;

@@ -9,8 +9,8 @@ public partial class Mech : MonoBehaviour
 	{
 		switch (fireMode)
 		{
-			case UnitEntity.FireMode.Weapon:
-			case UnitEntity.FireMode.All:
+			case UnitEntity.FireMode.Single:
+			case UnitEntity.FireMode.Linked:
 				NextWeapon(true, false);
 				break;
 			case UnitEntity.FireMode.Group:
@@ -72,7 +72,7 @@ public partial class Mech : MonoBehaviour
 
 	private float InputNeedThrottle()
 	{
-		if (controlMode == UnitEntity.ControlMode.Local && !MainUI.interfaceBusy)
+		if (controlMode == UnitEntity.ControlMode.Player && !MainUI.interfaceBusy)
 		{
 			return Main.inputAxes.upDown;
 		}
@@ -81,7 +81,7 @@ public partial class Mech : MonoBehaviour
 
 	private float InputNeedTurn()
 	{
-		if (controlMode == UnitEntity.ControlMode.Local && !MainUI.interfaceBusy)
+		if (controlMode == UnitEntity.ControlMode.Player && !MainUI.interfaceBusy)
 		{
 			return Main.inputAxes.leftRightP;
 		}
@@ -90,17 +90,17 @@ public partial class Mech : MonoBehaviour
 
 	private bool InputNeedAnyButtonDown()
 	{
-		return controlMode == UnitEntity.ControlMode.Local && Keyboard.current.anyKey.wasPressedThisFrame;
+		return controlMode == UnitEntity.ControlMode.Player && Keyboard.current.anyKey.wasPressedThisFrame;
 	}
 
 	private bool InputNeedButtonDown(string iName)
 	{
-		return controlMode == UnitEntity.ControlMode.Local && !MainUI.interfaceBusy && reader.inputs.actions[iName].WasPressedThisFrame();
+		return controlMode == UnitEntity.ControlMode.Player && !MainUI.interfaceBusy && reader.inputs.actions[iName].WasPressedThisFrame();
 	}
 
 	private bool InputNeedButton(string iName)
 	{
-		return controlMode == UnitEntity.ControlMode.Local && !MainUI.interfaceBusy && reader.inputs.actions[iName].IsPressed();
+		return controlMode == UnitEntity.ControlMode.Player && !MainUI.interfaceBusy && reader.inputs.actions[iName].IsPressed();
 	}
 
 	public bool NextAmmo()
@@ -108,8 +108,8 @@ public partial class Mech : MonoBehaviour
 		bool result = false;
 		switch (fireMode)
 		{
-			case UnitEntity.FireMode.Weapon:
-			case UnitEntity.FireMode.All:
+			case UnitEntity.FireMode.Single:
+			case UnitEntity.FireMode.Linked:
 				// Switching is only allowed at full recharge (exactly 1). Recharge is then reset
 				// to 0, so a reload delay follows every ammo change.
 				if (currentWeapon != null && currentWeapon.ammoUsed != null && currentWeapon.recharge == 1f)
@@ -138,7 +138,7 @@ public partial class Mech : MonoBehaviour
 	{
 		get
 		{
-			if (controlMode != UnitEntity.ControlMode.Local)
+			if (controlMode != UnitEntity.ControlMode.Player)
 			{
 				return null;
 			}
@@ -532,7 +532,7 @@ public partial class Mech : MonoBehaviour
 			}
 		}
 
-		if (state != State.Active)
+		if (state != State.Motion)
 		{
 			ResetAllMovementNeed();
 		}
@@ -635,7 +635,7 @@ public partial class Mech : MonoBehaviour
 	public static AStar.Path GetPathToSubject(MovementNode mNode, GameObject sbj, Vector3 followerPosition)
 	{
 		AStar.Path result = null;
-		AStar.Net net = AStar.ClosestToPoint(Main.reader.world.aiNets, followerPosition, false);
+		AStar.Net net = AStar.Net.ClosestToPoint(Main.reader.world.aiNets, followerPosition, false);
 		if (net != null)
 		{
 			result = new AStar.Path(mNode.gameObject, 20f);

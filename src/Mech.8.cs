@@ -470,7 +470,7 @@ public partial class Mech : MonoBehaviour
                         motionFrame.rotation = torso.localRotation;
                     }
             }
-            else if (animType >= MechAnimType.Collapse)
+            else if (animType >= MechAnimType.Collapser)
             {
                 switch (motionPart.name)
                 {

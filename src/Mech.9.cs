@@ -1,6 +1,4 @@
 using UnityEngine;
-using Ookii.Dialogs;
-using Crosstales.FB;
 using System.Collections.Generic;
 using System;
 using System.Net.Sockets;
@@ -17,8 +15,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.AI;
 using UnityEngine.SpatialTracking;
-using static Mech.Order;
-using AimedShot = Mech.WeaponOld.AimedShot;
 
 public partial class Mech : MonoBehaviour {
     public static Dictionary<string, ZSound> cachedSounds = new Dictionary<string, ZSound>();
@@ -56,7 +52,7 @@ public partial class Mech : MonoBehaviour {
         public void Play(ZSound z, bool loop = false, ulong delay = 0) {
             // Only a locally controlled mech plays cockpit sounds. Each call cuts off the current
             // clip and picks up the current volume setting.
-            if (owner != null && owner.controlMode == ControlMode.Local) {
+            if (owner != null && owner.controlMode == UnitEntity.ControlMode.Player) {
                 Stop();
                 source.clip = z.clip;
                 source.loop = loop;
@@ -86,6 +82,7 @@ public partial class Mech : MonoBehaviour {
         public UnitEntity mTarget => (target != null) ? ((target is UnitEntity) ? target as UnitEntity : null) : null;
         public Transform mBody => mTarget != null ? mTarget.mainBody : null;
         public enum TaskType {
+            None,
             EngageAtWill,
             Escort,
             FullEngage
@@ -170,7 +167,7 @@ public partial class Mech : MonoBehaviour {
                     var t = 0f;
                     // Only for a local player in cockpit view: the torso rotation is captured
                     // before the gait blend and partly restored after it.
-                    if (cameraMode == CameraMode.Cockpit && this.controlMode == ControlMode.Local) {
+                    if (cameraMode == CameraMode.First && this.controlMode == UnitEntity.ControlMode.Player) {
                         var step = Mathf.Clamp01(Main.Remap(speed, 0, animation_Translation_Step, 0, 1));
                         myAnimator.StraightBlend(
                             anim[anim_Step.name], 
@@ -298,10 +295,10 @@ public partial class Mech : MonoBehaviour {
                 }
                 break;
             #endregion
-            case Mech.CustomAnimator.State.FallenForward:
-            case Mech.CustomAnimator.State.FallenBackward:
+            case CustomAnimator.State.FallenForward:
+            case CustomAnimator.State.FallenBackward:
                 AnimationState target = null;
-                if (myAnimator.state == Mech.CustomAnimator.State.FallenBackward) {
+                if (myAnimator.state == CustomAnimator.State.FallenBackward) {
                     target = anim[anim_fallb.name];
                 } else {
                     target = anim[anim_fallf.name];
@@ -318,7 +315,7 @@ public partial class Mech : MonoBehaviour {
             case CustomAnimator.State.GetUpForward:
             case CustomAnimator.State.GetUpBackward:
                 AnimationState target2 = null;
-                if (myAnimator.state == Mech.CustomAnimator.State.GetUpBackward) {
+                if (myAnimator.state == CustomAnimator.State.GetUpBackward) {
                     target2 = anim[anim_getupb.name];
                 } else {
                     target2 = anim[anim_getupf.name];
@@ -332,13 +329,13 @@ public partial class Mech : MonoBehaviour {
                 );
 
                 if (myAnimator.customTimer == 1) {
-                    if (myAnimator.state == Mech.CustomAnimator.State.GetUpForward) {
+                    if (myAnimator.state == CustomAnimator.State.GetUpForward) {
                         // Forward get-up alone shifts the body back by getupForwardOffset in its
                         // own space, once, when the clip completes.
                         mNode.transform.Translate(-getupForwardOffset, Space.Self);
                     }
                     myAnimator.lastStateBeforeFullStop = target2;
-                    myAnimator.state = Mech.CustomAnimator.State.Motion;
+                    myAnimator.state = CustomAnimator.State.Motion;
                     // The nested call draws the Motion pose this frame. It also runs the tail of
                     // this method, so myAnimator.Update and the arm resets run twice this frame.
                     AnimUpdate();

@@ -47,7 +47,7 @@ public partial class Mech : MonoBehaviour {
             // total threat, not on the last hit.
             threats[fromUnit] += threat;
             // Threat!
-            if (fromUnit != targetUnit && targetUnit != null && iff.IsEnemy(fromUnit.iff) && iff.IsEnemy(targetUnit.iff) && controlMode != UnitEntity.ControlMode.Local) {
+            if (fromUnit != targetUnit && targetUnit != null && iff.IsEnemy(fromUnit.iff) && iff.IsEnemy(targetUnit.iff) && controlMode != UnitEntity.ControlMode.Player) {
                 // Is this a more promising target
                 if (threats.ContainsKey(targetUnit)) {
                     // The attacker takes over only if its total threat is strictly higher; a tie
@@ -74,7 +74,7 @@ public partial class Mech : MonoBehaviour {
             if (value != _respawnTimer) {
                 // The hint is shown only when the timer reaches exactly 0 and only for the local
                 // player's own mech.
-                if (value == 0 && networkedLocalPlayer && controlMode == UnitEntity.ControlMode.Local) {
+                if (value == 0 && networkedLocalPlayer && controlMode == UnitEntity.ControlMode.Player) {
                     HDock.AddEntry("Press fire button to respawn.", 2f);
                 }
                 _respawnTimer = value;
@@ -120,7 +120,7 @@ public partial class Mech : MonoBehaviour {
     /// <summary>
     /// The Path that this Mech is following.
     /// </summary>
-    public Path path;
+    public AStar.Path path;
 
     #region Weapons
     private Coroutine missileLockingCoroutine;
@@ -243,7 +243,6 @@ public partial class Mech : MonoBehaviour {
 
     private ZMechDFN _mechDfn;
     public Chassis chassis;
-    private bool _mascEngaged;
     private State _state;
 
     #region movement speed and calcs variables
@@ -514,8 +513,6 @@ public partial class Mech : MonoBehaviour {
     }
 
     LastPacketType _lastPacketType;
-
-    List<NetBenchPacket> _spacedReliablePackets;
 
     /// <summary>
     /// Creates a bot whose variant and IFF are set before SetUp, then sends its variant and state

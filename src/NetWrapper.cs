@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using System;
 using System.Net;
-using Mech3DotNet;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -2457,8 +2456,8 @@ public class NetWrapper : MonoBehaviour
                     CustomAreaData ad = newAreaData;
                     if (ad != null)
                     {
-                        if(float.TryParse(rest, out ad.tonnage))
-                            MainUI.ConsoleAddLine("Max area tonnage set to " + ad.tonnage);
+                        if(float.TryParse(rest, out ad.tonnageLimit))
+                            MainUI.ConsoleAddLine("Max area tonnage set to " + ad.tonnageLimit);
                         else
                             MainUI.ConsoleAddLine(invalidFloat);
                     }

@@ -208,13 +208,13 @@ public class OpPointNode : MonoBehaviour {
           string text = Mathf.RoundToInt(Vector3.Distance(reader.playerMech.mNode.transform.position, transform.position)).ToString() + "m";
           // Only net AI points add owner and contest lines. Other modes show distance only.
           switch(controlMode) {
-            case UnitEntity.ControlMode.AIOffline:
+            case UnitEntity.ControlMode.AI:
               break;
-            case UnitEntity.ControlMode.PlayerLocal:
+            case UnitEntity.ControlMode.Player:
               break;
-            case UnitEntity.ControlMode.PlayerDesync:
+            case UnitEntity.ControlMode.Empty:
               break;
-            case UnitEntity.ControlMode.NetClient:
+            case UnitEntity.ControlMode.Networked:
               break;
             case UnitEntity.ControlMode.NetAILocal:
               text += "\n";

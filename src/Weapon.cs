@@ -912,7 +912,7 @@ public class Weapon
         {
             // Recharge sounds play only for AI-controlled units. They loop while recharge is below
             // 1.
-            if (unit.controlMode == UnitEntity.UnitControlMode.AI && recycleSound != null)
+            if (unit.controlMode == UnitEntity.ControlMode.AI && recycleSound != null)
             {
                 if (recharge < 1)
                 {
@@ -982,7 +982,7 @@ public class Weapon
                 {
                     if (unit.isLocalOrPlayer)
                     {
-                        if (unit.unitType == UnitEntity.UnitType.Mech && target != null && mechOwner.controlMode == UnitEntity.UnitControlMode.AI)
+                        if (unit.unitType == UnitEntity.UnitType.Mech && target != null && mechOwner.controlMode == UnitEntity.ControlMode.AI)
                             mechOwner.LockMissileAlarm();
                         if (Main.reader.networked)
                         {
@@ -1002,7 +1002,7 @@ public class Weapon
                 }
                 else if (b2 && !b4)
                 {
-                    if (unit.unitType == UnitEntity.UnitType.Mech && mechOwner.controlMode == UnitEntity.UnitControlMode.AI)
+                    if (unit.unitType == UnitEntity.UnitType.Mech && mechOwner.controlMode == UnitEntity.ControlMode.AI)
                     {
                         if (mechOwner.cockpitSounds.source.clip == mechOwner.cockpitSounds.snd_weaponLocked.clip || mechOwner.cockpitSounds.source.clip == mechOwner.cockpitSounds.snd_weaponLocking.clip)
                         {
@@ -1026,7 +1026,7 @@ public class Weapon
                 {
                     if (lockOn > lockOnBackup)
                     {
-                        if (mechOwner.controlMode == UnitEntity.UnitControlMode.AI && target != null)
+                        if (mechOwner.controlMode == UnitEntity.ControlMode.AI && target != null)
                             mechOwner.LockingMissileAlarm();
                     }
                 }
@@ -1375,7 +1375,7 @@ public class Weapon
                             // Beam damage is spread over the fire time and applied each frame. For
                             // example, damage 8 with a 2 second beam deals 4 per second, which
                             // comes to 8 over the whole beam.
-                            Collide(hit.collider.gameObject, weapon.def.damage / weapon.laserFireTime * Time.deltaTime, weapon.crit.blueprint.heatInflict, Vector3.zero, hit.point, weapon.unit, AnimDef.AnimActivation.OnMeleeAttack, weapon);
+                            Collide(hit.collider.gameObject, weapon.def.damage / weapon.laserFireTime * Time.deltaTime, weapon.crit.blueprint.heatInflict, Vector3.zero, hit.point, weapon.unit, AnimDef.AnimActivation.WeaponHit, weapon);
                         }
                     }
                     bullet.position = weapon.firePoint.gun.position;
@@ -1551,7 +1551,7 @@ public class Weapon
                                     break;
                             }
                         }
-                        Hit2 = Collide(raycastHit.collider.gameObject, damage, heat, checkSpeed.normalized * (weapon.impactForce / weapon.shellCount) * dMult, raycastHit.point, weapon.unit, AnimDef.AnimActivation.OnMeleeAttack, weapon);
+                        Hit2 = Collide(raycastHit.collider.gameObject, damage, heat, checkSpeed.normalized * (weapon.impactForce / weapon.shellCount) * dMult, raycastHit.point, weapon.unit, AnimDef.AnimActivation.WeaponHit, weapon);
                     }
                 }
 
@@ -1711,7 +1711,7 @@ public class Weapon
                     }
                     if (otherUColl.mechOwner != null)
                         otherUColl.mechOwner.Threat(fromWeapon.mechOwner.unit, damage);
-                    if (owner.controlMode == UnitEntity.UnitControlMode.AI)
+                    if (owner.controlMode == UnitEntity.ControlMode.AI)
                     {
                         // AI units total damage for each weapon. The timer is reset to 1 second on
                         // every hit.

@@ -64,6 +64,18 @@ public static class PlayerHost
                 Keyboard.current[key].SetPressed(false);
                 Frames(1);
                 return "";
+            case "action":
+                InputAction action = Main.reader.inputs.actions.FindAction(arg);
+                if (action == null) {
+                    return "no action " + arg + "\n";
+                }
+                if (!action.SimulatePress()) {
+                    return "no button bound to " + arg + "\n";
+                }
+                Frames(1);
+                action.SimulateRelease();
+                Frames(1);
+                return "";
             case "click":
                 return Click(arg);
             case "type":

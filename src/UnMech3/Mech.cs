@@ -2,12 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using UnityEngine.UI;
-using Ookii.Dialogs;
 using Mech3DotNet;
-namespace UnMech3
-{
     public partial class Mech : MonoBehaviour
     {
 
@@ -42,7 +38,7 @@ namespace UnMech3
                 }
                 if (!mNode.airborne)
                 {
-                    if (state == State.Ready)
+                    if (state == State.Motion)
                     {
                         // leftLegOK and rightLegOK are recomputed further down, so this uses the
                         // previous frame's leg state.
@@ -238,7 +234,7 @@ namespace UnMech3
 
             if (controlMode == UnitEntity.ControlMode.Player)
             {
-                if (state == State.Ready)
+                if (state == State.Motion)
                 {
                     if (path == null)
                     {
@@ -248,7 +244,7 @@ namespace UnMech3
                         float throtAuto_B = 0;
                         // A held throttle axis overrides the auto throttle: constantThrottle is
                         // cleared and the target is set from top speed further down.
-                        if (throtAxisValue > 0 && state == State.Ready && power)
+                        if (throtAxisValue > 0 && state == State.Motion && power)
                         {
                             mNode.speedTarget = 0;
                             noNeed = true;
@@ -256,7 +252,7 @@ namespace UnMech3
                             mNode.constantThrottle = false;
                             net_fwdNeed = true;
                         }
-                        if (throtAxisValue < 0 && state == State.Ready && power)
+                        if (throtAxisValue < 0 && state == State.Motion && power)
                         {
                             mNode.speedTarget = 0;
                             noNeed = true;
@@ -278,7 +274,7 @@ namespace UnMech3
                         }
                         if (!noNeed)
                         {
-                            if (state == State.Ready && power)
+                            if (state == State.Motion && power)
                             {
                                 // Throttle keys 2 to 9 give 10% to 80% of top forward speed. With
                                 // topForwardSpeed 50, "Throttle 5" sets 20.
@@ -400,7 +396,7 @@ namespace UnMech3
                             mNode.speedTarget = throtAuto_F + throtAuto_B;
                         }
                         float turnNeed = InputNeedTurn();
-                        if (state != State.Ready || !power) turnNeed = 0;
+                        if (state != State.Motion || !power) turnNeed = 0;
                         // Turn input is ignored during a leg auto-return, which steers the legs
                         // itself.
                         if (!_legAutoReturning)
@@ -434,7 +430,7 @@ namespace UnMech3
 
             // Outside Ready the mech coasts down: linear speeds fall 4 per second and turning
             // speeds fall 1 per second.
-            if (state != State.Ready)
+            if (state != State.Motion)
             {
                 mNode.speedTarget = 0;
                 mNode.speedBackward = Mathf.MoveTowards(mNode.speedBackward, 0, Time.deltaTime * 4);
@@ -482,7 +478,7 @@ namespace UnMech3
                     jumpButton = net_jumpNeed;
                 if (jumpButton)
                 {
-                    if (state == State.Ready)
+                    if (state == State.Motion)
                     {
                         // Fuel burns at 1.25 per second while jumping, so 3 units last 2.4 s of
                         // thrust, adding 20 per second to vertical speed.
@@ -691,14 +687,14 @@ namespace UnMech3
                     instability = 0;
                     if (UnityEngine.Random.Range(0, 2) == 0)
                     {
-                        if (myAnimator.state == CustomAnimator.State.Idle)
+                        if (myAnimator.state == CustomAnimator.State.Motion)
                         {
                             myAnimator.state = CustomAnimator.State.FallenBackward;
                         }
                     }
                     else
                     {
-                        if (myAnimator.state == CustomAnimator.State.Idle)
+                        if (myAnimator.state == CustomAnimator.State.Motion)
                         {
                             myAnimator.state = CustomAnimator.State.FallenForward;
                         }
@@ -1093,4 +1089,3 @@ namespace UnMech3
             yield return null;
         }
     }
-}

@@ -17,6 +17,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, float>> s_Destroy = new List<KeyValuePair<Object, float>>();
         static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
+        static readonly List<IEngineTick> s_Ticking = new List<IEngineTick>();
         static float s_FixedAccumulator;
 
         class InvokeEntry
@@ -60,6 +61,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Has t advanced once a frame, after Update, until its EngineTick returns false.</summary>
+        internal static void StartTicking(IEngineTick t)
+        {
+            if (!s_Ticking.Contains(t)) s_Ticking.Add(t);
+        }
+
         internal static void Activate(Behaviour b)
         {
             if (b.m_Destroyed || b.m_GameObject == null || !b.m_GameObject.activeInHierarchy) return;
@@ -73,6 +80,7 @@ namespace UnityEngine
             {
                 b.m_OnEnabledCalled = true;
                 if (!s_Active.Contains(b)) s_Active.Add(b);
+                if (b is IEngineTick t) StartTicking(t);
                 Call(b, "OnEnable");
             }
         }
@@ -200,6 +208,10 @@ namespace UnityEngine
             }
             RunCoroutines(WaitPhase.Update);
 
+            // Animations, sounds and particles advance after Update, as the engine's do.
+            foreach (IEngineTick t in s_Ticking.ToArray())
+                if (((Object)t).m_Destroyed || !t.EngineTick()) s_Ticking.Remove(t);
+
             foreach (Behaviour b in s_Active.ToArray())
                 if (Live(b) && b.m_Started) Call(b, "LateUpdate");
             foreach (Behaviour b in s_Active.ToArray())
@@ -235,6 +247,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Destroy.Clear();
             s_Invokes.Clear();
+            s_Ticking.Clear();
             Time.timeScale = 1f;
             Application.ResetQuit();
         }
@@ -248,6 +261,12 @@ namespace UnityEngine
     }
 
     internal enum WaitPhase { Update, FixedUpdate, EndOfFrame }
+
+    /// <summary>A component that plays over time (animation, sound, particles); false from EngineTick stops its ticks.</summary>
+    internal interface IEngineTick
+    {
+        bool EngineTick();
+    }
 
     public class YieldInstruction { }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's object model: Object, GameObject, Component, Behaviour, MonoBehaviour.
+// Stand-in for the Unity engine's object model: Object, GameObject, Component, Behaviour, MonoBehaviour, ScriptableObject.
 // Objects live in one scene; Destroy takes effect at the end of the frame, Instantiate deep-copies a hierarchy.
 using System;
 using System.Collections;
@@ -76,6 +76,7 @@ namespace UnityEngine
             Object copy = (Object)original.MemberwiseClone();
             copy.ResetIdentity();
             copy.name = original.name + "(Clone)";
+            copy.AfterClone();
             return copy;
         }
 
@@ -83,8 +84,12 @@ namespace UnityEngine
         {
             Object copy = (Object)MemberwiseClone();
             copy.ResetIdentity();
+            copy.AfterClone();
             return copy;
         }
+
+        /// <summary>Called on a fresh copy made by Instantiate, so that it can stop sharing what it must own.</summary>
+        internal virtual void AfterClone() { }
 
         void ResetIdentity()
         {
@@ -140,6 +145,16 @@ namespace UnityEngine
             m_EverActive = true;
             foreach (Type t in components)
                 if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+        }
+
+        /// <summary>An object with a unit cube mesh, a renderer and a box collider (every primitive is a plain box here).</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject g = new GameObject(type.ToString());
+            g.AddComponent<MeshFilter>().sharedMesh = Mesh.Cube();
+            g.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            g.AddComponent<BoxCollider>();
+            return g;
         }
 
         public Transform transform { get { return m_Transform; } }
@@ -405,6 +420,11 @@ namespace UnityEngine
             foreach (Transform child in m_Transform.m_Children.ToArray())
                 child.m_GameObject.WakeClones();
         }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
