@@ -784,15 +784,16 @@ public class AnimDef
         }
 
         /// <summary>
-        /// Runs the events in order. If/Elif/Else/Endif switch one flag for the whole sequence,
-        /// since nesting is not tracked. Loop events jump back by index. Timed events run once per
-        /// frame until their time runs out.
+        /// Runs the events in order. If/Elif/Else/Endif switch one pair of flags for the whole
+        /// sequence, since nesting is not tracked. Loop events jump back by index. Timed events
+        /// run once per frame until their time runs out.
         /// </summary>
         public IEnumerator Flow()
         {
             timesRunning++;
 
             bool flowExec = true;
+            bool branchDone = false;
             if (events.Count > 0)
             {
                 for (int i = 0; ; )
@@ -830,14 +831,17 @@ public class AnimDef
                                 }
                             case Mech3DotNet.Types.Anim.Events.EventData.Variants.Elif:
                                 {
-                                    if (!flowExec)
-                                        flowExec = ev.data.elifC.ifC.FlowCheck();
+                                    // A branch that ran ends here and also closes every later
+                                    // Elif and Else up to Endif.
+                                    branchDone |= flowExec;
+                                    flowExec = !branchDone && ev.data.elifC.ifC.FlowCheck();
                                     break;
                                 }
                             case Mech3DotNet.Types.Anim.Events.EventData.Variants.Else:
                                 {
-                                    // Else flips whatever the flag holds at that point.
-                                    flowExec = !flowExec;
+                                    // Else flips whatever the flag holds at that point, unless an
+                                    // earlier branch already ran.
+                                    flowExec = !flowExec && !branchDone;
                                     break;
                                 }
                             case Mech3DotNet.Types.Anim.Events.EventData.Variants.Endif:
@@ -845,6 +849,7 @@ public class AnimDef
                                     // Endif always re-enables execution, whatever the branch
                                     // state.
                                     flowExec = true;
+                                    branchDone = false;
                                     break;
                                 }
                             case Mech3DotNet.Types.Anim.Events.EventData.Variants.Loop:

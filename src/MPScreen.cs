@@ -834,7 +834,7 @@ public class MPScreen : MonoBehaviour
 						}
 					}
 				});
-				if (!flag)
+				if (!flag && value.spawnPoints != null)
 				{
 					foreach (SerVector3 spawnPoint in value.spawnPoints)
 					{

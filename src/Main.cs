@@ -55,6 +55,9 @@ public partial class Main : MonoBehaviour
         string location = Environment.GetEnvironmentVariable("MECH3_GAME_LOCATION");
         mech3GameLocation = string.IsNullOrEmpty(location) ? Application.dataPath : location;
         LoadSettings();
+        LoadData();
+        StartNetwork();
+        CreateUI();
     }
 
     void LoadSettings()

@@ -80,7 +80,8 @@ public partial class MainUI : MonoBehaviour
     public Reticle reticle;
     public HTALPanel htalPlayer;
     public HTALPanel htalOther;
-    public CapturePanel capturePanel;
+    CapturePanel _capturePanel;
+    public CapturePanel capturePanel { get { if (_capturePanel == null) _capturePanel = CapturePanel.Create(); return _capturePanel; } }
     public HighlightScreenUI highLightScreen;
 
     Sprite _sprite_MainUIButton, _main_line1, _hud_compass, _hud_compassMask;

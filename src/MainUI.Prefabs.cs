@@ -74,6 +74,17 @@ public partial class MainUI
         swipe.raycastTarget = false;
         p[(int)ObjPrefabMenus.SWIPE] = swipe.gameObject;
 
+        // Control axes readout with its keep-visible toggle.
+        GameObject axes = PrefabNode("AxisDebugger", h);
+        axes.AddComponent<Image>().color = new Color(0, 0, 0, 0.5f);
+        axes.AddComponent<VerticalLayoutGroup>();
+        AxisDebugger axisDebugger = axes.AddComponent<AxisDebugger>();
+        axisDebugger.readout = PrefabAdd<Text>("Readout", axes.transform);
+        axisDebugger.keepVisible = PrefabAdd<Toggle>("Keep visible", axes.transform);
+        axisDebugger.keepVisible.targetGraphic = axisDebugger.keepVisible.gameObject.AddComponent<Image>();
+        PrefabAdd<Text>("Label", axisDebugger.keepVisible.transform).text = "Keep visible";
+        p[2] = axes;
+
         // Mech lab: the info headers over the left and right panels (the left one names the variant in child 1).
         GameObject topLeft = PrefabNode("TopLeftInfo", h);
         PrefabAdd<Text>("Title", topLeft.transform).text = "Variant:";
@@ -165,6 +176,8 @@ public partial class MainUI
         PrefabAdd<Text>("Name", header.transform).text = "Name";
         PrefabNode("Spacer", header.transform).AddComponent<LayoutElement>().flexibleWidth = 1;
         PrefabAdd<Text>("Tons", header.transform).text = "Tons";
+        header.transform.GetChild(0).gameObject.AddComponent<Button>();
+        header.transform.GetChild(2).gameObject.AddComponent<Button>();
         p[28] = header;
 
         GameObject htal = BuildHTALPanel(h);

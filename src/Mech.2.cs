@@ -486,7 +486,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_ArmR.Value;
+                    return lastUsed_ArmR != null ? lastUsed_ArmR.Value : null;
                 }
             case Critical.MechPart.ArmL:
                 {
@@ -508,7 +508,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_ArmL.Value;
+                    return lastUsed_ArmL != null ? lastUsed_ArmL.Value : null;
                 }
             case Critical.MechPart.TorsoC:
                 {
@@ -530,7 +530,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorC.Value;
+                    return lastUsed_TorC != null ? lastUsed_TorC.Value : null;
                 }
             case Critical.MechPart.TorsoL:
                 {
@@ -552,7 +552,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorL.Value;
+                    return lastUsed_TorL != null ? lastUsed_TorL.Value : null;
                 }
             case Critical.MechPart.TorsoR:
                 {
@@ -574,7 +574,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorR.Value;
+                    return lastUsed_TorR != null ? lastUsed_TorR.Value : null;
                 }
             default:
                 return null;

@@ -689,7 +689,7 @@ public partial class Mech : MonoBehaviour
                             {
                                 if(iff.IsEnemy(playerMech.iff))
                                 {
-                                    playerMech.betty.Play(betty.snd_targetDestroyed);
+                                    playerMech.betty.Play(playerMech.betty.snd_targetDestroyed);
                                 }
                             }
                             if(networkedLocalPlayer)
@@ -832,7 +832,7 @@ public partial class Mech : MonoBehaviour
                                 UnitEntity lastHitUnit = lastHit;
                                 if (lastHitUnit != null)
                                 {
-                                    if (lastHitUnit != this)
+                                    if (lastHitUnit != unit)
                                     {
                                         if(lastHitUnit.controlMode == UnitEntity.ControlMode.Player)
                                         {

@@ -251,9 +251,8 @@ public partial class Mech : MonoBehaviour
             lhand.localRotation = Quaternion.identity;
         }
 
-        // The value written here is the left hand's local rotation, and it replaces the one stored
-        // above.
-        rhandRotation = lhand.localRotation;
+        // This stores the left hand's starting local rotation.
+        lhandRotation = lhand.localRotation;
 
         //store original hand positions
         rarmLocPosition = rarm.localPosition;
@@ -331,11 +330,8 @@ public partial class Mech : MonoBehaviour
 
                     //fix cockpit's ceiling removable polygon respawn issue
 
-                    if (cockpit.childCount > 0)
+                    if (cockpit.childCount > 1)
                     {
-                        // This reads child 1, so it needs at least two children, even though the
-                        // test only checks for one; if there is just one child, the exception goes
-                        // to the catch above and cockpits are turned off.
                         foreach (Transform A in cockpit.GetChild(1))
                         {
                             // Crack and ding overlay polygons are hidden at start so damage decals

@@ -202,7 +202,7 @@ public partial class Mech : MonoBehaviour
 				{
 					foreach (Mech mech2 in mech.variant.c3SlaveComs.enemies)
 					{
-						if (b == mech2)
+						if (b == mech2.unit)
 						{
 							return true;
 						}
@@ -215,7 +215,7 @@ public partial class Mech : MonoBehaviour
 				{
 					foreach (Mech mech3 in c3m.variant.c3MasterComs.enemies)
 					{
-						if (b == mech3)
+						if (b == mech3.unit)
 						{
 							return true;
 						}
@@ -233,18 +233,18 @@ public partial class Mech : MonoBehaviour
 			{
 				foreach (Mech mech5 in mech4.variant.c3MasterComs.enemies)
 				{
-					if (b == mech5)
+					if (b == mech5.unit)
 					{
 						return true;
 					}
 				}
 				foreach (Mech mech6 in mech4.variant.c3MasterComs.alliedSlaves)
 				{
-					if (b == mech6 && mech6 != this)
+					if (b == mech6.unit && mech6 != this)
 					{
 						foreach (Mech mech7 in mech6.variant.c3SlaveComs.enemies)
 						{
-							if (b == mech7)
+							if (b == mech7.unit)
 							{
 								return true;
 							}
@@ -274,7 +274,7 @@ public partial class Mech : MonoBehaviour
 		{
 			foreach (UnitEntity unitEntity in targetedBy)
 			{
-				if (unitEntity.iff.IsEnemy(iff) && unitEntity.alive && unitEntity.power && unitEntity != this)
+				if (unitEntity.iff.IsEnemy(iff) && unitEntity.alive && unitEntity.power && unitEntity != unit)
 				{
 					target = unitEntity;
 					break;
@@ -308,13 +308,13 @@ public partial class Mech : MonoBehaviour
 			{
 				case UnitEntity.ControlMode.AI:
 				case UnitEntity.ControlMode.NetAILocal:
-					if (targetUnit.targetUnit != this)
+					if (targetUnit.targetUnit != unit)
 					{
 						foreach (Mech mech in Main.reader.mechs)
 						{
-							if (mech != this && iff.IsEnemy(mech.iff) && mech.state != Mech.State.Destroyed && mech.power && mech.targetUnit == this)
+							if (mech != this && iff.IsEnemy(mech.iff) && mech.state != Mech.State.Destroyed && mech.power && mech.targetUnit == unit)
 							{
-								target = mech;
+								target = mech.unit;
 								break;
 							}
 						}

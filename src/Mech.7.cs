@@ -310,7 +310,7 @@ public partial class Mech : MonoBehaviour
                             cam.transform.rotation = Quaternion.Slerp(cam.transform.rotation, cameraNode_3.rotation, Time.deltaTime * 4);
                             break;
                         case CameraMode.Ejected:
-                            camEjectAccel = Mathf.MoveTowards(camEjectAccel, 0f, Time.deltaTime * Physics.gravity.y);
+                            camEjectAccel = Mathf.MoveTowards(camEjectAccel, 0f, Time.deltaTime * -Physics.gravity.y);
                             cam.transform.Translate(Vector3.Lerp(Vector3.up * 30f, Vector3.up, 1 - camEjectAccel) * Time.deltaTime, Space.World);
                             cam.transform.Translate(mNode.finalTranslate, Space.World);
                             cam.transform.rotation = Quaternion.Slerp(cam.transform.rotation, Quaternion.Euler(90, transform.rotation.eulerAngles.y + 180, 0), Time.deltaTime * 4);

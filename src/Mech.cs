@@ -37,7 +37,7 @@ public partial class Mech : MonoBehaviour {
     public Dictionary<UnitEntity, float> threats { get { if (_threats == null) { _threats = new Dictionary<UnitEntity, float>(); } return _threats; } }
     public void Threat(UnitEntity fromUnit, float threat) {
         // A unit never raises threat against itself.
-        if (fromUnit != this) {
+        if (fromUnit != unit) {
             // UpdateTarget
             if (!threats.ContainsKey(fromUnit)) {
                 threats.Add(fromUnit, 0);

@@ -431,7 +431,7 @@ public class NetWrapper : MonoBehaviour
                                                             if(Main.reader.world.worldAnimation != null){
                                                                 AnimDef node = Main.reader.world.WorldAnimation_FirstOf(spawner.nodeName);
                                                                 if(node != null){
-                                                                    node.SetHealthProcess(spawner.life);
+                                                                    node.SetHealthProcess(spawner.life, false);
                                                                 }
                                                             }
                                                     }else{
@@ -471,7 +471,7 @@ public class NetWrapper : MonoBehaviour
                                         object net = netBench.DeserializeData(pdu.data0);
                                         if(net is CustomAreaData)
                                         {
-                                            inCustomArea = (CustomAreaData)net;
+                                            inCustomArea = customAreas[((CustomAreaData)net).ID];
 
                                             bool launched = inCustomArea.launched;
                                             bool hidden = inCustomArea.hidden;
@@ -582,7 +582,7 @@ public class NetWrapper : MonoBehaviour
                                                     if (Main.reader.world.worldAnimation != null){
                                                         AnimDef node = Main.reader.world.WorldAnimation_FirstOf(inZnode.nodeName);
                                                         if(node != null){
-                                                            node.SetHealthProcess(inZnode.life);
+                                                            node.SetHealthProcess(inZnode.life, false);
                                                         }
                                                     }
                                         }
@@ -1912,8 +1912,8 @@ public class NetWrapper : MonoBehaviour
                 if (netBench.myClientID != -1)
                     if (netBench.fullAuthLocal){
                         NetBenchClient client = localClient;
-                        client.customInt4 = reader.quickSettings.team;
                         if (client != null){
+                            client.customInt4 = reader.quickSettings.team;
                             NetBenchPacket.MessageType messageType = NetBenchPacket.MessageType.Client_SetCustomInt1;
                             netBench.SendReliableFile(new NetBenchPacket() { msgType = messageType, data1 = netBench.SerializeData(client.customInt1).ToArray(), from = netBench.myClientID, to = destiny });
                             messageType = NetBenchPacket.MessageType.Client_SetCustomInt2;
@@ -2244,7 +2244,7 @@ public class NetWrapper : MonoBehaviour
                         if (Main.reader.world.worldAnimation != null) {
                             AnimDef node = Main.reader.world.WorldAnimation_FirstOf(index);
                             if (node != null)
-                                node.SetHealthProcess(targetToSend.life);
+                                node.SetHealthProcess(targetToSend.life, false);
                         }
                 }
 

@@ -227,7 +227,7 @@ public class Weapon
                 colorKeys[0].color = Color.white;
                 colorKeys[0].time = 0;
                 colorKeys[1].color = Color.white;
-                colorKeys[0].time = 1;
+                colorKeys[1].time = 1;
 
                 alphaKeys[0].alpha = 0;
                 alphaKeys[0].time = 0;
@@ -1710,7 +1710,7 @@ public class Weapon
                         otherUColl.Damage(fromWeapon, damage, heat, knockback, otherUColl.part, collLocalPoint, true);
                     }
                     if (otherUColl.mechOwner != null)
-                        otherUColl.mechOwner.Threat(fromWeapon.mechOwner.unit, damage);
+                        otherUColl.mechOwner.Threat(fromWeapon.unit, damage);
                     if (owner.controlMode == UnitEntity.ControlMode.AI)
                     {
                         // AI units total damage for each weapon. The timer is reset to 1 second on
@@ -1777,7 +1777,7 @@ public class Weapon
                         // If nothing on this object took the hit, the hit moves up to the nearest
                         // ancestor that has a ZAnimDefRefNode. The recursion ends when RecAnimUp
                         // returns null, because Collide ignores a null object.
-                        ProjectileDef.Collide(ProjectileDef.RecAnimUp(otherObject.transform.parent), damage, heat, knockback, collisionPoint, owner, onType, fromWeapon);
+                        returnValue = ProjectileDef.Collide(ProjectileDef.RecAnimUp(otherObject.transform.parent), damage, heat, knockback, collisionPoint, owner, onType, fromWeapon);
                     }
                 }
             }

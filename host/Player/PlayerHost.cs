@@ -65,7 +65,8 @@ public static class PlayerHost
                 Frames(1);
                 return "";
             case "action":
-                InputAction action = Main.reader.inputs.actions.FindAction(arg);
+                PlayerInput inputs = Main.reader != null ? Main.reader.inputs : null;
+                InputAction action = inputs != null && inputs.actions != null ? inputs.actions.FindAction(arg) : null;
                 if (action == null) {
                     return "no action " + arg + "\n";
                 }

@@ -182,7 +182,7 @@ namespace UnityEngine.InputSystem
         }
 
         /// <summary>Whether a control lies under a path: "&lt;Mouse&gt;" takes all of the mouse, longer paths one control.</summary>
-        public static bool Matches(string expected, InputControl control)
+        internal static bool Matches(string expected, InputControl control)
         {
             string[] parts = expected.Trim('/').Split('/');
             if (DeviceFor(parts[0]) != control.device) return false;
@@ -541,13 +541,12 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    /// <summary>Holds the game's actions; when enabled, the default action map (or the first) is the current one.</summary>
+    /// <summary>Holds the game's actions; when enabled, its first action map is the current one.</summary>
     public class PlayerInput : MonoBehaviour
     {
         InputActionAsset m_Actions;
         InputActionMap m_CurrentActionMap;
 
-        public string defaultActionMap { get; set; }
         public InputActionAsset actions
         {
             get { return m_Actions; }
@@ -571,13 +570,10 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public void SwitchCurrentActionMap(string mapNameOrId) { currentActionMap = m_Actions?.FindActionMap(mapNameOrId, true); }
-
         void Activate()
         {
             if (m_Actions == null || m_CurrentActionMap != null) return;
-            InputActionMap map = string.IsNullOrEmpty(defaultActionMap) ? m_Actions.actionMaps.FirstOrDefault() : m_Actions.FindActionMap(defaultActionMap);
-            currentActionMap = map;
+            currentActionMap = m_Actions.actionMaps.FirstOrDefault();
         }
 
         void OnEnable() { Activate(); }

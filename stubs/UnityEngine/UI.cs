@@ -64,10 +64,6 @@ namespace UnityEngine.UI
         public Material material;
         public RectTransform rectTransform { get { return rectTransformRequired; } }
         public virtual Texture mainTexture { get { return null; } }
-        public CanvasRenderer canvasRenderer
-        {
-            get { return GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>(); }
-        }
     }
 
     public abstract class MaskableGraphic : Graphic { }
@@ -158,21 +154,7 @@ namespace UnityEngine.UI
 
         public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
 
-        /// <summary>Usable when enabled, active and no CanvasGroup above it turns interaction off.</summary>
-        public bool IsInteractable()
-        {
-            if (!interactable || !isActiveAndEnabled) return false;
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                CanvasGroup g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled)
-                {
-                    if (!g.interactable) return false;
-                    if (g.ignoreParentGroups) break;
-                }
-            }
-            return true;
-        }
+        public bool IsInteractable() { return interactable && isActiveAndEnabled; }
 
         public virtual void Select() { EventSystem.current.SetSelectedGameObject(gameObject); }
         internal virtual void OnDeselectInternal() { }
@@ -199,65 +181,16 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged = new ToggleEvent();
         public Graphic graphic;
-        ToggleGroup m_Group;
         bool m_IsOn;
 
         public bool isOn { get { return m_IsOn; } set { Set(value, true); } }
         public void SetIsOnWithoutNotify(bool value) { Set(value, false); }
 
-        /// <summary>Joining a group; a toggle that is on turns the group's others off.</summary>
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set
-            {
-                if (m_Group != null) m_Group.UnregisterToggle(this);
-                m_Group = value;
-                if (m_Group == null) return;
-                m_Group.RegisterToggle(this);
-                if (m_IsOn) m_Group.NotifyToggleOn(this);
-            }
-        }
-
         void Set(bool value, bool notify)
         {
             if (m_IsOn == value) return;
-            // In a group that must keep one on, the last toggle that is on stays on.
-            if (!value && m_Group != null && !m_Group.allowSwitchOff && m_Group.AnyTogglesOn() && m_Group.ActiveToggles().All(t => t == this)) return;
             m_IsOn = value;
-            if (value && m_Group != null) m_Group.NotifyToggleOn(this, notify);
-            if (graphic != null) graphic.canvasRenderer.SetAlpha(value ? 1f : 0f);
             if (notify) onValueChanged.Invoke(value);
-        }
-    }
-
-    public class ToggleGroup : UIBehaviour
-    {
-        public bool allowSwitchOff;
-        readonly List<Toggle> m_Toggles = new List<Toggle>();
-
-        public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
-        public void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            foreach (Toggle t in m_Toggles.ToArray())
-            {
-                if (t == toggle) continue;
-                bool keep = allowSwitchOff;
-                allowSwitchOff = true;
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-                allowSwitchOff = keep;
-            }
-        }
-        public bool AnyTogglesOn() { return m_Toggles.Any(t => t.isOn); }
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t.isOn); }
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool keep = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (Toggle t in m_Toggles.ToArray())
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-            allowSwitchOff = keep;
         }
     }
 
@@ -493,9 +426,7 @@ namespace UnityEngine.UI
 
         public DropdownEvent onValueChanged = new DropdownEvent();
         public List<OptionData> options = new List<OptionData>();
-        public RectTransform template;
         public Text captionText;
-        public Text itemText;
         int m_Value;
 
         public int value { get { return m_Value; } set { Set(value, true); } }

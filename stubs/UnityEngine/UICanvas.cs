@@ -1,11 +1,8 @@
-// Stand-in for Unity's Canvas, CanvasGroup, CanvasRenderer and RectTransformUtility, and the text enums
-// (TextAnchor, FontStyle, wrap modes): a root overlay canvas covers the screen divided by its scale factor.
-using UnityEngine.EventSystems;
-
+// Stand-in for Unity's Canvas and the text enums
+// (TextAnchor, wrap modes): a root overlay canvas covers the screen divided by its scale factor.
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -42,47 +39,6 @@ namespace UnityEngine
             rt.sizeDelta = new Vector2(Screen.width, Screen.height) / m_ScaleFactor;
             rt.localScale = new Vector3(m_ScaleFactor, m_ScaleFactor, m_ScaleFactor);
             rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-        }
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
-        public bool ignoreParentGroups;
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
-        Color m_Color = Color.white;
-        public bool cull;
-
-        public void SetColor(Color color) { m_Color = color; }
-        public Color GetColor() { return m_Color; }
-        public void SetAlpha(float alpha) { m_Color.a = alpha; }
-        public float GetAlpha() { return m_Color.a; }
-    }
-
-    /// <summary>Screen points are a screen-space overlay canvas's world positions (no camera).</summary>
-    public static class RectTransformUtility
-    {
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
-        {
-            return cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
-        }
-
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
-        {
-            localPoint = rect.InverseTransformPoint(screenPoint);
-            return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
-        {
-            Vector2 local;
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local);
-            return rect.rect.Contains(local);
         }
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public bool ignoreLayout;
-        public float minWidth = -1f;
         public float minHeight = -1f;
         public float preferredWidth = -1f;
         public float preferredHeight = -1f;
@@ -73,7 +72,6 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode;
         public float scaleFactor = 1f;
         public Vector2 referenceResolution = new Vector2(800f, 600f);
-        public float matchWidthOrHeight;
 
         void OnEnable() { Handle(); }
         void Update() { Handle(); }
@@ -83,11 +81,8 @@ namespace UnityEngine.UI
             Canvas canvas = GetComponent<Canvas>();
             if (canvas == null || !canvas.isRootCanvas) return;
             float scale = scaleFactor;
-            if (uiScaleMode == ScaleMode.ScaleWithScreenSize && referenceResolution.x > 0f && referenceResolution.y > 0f)
-            {
-                float w = Screen.width / referenceResolution.x, h = Screen.height / referenceResolution.y;
-                scale = Mathf.Pow(2f, Mathf.Lerp(Mathf.Log(w, 2f), Mathf.Log(h, 2f), matchWidthOrHeight));
-            }
+            // Matched to the width, Unity's default.
+            if (uiScaleMode == ScaleMode.ScaleWithScreenSize && referenceResolution.x > 0f) scale = Screen.width / referenceResolution.x;
             if (canvas.scaleFactor != scale) canvas.scaleFactor = scale;
         }
     }
