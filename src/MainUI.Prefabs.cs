@@ -114,11 +114,14 @@ public partial class MainUI
         boxLabel.alignment = TextAnchor.MiddleCenter;
         p[14] = boxButton.gameObject;
 
-        // Mech lab item row: name, tech, quantity, tons and criticals texts.
+        // Mech lab item row: name, tech, quantity, tons and criticals texts, each with its layout size.
         Image itemRow = PrefabAdd<Image>("ItemRow", h);
         itemRow.gameObject.AddComponent<HorizontalLayoutGroup>();
+        itemRow.gameObject.AddComponent<LayoutElement>();
+        itemRow.gameObject.AddComponent<Button>().targetGraphic = itemRow;
         foreach (string col in new[] { "Name", "Tek", "Qty", "Ton", "Crt" })
-            PrefabAdd<Text>(col, itemRow.transform);
+            PrefabAdd<Text>(col, itemRow.transform).gameObject.AddComponent<LayoutElement>();
+        itemRow.transform.GetChild(0).GetComponent<LayoutElement>().flexibleWidth = 1;
         p[15] = itemRow.gameObject;
 
         // Reticle weapon-group pips, groups 1 to 6.

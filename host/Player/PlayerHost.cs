@@ -12,7 +12,7 @@ using UnityEngine.UI;
 ///   frames N          run N frames (60 a second)
 ///   key NAME          press and release a key (UnityEngine.InputSystem.Key name, e.g. Escape)
 ///   action NAME       press and release a named input action of Main.reader.inputs
-///   click PATH        click the button or toggle at an object path (names separated by '/')
+///   click PATH        click the button or toggle at an object path (names separated by '/'), or with that label
 ///   type PATH TEXT    type TEXT into the input field at PATH and press Enter
 ///   screen            print the active UI tree with its texts, toggles and values
 ///   quit              quit the program
@@ -98,9 +98,25 @@ public static class PlayerHost
         }
     }
 
-    static string Click(string path)
+    /// <summary>The object at a path, else the active button or toggle whose label reads the path's text.</summary>
+    static GameObject Find(string path)
     {
         GameObject target = GameObject.Find(path);
+        if (target != null) {
+            return target;
+        }
+        foreach (Selectable s in UnityEngine.Object.FindObjectsOfType<Selectable>()) {
+            Text label = s.GetComponentInChildren<Text>();
+            if ((s is Button || s is Toggle) && label != null && string.Equals((label.text ?? "").Trim(), path, StringComparison.OrdinalIgnoreCase)) {
+                return s.gameObject;
+            }
+        }
+        return null;
+    }
+
+    static string Click(string path)
+    {
+        GameObject target = Find(path);
         if (target == null) {
             return "nothing at " + path + "\n";
         }
@@ -149,7 +165,7 @@ public static class PlayerHost
         sb.Append(' ', depth * 2).Append(t.name);
         Text text = t.GetComponent<Text>();
         if (text != null && text.enabled) {
-            sb.Append(" \"").Append(text.text.Replace("\n", "\\n")).Append('"');
+            sb.Append(" \"").Append((text.text ?? "").Replace("\n", "\\n")).Append('"');
         }
         if (t.GetComponent<Button>() != null) {
             sb.Append(" [button]");

@@ -137,7 +137,7 @@ namespace UnityEngine
             wrapMode = clip.wrapMode;
         }
 
-        object IInstantiateCopy.CopyForInstantiate() { return MemberwiseClone(); }
+        object IInstantiateCopy.CopyForInstantiate(Func<Object, Object> remap) { return MemberwiseClone(); }
 
         public AnimationClip clip { get; internal set; }
         public string name { get; set; }

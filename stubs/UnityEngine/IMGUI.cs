@@ -12,7 +12,7 @@ namespace UnityEngine
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
 
-        public object CopyForInstantiate() { return new RectOffset(left, right, top, bottom); }
+        public object CopyForInstantiate(Func<Object, Object> remap) { return new RectOffset(left, right, top, bottom); }
     }
 
     [Serializable]

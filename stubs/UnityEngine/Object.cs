@@ -118,10 +118,13 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
-    /// <summary>A field value that Instantiate must not share between the original and the copy.</summary>
+    /// <summary>
+    /// A field value that Instantiate must not share between the original and the copy; remap gives the copy of an
+    /// object inside the instantiated hierarchy, or null for one outside it.
+    /// </summary>
     public interface IInstantiateCopy
     {
-        object CopyForInstantiate();
+        object CopyForInstantiate(Func<Object, Object> remap);
     }
 
     public sealed class GameObject : Object
@@ -381,7 +384,7 @@ namespace UnityEngine
         {
             if (value is Object o)
                 return map.TryGetValue(o, out Object mapped) ? mapped : value;
-            if (value is IInstantiateCopy ic) return ic.CopyForInstantiate();
+            if (value is IInstantiateCopy ic) return ic.CopyForInstantiate(x => map.TryGetValue(x, out Object copy) ? copy : null);
             if (value is Array arr && !(value is string))
             {
                 Array copy = (Array)arr.Clone();

@@ -11,11 +11,26 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    /// <summary>Runtime listeners only; an instantiated copy starts with none, as in Unity.</summary>
+    /// <summary>
+    /// An instantiated copy keeps the listeners that are methods of objects inside the copied hierarchy, bound to
+    /// their copies (what an editor-wired listener does); other listeners stay with the original.
+    /// </summary>
     public abstract class UnityEventBase : IInstantiateCopy
     {
         public abstract void RemoveAllListeners();
-        public object CopyForInstantiate() { return Activator.CreateInstance(GetType()); }
+        internal abstract IEnumerable<Delegate> Calls { get; }
+        internal abstract void AddCall(Delegate call);
+
+        public object CopyForInstantiate(Func<Object, Object> remap)
+        {
+            UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType());
+            foreach (Delegate call in Calls) {
+                Object target = call.Target as Object;
+                Object mapped = target != null ? remap(target) : null;
+                if (mapped != null) copy.AddCall(Delegate.CreateDelegate(call.GetType(), mapped, call.Method));
+            }
+            return copy;
+        }
     }
 
     [Serializable]
@@ -26,6 +41,8 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
         public override void RemoveAllListeners() { m_Calls.Clear(); }
         public void Invoke() { foreach (UnityAction c in m_Calls.ToArray()) c(); }
+        internal override IEnumerable<Delegate> Calls { get { return m_Calls; } }
+        internal override void AddCall(Delegate call) { m_Calls.Add((UnityAction)call); }
     }
 
     [Serializable]
@@ -36,6 +53,8 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
         public override void RemoveAllListeners() { m_Calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in m_Calls.ToArray()) c(arg0); }
+        internal override IEnumerable<Delegate> Calls { get { return m_Calls; } }
+        internal override void AddCall(Delegate call) { m_Calls.Add((UnityAction<T0>)call); }
     }
 }
 
@@ -360,6 +379,12 @@ namespace UnityEngine.UI
             m_Text = input;
             if (textComponent != null) textComponent.text = input;
             if (notify) onValueChanged.Invoke(input);
+        }
+
+        // The label shows the field's text, as the control's own label update does each frame.
+        void LateUpdate()
+        {
+            if (textComponent != null) textComponent.text = m_Text;
         }
 
         string Validate(string input)
