@@ -412,14 +412,13 @@ public class HTALPanel : MonoBehaviour
             
             MaterialUpdate(Critical.ArmorPointLocation.Head, headM, subject );
             
-            // Front and rear sections of a torso side share one material; the rear ones write
-            // separate rear shader properties.
+            // Rear torso sections have their own materials and write the rear shader properties.
             MaterialUpdate(Critical.ArmorPointLocation.TorsoC, torsoCM, subject );
-            MaterialUpdate(Critical.ArmorPointLocation.TorsoC_B, torsoCM, subject );
+            MaterialUpdate(Critical.ArmorPointLocation.TorsoC_B, torsoC_RM, subject );
             MaterialUpdate(Critical.ArmorPointLocation.TorsoL, torsoLM, subject );
-            MaterialUpdate(Critical.ArmorPointLocation.TorsoL_B, torsoLM, subject );
+            MaterialUpdate(Critical.ArmorPointLocation.TorsoL_B, torsoL_RM, subject );
             MaterialUpdate(Critical.ArmorPointLocation.TorsoR, torsoRM, subject );
-            MaterialUpdate(Critical.ArmorPointLocation.TorsoR_B, torsoRM, subject );
+            MaterialUpdate(Critical.ArmorPointLocation.TorsoR_B, torsoR_RM, subject );
 
             MaterialUpdate(Critical.ArmorPointLocation.ArmL, armLM, subject );
             MaterialUpdate(Critical.ArmorPointLocation.ArmR, armRM, subject );

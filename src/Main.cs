@@ -56,6 +56,7 @@ public partial class Main : MonoBehaviour
         mech3GameLocation = string.IsNullOrEmpty(location) ? Application.dataPath : location;
         LoadSettings();
         LoadData();
+        MainUI.MechLab.ReadAllVariants();
         StartNetwork();
         CreateUI();
     }

@@ -50,7 +50,7 @@ public partial class MainUI
          // view takes the remaining space through its flexibleHeight of 1.
          mainContainer.gameObject.AddComponent<VerticalLayoutGroup>().childForceExpandHeight = false;
 
-         MechLab.ColumnLabels(mainContainer, "wepstring_gray");
+         MechLab.ColumnLabels(mainContainer, "wepstring_grey");
 
 
          vanilla = mainUI.NewScrollRect();

@@ -392,7 +392,7 @@ public partial class MainUI : MonoBehaviour {
                                             }
                                             if (!bIgnorePartFilter) {
                                                 destPart = Critical.AdjacentPart_Outward(destPart);
-                                                while (destPart == critical.mechPart || Critical.AvailableCriticalSpaceOnPart(critical.ownerVariant, mechLab.diagram.mechPart) < critical.criticals) {
+                                                while (destPart == critical.mechPart || Critical.AvailableCriticalSpaceOnPart(critical.ownerVariant, destPart) < critical.criticals) {
                                                     safeGuard--;
                                                     if (safeGuard <= 0) {
                                                         destPart = Critical.MechPart.None;

@@ -247,7 +247,7 @@ public partial class MainUI : MonoBehaviour
 									{
 										case CriticalBlueprint.SpecificType.MachineGun:
 										case CriticalBlueprint.SpecificType.BulletCannon:
-											range = a.ammoRange;
+											range = a.weaponDfn.range;
 											if (ammo.damageGradient != null)
 											{
 												foreach (Keyframe k in ammo.damageGradient.keys)

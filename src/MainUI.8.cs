@@ -682,7 +682,7 @@ public partial class MainUI: MonoBehaviour {
 						
 						var body = topNode[i+1];
 						string typeString = ZMechDFN.ZRDnode(topNode, newFont.name+"/face")[0];
-						typeString.Replace(typeString, "\"");
+						typeString = typeString.Replace("\"", "");
 						newFont.typeFace = UnityEngine.Resources.Load("Fonts/" + typeString) as Font;
 						newFont.height = Mathf.Abs(ZMechDFN.ZRDnode(topNode, newFont.name+"/height")[0]);
 						// Colour channels are read as 0 to 255 with alpha 255, then divided so

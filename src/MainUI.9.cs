@@ -408,7 +408,7 @@ public partial class MainUI : MonoBehaviour
 
                                         // The variant goes through VariantMini and back, so the
                                         // diagram holds exactly what was written to disk.
-                                        diagram.variant = (Variant)variantMini2;
+                                        ResetVariantDiagram((Variant)variantMini2);
                                         File.WriteAllText(saveDir2 + "/" + saveVar.Key + ".json", JsonUtility.ToJson(variantMini2, true));
                                         MessageBox.QuickMessageBox("Variant " + Path.GetFileNameWithoutExtension(saveVar.Key) + " saved");
 

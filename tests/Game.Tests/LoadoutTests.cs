@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -14,10 +13,8 @@ public class LoadoutTests : GameTest
 
     public LoadoutTests()
     {
-        // Main (not started: the loadout needs no UI) with an empty game archive, where chassis definitions are
-        // looked up (the Puma's tonnage is fixed).
-        Directory.CreateDirectory(Path.Combine(dataPath, "zbd"));
-        ZipFile.Open(Path.Combine(dataPath, "zbd", "reader.zbd"), ZipArchiveMode.Create).Dispose();
+        // Main (not started: the loadout needs no UI) over the test game data, where chassis definitions are looked up.
+        SampleGame.Create(dataPath);
         GameObject holder = new GameObject("Main");
         holder.SetActive(false);
         Main.reader = holder.AddComponent<Main>();
