@@ -60,6 +60,31 @@ public class Critical
             Variant v = value as Variant;
             if (v != null) SpecificItemSetup_OnAddToVariant(v);
             else _owner = value;
+            MechLabRowsAdd(v);
+        }
+    }
+
+    /// <summary>Lays out the item's rows on its parts in the mech lab's installed-items view when it joins the variant the lab shows.</summary>
+    internal void MechLabRowsAdd(Variant joined)
+    {
+        MainUI.MechlabLayoutDiagram diagram = MainUI.mainUI != null && MainUI.mainUI.mechLab != null ? MainUI.mainUI.mechLab.diagram : null;
+        if (diagram == null || joined == null || joined != diagram.variant) return;
+        foreach (MechPart p in allParts)
+        {
+            if ((mechPart & p) != 0) diagram.ArrangeCriticals(p, this);
+        }
+    }
+
+    /// <summary>Has the item's rows in the mech lab's installed-items view shrink away when it leaves the variant the lab shows.</summary>
+    internal void MechLabRowsRemove(Variant left)
+    {
+        MainUI.MechlabLayoutDiagram diagram = MainUI.mainUI != null && MainUI.mainUI.mechLab != null ? MainUI.mainUI.mechLab.diagram : null;
+        if (diagram == null || left == null || left != diagram.variant) return;
+        foreach (MainUI.CriticalLabItem item in new List<MainUI.CriticalLabItem>(diagram.items))
+        {
+            if (item.component != this) continue;
+            diagram.items.Remove(item);
+            item.main.gameObject.AddComponent<MechlabItemRemoval>();
         }
     }
     /// <summary>Sets the owner without the add rules (items received from the network).</summary>

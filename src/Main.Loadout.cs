@@ -69,7 +69,7 @@ public partial class Main : MonoBehaviour
         get { return lastMechlabVariant != null ? lastMechlabVariant : variantSelection[0]; }
     }
 
-    /// <summary>Fills the roster with fresh default variants of the first chassis available in the current year.</summary>
+    /// <summary>Fills the roster with fresh default variants of the player's chassis, or of the first chassis available in the current year.</summary>
     public static void VariantSelectionEmptySet()
     {
         _variantSelection = new Variant[4];
@@ -87,8 +87,10 @@ public partial class Main : MonoBehaviour
         }
     }
 
+    /// <summary>The player's own chassis (quick settings, as the mech lab's fallback variant) when available, else the first available one.</summary>
     static Mech.Chassis FirstAvailableChassis()
     {
+        if (reader != null && Mech.ChassisAvailable(reader.quickSettings.chassis)) return reader.quickSettings.chassis;
         for (int i = 0; i < (int)Mech.Chassis.Last; i++)
         {
             if (Mech.ChassisAvailable((Mech.Chassis)i)) return (Mech.Chassis)i;

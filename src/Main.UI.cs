@@ -23,7 +23,7 @@ public partial class Main
 
     /// <summary>
     /// Does what the scene did: the player's input actions with the key bindings saved by the options
-    /// screen, the event system, and the canvas object holding MainUI with its editor-set fields.
+    /// screen, the main camera, the event system, and the canvas object holding MainUI with its editor-set fields.
     /// </summary>
     void CreateUI()
     {
@@ -32,6 +32,8 @@ public partial class Main
         if (File.Exists(keymapsPath)) {
             inputs.actions.LoadBindingOverridesFromJson(File.ReadAllText(keymapsPath));
         }
+        // The scene's camera, which the player's mech moves to its cockpit and the HUD projects through.
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         if (minimal) {
             return;
         }

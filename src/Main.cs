@@ -15,7 +15,7 @@ public partial class Main : MonoBehaviour
     {
         public string playerName = "Pilot";
         public int team = 0;
-        public string map = "";
+        public string map = "c1";
         public string mission = "";
         public string lastServer = "";
         public string lastPort = "";
@@ -55,6 +55,7 @@ public partial class Main : MonoBehaviour
         string location = Environment.GetEnvironmentVariable("MECH3_GAME_LOCATION");
         mech3GameLocation = string.IsNullOrEmpty(location) ? Application.dataPath : location;
         LoadSettings();
+        cWorld = quickSettings.map;
         LoadData();
         MainUI.MechLab.ReadAllVariants();
         StartNetwork();

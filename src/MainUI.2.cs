@@ -300,21 +300,21 @@ public partial class MainUI : MonoBehaviour
 
 
 
-                    // Filled and matched before the listener is added, so restoring the saved
-                    // mission writes nothing back.
+                    // Filling selects the first mission, so the saved one is kept and matched
+                    // after the listener is added; restoring it also sets the mission to load.
+                    string savedMission = reader.quickSettings.mission;
                     FillMissionDropDown(dropDownMission);
+                    dropDownMission.onValueChanged.AddListener((int a) => { reader.quickSettings.mission = dropDownMission.options[dropDownMission.value].text; reader.cMap = dropDownMission.options[dropDownMission.value].text; }) ;
                     int missionpos = 0;
                     foreach(Dropdown.OptionData selected in dropDownMission.options)
                     {
-                        if (selected.text == reader.quickSettings.mission)
+                        if (selected.text == savedMission)
                         {
                             dropDownMission.value = missionpos;
                             break;
                         }
                         missionpos++;
                     }
-
-                    dropDownMission.onValueChanged.AddListener((int a) => { reader.quickSettings.mission = dropDownMission.options[dropDownMission.value].text; reader.cMap = dropDownMission.options[dropDownMission.value].text; }) ;
 
                     Text missionselLabel = CreateTextRect(ZFont.GetByName(fonts, "main_green"), maincontainer.rectTransform);
                     missionselLabel.text = "Mission metadata:";

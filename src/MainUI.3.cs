@@ -245,8 +245,7 @@ public partial class MainUI : MonoBehaviour
                 }
             }
             MPScreen.main.worlds.options = list;
-            // A listener is added on every refresh and none is removed here, so repeated refreshes
-            // stack handlers on the same dropdown.
+            MPScreen.main.worlds.onValueChanged.RemoveAllListeners();
             MPScreen.main.worlds.onValueChanged.AddListener(delegate(int a)
             {
                 // Reads the dropdown's current value rather than the argument, and looks the area

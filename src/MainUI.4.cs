@@ -495,6 +495,7 @@ public partial class MainUI : MonoBehaviour {
 		if (htalPlayer == null) {
 			if (Main.reader.playerMech != null) {
 				htalPlayer = HTALPanel.Create();
+				htalPlayer.subject = Main.reader.playerMech.variant;
 				htalPlayer.transform.SetParent(HUD.transform, false);
 				// A pivot past the corner puts a quarter-panel gap between the panel and the
 				// bottom-right screen corner. htalOther mirrors this at the bottom left.

@@ -246,11 +246,13 @@ public class Variant
         {
             Critical c = new Critical { blueprint = hs, mechPart = Critical.MechPart.TorsoC, customFlag1 = true, ownerForced = this };
             criticals.Add(c);
+            c.MechLabRowsAdd(this);
         }
     }
 
     internal void RemoveCritical(Critical c)
     {
+        c.MechLabRowsRemove(this);
         criticals.Remove(c);
         List<int> gone = new List<int>();
         foreach (KeyValuePair<int, Weapon> w in weapons)
@@ -264,6 +266,7 @@ public class Variant
         }
         if (c.blueprint.specificType == CriticalBlueprint.SpecificType.Engine)
         {
+            foreach (Critical x in criticals) if (x.engineStoredHeatsink) x.MechLabRowsRemove(this);
             criticals.RemoveAll(x => x.engineStoredHeatsink);
         }
         if (c.blueprint.specificType == CriticalBlueprint.SpecificType.ModularArmor) ArmorPoolSync();

@@ -1708,6 +1708,8 @@ public class Weapon
                     if (owner.networkedLocalPlayer || !Main.reader.networked)
                     {
                         otherUColl.Damage(fromWeapon, damage, heat, knockback, otherUColl.part, collLocalPoint, true);
+                        if (Main.reader.debugDamage && owner.controlMode == UnitEntity.ControlMode.Player)
+                            HDock.AddEntry(damage + " damage to " + otherUColl.part, 0);
                     }
                     if (otherUColl.mechOwner != null)
                         otherUColl.mechOwner.Threat(fromWeapon.unit, damage);
@@ -2062,9 +2064,9 @@ public class Weapon
                             // torsoPoint.x is the sign of that side.
                             entity.mechOwner.TorsoTwistRecoil(torsoPoint.x * -30 * (returnValue.weapon.recoil / 10) * 0.125f);
                         }
-                        // Heat for a projectile is charged once per shot, for the full shell
-                        // count.
-                        entity.heat += returnValue.weapon.def.vHeat(returnValue.weapon.shellCount);
+                        // Each projectile charges the heat of one shell, so a whole shot
+                        // charges the full shell count.
+                        entity.heat += returnValue.weapon.def.vHeat(1);
                     }
                     switch (own.crit.blueprint.specificType)
                     {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
@@ -13,7 +14,9 @@ using UnityEngine.UI;
 ///   key NAME          press and release a key (UnityEngine.InputSystem.Key name, e.g. Escape)
 ///   action NAME       press and release a named input action of Main.reader.inputs
 ///   click PATH        click the button or toggle at an object path (names separated by '/'), or with that label
-///   type PATH TEXT    type TEXT into the input field at PATH and press Enter
+///   type PATH TEXT    type TEXT into the input field at PATH and press Enter; or pick the dropdown option
+///                     TEXT, or set the slider to TEXT. PATH goes in quotes if it holds spaces; "" is the
+///                     selected field
 ///   screen            print the active UI tree with its texts, toggles and values
 ///   quit              quit the program
 /// </summary>
@@ -32,7 +35,13 @@ public static class PlayerHost
         Start();
         string line;
         while (!Application.quitRequested && (line = input.ReadLine()) != null) {
-            output.Write(Execute(line));
+            try {
+                output.Write(Execute(line));
+            }
+            catch (Exception e) {
+                // as the event system does with an exception in a UI event handler: log it and go on
+                output.Write("Exception: " + e + "\n");
+            }
             output.Flush();
         }
         return 0;
@@ -80,6 +89,9 @@ public static class PlayerHost
             case "click":
                 return Click(arg);
             case "type":
+                if (arg.StartsWith("\"") && arg.IndexOf('"', 1) > 0) {
+                    return Type(arg.Substring(1, arg.IndexOf('"', 1) - 1), arg.Substring(arg.IndexOf('"', 1) + 1).Trim());
+                }
                 return Type(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
             case "screen":
                 return Screen();
@@ -137,12 +149,25 @@ public static class PlayerHost
 
     static string Type(string path, string text)
     {
-        GameObject target = GameObject.Find(path);
+        GameObject target = path.Length > 0 ? GameObject.Find(path) : EventSystem.current.currentSelectedGameObject;
         InputField field = target != null ? target.GetComponent<InputField>() : null;
-        if (field == null) {
+        Dropdown dropdown = target != null ? target.GetComponent<Dropdown>() : null;
+        if (dropdown != null) {
+            int index = dropdown.options.FindIndex(o => string.Equals(o.text, text, StringComparison.OrdinalIgnoreCase));
+            if (index < 0) {
+                return "no option " + text + " at " + path + "\n";
+            }
+            dropdown.value = index;
+        }
+        else if (target != null && target.GetComponent<Slider>() != null && float.TryParse(text, out float number)) {
+            target.GetComponent<Slider>().value = number;
+        }
+        else if (field == null) {
             return "no input field at " + path + "\n";
         }
-        field.Submit(text);
+        else {
+            field.Submit(text);
+        }
         Frames(1);
         return "";
     }

@@ -20,6 +20,8 @@ namespace UnityEngine.EventSystems
             }
         }
 
+        public GameObject currentSelectedGameObject { get { return m_Selected; } }
+
         void OnEnable() { if (s_Current == null) s_Current = this; }
         void OnDisable() { if (s_Current == this) s_Current = null; }
 

@@ -258,19 +258,14 @@ namespace UnityEngine
             s_All.Remove(this);
         }
 
-        /// <summary>The first enabled camera tagged MainCamera, else the first enabled camera.</summary>
+        /// <summary>The first enabled camera tagged MainCamera, else null.</summary>
         public static Camera main
         {
             get
             {
-                Camera first = null;
                 foreach (Camera c in s_All)
-                {
-                    if (c.m_Destroyed || !c.isActiveAndEnabled) continue;
-                    if (c.CompareTag("MainCamera")) return c;
-                    if (first == null) first = c;
-                }
-                return first;
+                    if (!c.m_Destroyed && c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
+                return null;
             }
         }
 

@@ -83,7 +83,8 @@ namespace UnityEngine.UI
             float scale = scaleFactor;
             // Matched to the width, Unity's default.
             if (uiScaleMode == ScaleMode.ScaleWithScreenSize && referenceResolution.x > 0f) scale = Screen.width / referenceResolution.x;
-            if (canvas.scaleFactor != scale) canvas.scaleFactor = scale;
+            // Set every time: it also drives the root canvas's rect to the screen (Canvas, not being a script, gets no OnEnable/Update here).
+            canvas.scaleFactor = scale;
         }
     }
 }

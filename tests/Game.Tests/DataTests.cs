@@ -20,7 +20,7 @@ public class DataTests : GameTest
 
         ZMechDFN dfn = Mech.GetMechDFN(Mech.Chassis.Puma);
         Assert.Equal(8f, dfn.accel_rate);
-        Assert.Equal(new Vector3(90, 30, 0), dfn.torso_limits);
+        Assert.Equal(new Vector3(90, -30, 30), dfn.torso_limits);
         Assert.Equal("puma_walk", dfn.anim_walk);
         Assert.Equal(new Vector3(0, 1, 0.5f), dfn.attachCamera.desired_pos);
         Assert.Equal("fp_rarm", dfn.firePoints[Critical.MechPart.ArmR][0].actualName);
