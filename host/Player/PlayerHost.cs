@@ -110,11 +110,11 @@ public static class PlayerHost
         }
     }
 
-    /// <summary>The object at a path, else the active button or toggle whose label reads the path's text.</summary>
+    /// <summary>The button or toggle at a path, else the active one whose label reads the path's text.</summary>
     static GameObject Find(string path)
     {
         GameObject target = GameObject.Find(path);
-        if (target != null) {
+        if (target != null && (target.GetComponent<Button>() != null || target.GetComponent<Toggle>() != null)) {
             return target;
         }
         foreach (Selectable s in UnityEngine.Object.FindObjectsOfType<Selectable>()) {
@@ -123,7 +123,7 @@ public static class PlayerHost
                 return s.gameObject;
             }
         }
-        return null;
+        return target;
     }
 
     static string Click(string path)
