@@ -13,6 +13,7 @@ using UnityEngine.UI;
 ///   frames N          run N frames (60 a second)
 ///   key NAME          press and release a key (UnityEngine.InputSystem.Key name, e.g. Escape)
 ///   action NAME       press and release a named input action of Main.reader.inputs
+///   mouse X Y         move the mouse to screen point X Y (pixels from the bottom left)
 ///   click PATH        click the button or toggle at an object path (names separated by '/'), or with that label
 ///   type PATH TEXT    type TEXT into the input field at PATH and press Enter; or pick the dropdown option
 ///                     TEXT, or set the slider to TEXT. PATH goes in quotes if it holds spaces; "" is the
@@ -84,6 +85,14 @@ public static class PlayerHost
                 }
                 Frames(1);
                 action.SimulateRelease();
+                Frames(1);
+                return "";
+            case "mouse":
+                float x, y;
+                if (words.Length < 3 || !float.TryParse(words[1], out x) || !float.TryParse(words[2], out y)) {
+                    return "mouse takes two numbers\n";
+                }
+                Mouse.current.WarpCursorPosition(new Vector2(x, y));
                 Frames(1);
                 return "";
             case "click":

@@ -12,7 +12,8 @@ using System.Text.Json;
 /// stand-in reads) and points MECH3_GAME_LOCATION at it: reader.zbd (fonts, sound sets, strings, the Puma's dfn,
 /// weapons), rimage/mechtex textures, mechlib (materials, Puma model and cockpit), motions, sounds, and world c1
 /// with mission reader01 (player and one AI Puma, an AI net, a region with a valve, an animated beacon with a
-/// startup sequence and a destructible bunker). The game keeps some of this data in static caches for the whole
+/// startup sequence, a lamp animation run on call (light, motion, sound, fog) and a destructible bunker). The game
+/// keeps some of this data in static caches for the whole
 /// process (ZRoot.cachedWorlds by world name, Mech.mechDefinitions, ZBallistic, sounds): edits to those blocks
 /// belong in a new world folder or name rather than in c1's or the Puma's.
 /// </summary>
@@ -97,20 +98,20 @@ public static class SampleGame
         var motion = a["zbd/motion.zbd"] = new Dictionary<string, object>();
         foreach (string g in gaits)
             motion["puma_" + g] = new { loopTime = 1f, parts = new[] { "hip", "torso", "rthigh", "lthigh" }.Select(p => new { name = p, frames = Enumerable.Range(0, 4).Select(f => new { translation = V(0, p == "hip" ? 5 : 0, p == "hip" ? f : 0), rotation = new { x = 0f, y = 0f, z = 0f, w = 1f } }) }) };
-        a["zbd/sounds.zbd"] = soundSets.SelectMany(s => s.Value.Split(' ')).Distinct().ToDictionary(k => k + ".wav", k => (object)Wav());
+        a["zbd/sounds.zbd"] = soundSets.SelectMany(s => s.Value.Split(' ')).Distinct().ToDictionary(k => k + ".wav", k => (object)Wav(k == "beacon_hum" ? 1000 : 1));
         // world c1: World, ground, beacon (startup sequence), bunker (health 50, hit sequence)
         a["zbd/" + World + "/rtexture.zbd"] = new Dictionary<string, object> { ["ground"] = Png(8, 8) };
         a["zbd/" + World + "/gamez.zbd"] = new Dictionary<string, object>
         {
             ["gametype"] = "MW",
             ["materials"] = L(new { texture = "ground" }, new { color = new { r = 1f, g = 0f, b = 0f } }),
-            ["meshes"] = L(Quad(100, 0), Quad(4, 1)),
+            ["meshes"] = L(Quad(100, 0), Quad(4, 1), Wall(4, 1)),
             ["nodes"] = L(WNode("World", null, 0, 0, null), WNode("ground", 0, 0, 0, 0), WNode("beacon", 0, 20, 30, 1), WNode("lamp_a", 2, 0, 2, null), WNode("lamp_b", 2, 0, 3, null),
-                WNode("bunker", 0, -20, 40, 1), WNode("bunker_top", 5, 0, 4, 1)),
+                WNode("bunker", 0, -20, 40, 2), WNode("bunker_top", 5, 0, 4, 1)),
         };
         a["zbd/" + World + "/anim.zbd"] = new Dictionary<string, object>
         {
-            ["beacon"] = Anim("beacon", "beacon_anim", "OnStartup", 0, L("beacon", "lamp_a", "lamp_b"), "blink",
+            ["beacon"] = Anim("beacon", "beacon_anim", "OnStartup", 0, L("beacon", "lamp_a", "lamp_b"), null, "blink",
                 Ev(new { Sound = new { name = "beacon_hum", atNode = new { node = "beacon", translation = V(0, 0, 0) } } }),
                 Ev(new { If = new { HWRender = new { value = true } } }),
                 Ev(new { ObjectActiveState = new { node = "lamp_a", state = false } }),
@@ -118,8 +119,14 @@ public static class SampleGame
                 Ev(new { ObjectActiveState = new { node = "lamp_b", state = false } }),
                 Ev("Endif"),
                 Ev(new { ObjectTranslateState = new { node = "beacon", translate = V(20, 10, 30) } }, 0.5f)),
-            ["bunker"] = Anim("bunker", "bunker_anim", "WeaponHit", 50, L("bunker", "bunker_top"), "destroyed",
+            ["bunker"] = Anim("bunker", "bunker_anim", "WeaponHit", 50, L("bunker", "bunker_top"), null, "destroyed",
                 Ev(new { ObjectActiveState = new { node = "bunker_top", state = false } })),
+            // Called (valve, console): a light, a motion over half a second, a sound and fog.
+            ["lamp"] = Anim("lamp_a", "signal_anim", "OnCall", 0, L("lamp_a"), L("signal_light"), "signal",
+                Ev(new { LightState = new { name = "signal_light", activeState = true, color = new { r = 1f, g = 0f, b = 0f }, range = new { min = 0f, max = 5f } } }),
+                Ev(new { ObjectMotionFromTo = new { node = "lamp_a", runTime = 0.5f, translate = new { from = V(0, 2, 0), to = V(0, 6, 0), delta = V(0, 8, 0) } } }),
+                Ev(new { Sound = new { name = "beacon_hum", atNode = new { node = "lamp_a", translation = V(0, 0, 0) } } }),
+                Ev(new { FogState = new { name = "fog", fogType = "Linear", color = new { r = 0.5f, g = 0.5f, b = 0.6f }, altitude = new { min = 0f, max = 50f }, range = new { min = 10f, max = 200f } } })),
         };
         // mission reader01: units, valve, AI net (route 0-1-2-3 shorter than 0-4-3), region with four corners
         a["zbd/" + World + "/" + Mission + ".zbd"] = new Dictionary<string, object>
@@ -149,17 +156,23 @@ public static class SampleGame
         return new { vertices = L(V(-s, 0, -s), V(s, 0, -s), V(s, 0, s), V(-s, 0, s)), normals = L(), polygons = L(new { vertexIndices = new[] { 0, 1, 2, 3 }, uvs = L(new { x = 0f, y = 0f }, new { x = 1f, y = 0f }, new { x = 1f, y = 1f }, new { x = 0f, y = 1f }), materialIndex = material }) };
     }
 
+    /// <summary>An upright square of the given half size facing z, standing on the ground.</summary>
+    public static object Wall(float s, int material)
+    {
+        return new { vertices = L(V(-s, 0, 0), V(s, 0, 0), V(s, 2 * s, 0), V(-s, 2 * s, 0)), normals = L(), polygons = L(new { vertexIndices = new[] { 0, 1, 2, 3 }, uvs = L(new { x = 0f, y = 0f }, new { x = 1f, y = 0f }, new { x = 1f, y = 1f }, new { x = 0f, y = 1f }), materialIndex = material }) };
+    }
+
     public static object Ev(object data, float? start = null)
     {
         return new { data, start = start.HasValue ? new { offset = "Animation", time = start.Value } : null };
     }
 
-    public static object Anim(string node, string animName, string activation, float health, object[] nodes, string seq, params object[] events)
+    public static object Anim(string node, string animName, string activation, float health, object[] nodes, object[] lights, string seq, params object[] events)
     {
         return new
         {
             name = node, animName = new { name = animName }, animRoot = new { name = node }, fileName = animName + ".zbd", health, activation, execution = "None",
-            nodes = nodes.Select(n => new { name = n }), sequences = L(new { name = seq, activation = "Initial", events }),
+            nodes = nodes.Select(n => new { name = n }), lights = lights?.Select(n => new { name = n }), sequences = L(new { name = seq, activation = "Initial", events }),
         };
     }
 
@@ -205,10 +218,10 @@ public static class SampleGame
         s.Write(BE((int)~crc));
     }
 
-    /// <summary>A valid 16-bit mono PCM WAV of a few samples.</summary>
-    public static byte[] Wav()
+    /// <summary>A valid 16-bit mono PCM WAV of a wave of 8 samples, repeated (1000 times: a second).</summary>
+    public static byte[] Wav(int repeat = 1)
     {
-        short[] samples = { 0, 8000, 16000, 8000, 0, -8000, -16000, -8000 };
+        short[] samples = Enumerable.Repeat(new short[] { 0, 8000, 16000, 8000, 0, -8000, -16000, -8000 }, repeat).SelectMany(w => w).ToArray();
         MemoryStream m = new MemoryStream();
         BinaryWriter w = new BinaryWriter(m);
         w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + samples.Length * 2); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));

@@ -50,7 +50,7 @@ public class WorldTests : GameTest, IDisposable
         Assert.Equal(new Vector3(20, 0, 44), Node("bunker_top").transform.position);
         Assert.NotNull(Node("ground").GetComponent<BoxCollider>());
         Assert.NotNull(Node("ground").GetComponent<MeshRenderer>().sharedMaterials[0]);
-        Assert.Equal(new[] { "beacon_anim", "bunker_anim" }, world.worldAnimation.Keys.OrderBy(k => k));
+        Assert.Equal(new[] { "beacon_anim", "bunker_anim", "signal_anim" }, world.worldAnimation.Keys.OrderBy(k => k));
         Assert.Same(world.WorldAnimation_FirstOf("bunker_anim"), Node("bunker").GetComponent<ZAnimDefInstance>().def);
 
         Assert.Equal(5, Assert.Single(world.aiNets).nodes.Count);
