@@ -145,7 +145,10 @@ public partial class Main
             return;
         GameObject g = new GameObject("Mech");
         IFF team = IFF.teams[quickSettings.team];
-        if (networked)
+        // Online the mech drops at the op point chosen in the lobby, else at a node clear of enemies.
+        if (networked && netBenchWrapper.selectedStartOpPoint != null)
+            g.transform.position = netBenchWrapper.selectedStartOpPoint.spawnLocation;
+        else if (networked)
             MoveToRandomNode(g, team, true);
         Mech m = g.AddComponent<Mech>();
         VariantMini v = (VariantMini)lastMechlabVariant;
