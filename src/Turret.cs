@@ -30,14 +30,7 @@ public class Turret : MonoBehaviour
     {
         get
         {
-            if (_unit == null)
-            {
-                _unit = gameObject.AddComponent<UnitEntity>();
-                _unit.unitType = UnitEntity.UnitType.Turret;
-                _unit.owner = this;
-                _unit.SetUp();
-            }
-            return _unit;
+            return UnitEntity.Of(this, UnitEntity.UnitType.Turret, ref _unit);
         }
     }
 

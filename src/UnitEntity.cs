@@ -63,6 +63,19 @@ public class UnitEntity : UnitComponent
             selfCam = new SelfCam(this);
     }
 
+    /// <summary>The unit of a turret or vehicle: added to its object and set up on first use.</summary>
+    public static UnitEntity Of(MonoBehaviour owner, UnitType type, ref UnitEntity unit)
+    {
+        if (unit == null)
+        {
+            unit = owner.gameObject.AddComponent<UnitEntity>();
+            unit.unitType = type;
+            unit.owner = owner;
+            unit.SetUp();
+        }
+        return unit;
+    }
+
     void OnDestroy()
     {
         if (Main.reader != null)

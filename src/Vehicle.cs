@@ -14,14 +14,7 @@ public class Vehicle : MonoBehaviour
     {
         get
         {
-            if (_unit == null)
-            {
-                _unit = gameObject.AddComponent<UnitEntity>();
-                _unit.unitType = UnitEntity.UnitType.Vehicle;
-                _unit.owner = this;
-                _unit.SetUp();
-            }
-            return _unit;
+            return UnitEntity.Of(this, UnitEntity.UnitType.Vehicle, ref _unit);
         }
     }
 

@@ -20,6 +20,17 @@ public abstract class GameTest : IDisposable
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dataPath);
     }
 
+    /// <summary>Chooses the sample world and mission and launches: MainUI starts Main.LoadWorld; frames run until play begins.</summary>
+    protected static void LaunchSampleWorld()
+    {
+        Main.reader.cWorld = SampleGame.World;
+        Main.reader.cMap = SampleGame.Mission;
+        Main.reader.ui.stage = MainUI.Stage.PrepareLaunch;
+        for (int i = 0; i < 120 && Main.reader.ui.stage != MainUI.Stage.InGame; i++)
+            EngineLoop.Frame();
+        Assert.Equal(MainUI.Stage.InGame, Main.reader.ui.stage);
+    }
+
     public void Dispose()
     {
         EngineLoop.Reset();

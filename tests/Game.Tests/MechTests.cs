@@ -26,12 +26,7 @@ public class MechTests : GameTest, IDisposable
         PlayerHost.Start();
         Main.lastMechlabVariant = MainUI.MechLab.allVariants[Mech.Chassis.Puma]["Puma Prime"];
         Main.reader.quickSettings.team = team;
-        Main.reader.cWorld = SampleGame.World;
-        Main.reader.cMap = SampleGame.Mission;
-        Main.reader.ui.stage = MainUI.Stage.PrepareLaunch;
-        for (int i = 0; i < 120 && Main.reader.ui.stage != MainUI.Stage.InGame; i++)
-            EngineLoop.Frame();
-        Assert.Equal(MainUI.Stage.InGame, Main.reader.ui.stage);
+        LaunchSampleWorld();
         Frames(150);                                 // the mech powers up 2 s after it is set up
         Assert.True(Main.reader.playerMech.power);
         return Main.reader.playerMech;

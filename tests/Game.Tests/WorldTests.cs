@@ -23,16 +23,6 @@ public class WorldTests : GameTest, IDisposable
         base.Dispose();
     }
 
-    /// <summary>Chooses world c1 and mission reader01 and launches: MainUI starts Main.LoadWorld; frames run until play begins.</summary>
-    static void LoadWorld()
-    {
-        Main.reader.cWorld = SampleGame.World;
-        Main.reader.cMap = SampleGame.Mission;
-        Main.reader.ui.stage = MainUI.Stage.PrepareLaunch;
-        for (int i = 0; i < 120 && Main.reader.ui.stage != MainUI.Stage.InGame; i++)
-            EngineLoop.Frame();
-        Assert.Equal(MainUI.Stage.InGame, Main.reader.ui.stage);
-    }
 
     static GameObject Node(string name)
     {
@@ -42,7 +32,7 @@ public class WorldTests : GameTest, IDisposable
     [Fact]
     public void WorldArchiveLoadsIntoNodesAndObjects()
     {
-        LoadWorld();
+        LaunchSampleWorld();
         ZRoot world = Main.reader.world;
         Assert.Equal(7, world.nodes.Count);
         Assert.Equal(new[] { "ground", "beacon", "bunker" }, world.rootNodes.Keys);
@@ -70,7 +60,7 @@ public class WorldTests : GameTest, IDisposable
     [Fact]
     public void StartupSequenceRunsIfElseAndTimedEventInOrder()
     {
-        LoadWorld();
+        LaunchSampleWorld();
         EngineLoop.Frame();
         GameObject beacon = Node("beacon");
         Assert.True(Node("lamp_a").activeSelf);
@@ -96,7 +86,7 @@ public class WorldTests : GameTest, IDisposable
     [Fact]
     public void SceneryHealthReachingZeroStartsItsHitSequences()
     {
-        LoadWorld();
+        LaunchSampleWorld();
         GameObject bunker = Node("bunker"), top = Node("bunker_top");
         AnimDef def = bunker.GetComponent<ZAnimDefInstance>().def;
         // A weapon hit on a node of the animation takes from the animation's health.
