@@ -13,7 +13,9 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         EngineLoop.Reset();
-        // The game keeps the last mech-lab variant for the whole process; each test starts without one.
+        // The game keeps the variants it has read and the last mech-lab variant for the whole process; each test
+        // starts as a new process would.
+        MainUI.MechLab.allVariants.Clear();
         Main.lastMechlabVariant = null;
         dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dataPath);
