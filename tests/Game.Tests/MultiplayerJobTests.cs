@@ -233,7 +233,7 @@ public class MultiplayerJobTests : GameTest, IDisposable
         Assert.Contains("Areas {Test Valley}", s);
         Assert.Contains("Score limit: 3", s);
         Assert.Contains("Teams required", s);
-        Assert.Contains("Label \"Op Point Able\"", s);
+        bob.Until("Label \"Op Point Able\"");
 
         alice.Console("areadel 7");
         Assert.Contains("\"Deleting Test Valley\"", alice.Until("Areas {Second}"));
