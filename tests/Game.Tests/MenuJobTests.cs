@@ -65,6 +65,8 @@ public class MenuJobTests : GameTest
 
         Run("click U P D A T E");
         Assert.Contains("\"Updater batch file not found!\"", PlayerHost.Screen());
+        Run("click Updater batch file not found!");
+        Assert.DoesNotContain("Updater batch file not found!", PlayerHost.Screen());
         Assert.False(Application.quitRequested);
         Run("click Q U I T");
         Assert.True(Application.quitRequested);
