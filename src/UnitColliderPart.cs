@@ -27,7 +27,8 @@ public class UnitColliderPart : MonoBehaviour
         }
         if (location == Critical.ArmorPointLocation.TorsoC)
             location = TorsoLocation(mech, localPoint);
-        mech.variant.AddArmor_Damage(location, damage, true, null, broadcast);
+        // A remote mech's internals (criticals, limb loss, destruction) are left to the client that runs it.
+        mech.variant.AddArmor_Damage(location, damage, !mech.remoteAIorOnlinePlayer, null, broadcast);
         if (heat > 0)
             mech.heat += Main.heatMultiplier * heat;
         mech.ImpactForceApply(localPoint, knockback);

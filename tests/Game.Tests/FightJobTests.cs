@@ -140,6 +140,7 @@ public class FightJobTests : GameTest, IDisposable
     [Fact]
     public void AIMechTargetsThePlayerPathsOverTheNetAndFiresUntilThePlayerMechIsDestroyed()
     {
+        UnityEngine.Random.InitState(3); // critical hits are random: a fixed draw keeps the fight's length the same
         var (p, ai) = Launch(1500, false, false);
         ai.mNode.TeleportToPosition(p.transform.position + Camera.main.transform.forward * 150);
         // Mission mechs engage at will from where they stand; a mech without orders (here 150 m off, turned away,

@@ -24,7 +24,7 @@ public class MultiplayerJobTests : GameTest, IDisposable
 
     readonly nbserver::NetBenchServer.Server server = new nbserver::NetBenchServer.Server(0, "secret");
     readonly List<Player> players = new List<Player>();
-    readonly string game;
+    string game;
 
     public MultiplayerJobTests()
     {
@@ -240,14 +240,21 @@ public class MultiplayerJobTests : GameTest, IDisposable
         bob.Until("Areas {Second}");
     }
 
-    [Fact]
-    public void LaunchedPlayersSeeEachOtherMoveLandHitsAndCaptureAPoint()
+    /// <summary>Alice (Jade Falcon) and Bob (Federated Suns) launched into the area Arena with the score limit, each weapon
+    /// strong enough that a few hits destroy a mech.</summary>
+    (Player, Player) LaunchArena(int scoreLimit)
     {
+        game = SampleGame.Create(Path.Combine(dataPath, "strong"), a =>
+        {
+            object[] weapons = (object[])((object[])a["zbd/reader.zbd"]["weapons"])[0];
+            for (int i = 1; i < weapons.Length; i += 2)
+                ((object[])weapons[i])[1] = SampleGame.N(10);
+        });
         Player alice = Join("Alice");
         alice.Run("click ALLEGIANCE", "type \"" + Lobby + "Allegiance panel/Teams\" Jade Falcon", "click OK");
         // drop points for each team (named in the order they are made), and a contested Jade Falcon point 70 m ahead
         // of where the mechs come down
-        alice.Console("adminlogin secret", "newareadata Arena", "areaforceid 7", "areascorelimit 1", "areasubmit", "newareadata Second", "areaforceid 8", "areasubmit",
+        alice.Console("adminlogin secret", "newareadata Arena", "areaforceid 7", "areascorelimit " + scoreLimit, "areasubmit", "newareadata Second", "areaforceid 8", "areasubmit",
             "areaspawnpointteam 0,0,0,0,davion,7,false,true");
         alice.Until("Areas {Second}", true, "type " + Lobby + "Areas Second");
         alice.Run("type " + Lobby + "Areas Arena");
@@ -265,9 +272,16 @@ public class MultiplayerJobTests : GameTest, IDisposable
         }
         alice.Until("Speed bar");
         bob.Until("Speed bar");
-        string hud = alice.Run();
-        Assert.Contains("\\nAlice\t0\t0\t0", hud);    // the HUD's score list
-        Assert.Contains("\\nBob\t0\t0\t0", hud);
+        return (alice, bob);
+    }
+
+    [Fact]
+    public void LaunchedPlayersSeeEachOtherMoveLandHitsAndCaptureAPoint()
+    {
+        var (alice, bob) = LaunchArena(1);
+        string s = alice.Run();
+        Assert.Contains("\\nAlice\t0\t0\t0", s);    // the HUD's score list
+        Assert.Contains("\\nBob\t0\t0\t0", s);
 
         // Alice targets Bob's mech; she sees it walk off ahead of her
         alice.Until("Extras1 \"Bob\"", true, "action Next Enemy");
@@ -279,14 +293,44 @@ public class MultiplayerJobTests : GameTest, IDisposable
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "Bob's mech did not move on Alice's screen");
         bob.Run("action Throttle stop");
 
+        // Bob stands within the Jade Falcon point, Alice out of it: it turns neutral, then his team's, on both screens
+        alice.Until("Op Point Charlie fully captured by Federated Suns");
+        bob.Until("Op Point Charlie fully captured by Federated Suns");
+
         // her shots at the middle of the screen hit his mech (the console's debugdamageon lists the hits on her HUD)
         alice.Console("debugdamageon");
         alice.Run("mouse 960 540");
         alice.Until(" damage to ", true, "action Fire");
+        // until one destroys it: her frag reaches the area's score limit of 1 and both see the highlight screen, she as
+        // the winner, he as the loser (the sample's miscStrings[1])
+        Assert.Contains("Trial phase successful", alice.Until("Text \"Alice of Clan Jade Falcon\"", true, "action Fire"));
+        Assert.Contains("\"Comment 1: Alice and Jade Falcon of Davion\"", bob.Until("Text \"Alice of Clan Jade Falcon\""));
+        // back in the lobby, the scoreboard counts his mech destroyed on both clients: her frag (counted by her client)
+        // and his defeat (by his)
+        foreach (Player p in new[] { alice, bob })
+        {
+            p.Until("Highlight", false);
+            s = p.Run("click SCORES");
+            Assert.Matches("Name \"Alice\"\\s+Frags \"1\"\\s+Defeats \"0\"", s);
+            Assert.Matches("Name \"Bob\"\\s+Frags \"0\"\\s+Defeats \"1\"", s);
+        }
+    }
 
-        // Bob stands within the Jade Falcon point, Alice out of it: it turns neutral, then his team's, on both screens
-        alice.Until("Op Point Charlie fully captured by Federated Suns");
-        bob.Until("Op Point Charlie fully captured by Federated Suns");
+    [Fact]
+    public void ATeamWithNoDropPointLeftIsDefeated()
+    {
+        // Alice destroys Bob's mech; his respawn (once its timer has run out) finds his team's only drop point within
+        // 120 m of her mech: his team is defeated, and both go back to the lobby with the message (sample miscStrings)
+        var (alice, bob) = LaunchArena(0);
+        alice.Until("Extras1 \"Bob\"", true, "action Next Enemy");
+        alice.Run("mouse 960 540");
+        alice.Until("Bob has been defeated by you.", true, "action Fire");
+        foreach (var (p, message) in new[] { (bob, "Comment 12: Federated Suns"), (alice, "Comment 13: Federated Suns") })
+        {
+            string s = p.Until(message);
+            Assert.Contains("MPScreen(Clone)", s);
+            Assert.DoesNotContain("Speed bar", s);
+        }
     }
 
     /// <summary>The distance on the target damage panel, which names the target's pilot.</summary>
