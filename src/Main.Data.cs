@@ -74,6 +74,82 @@ public partial class Main
         puffer.AddComponent<ParticleSystem>().Stop();
         puffer.AddComponent<ParticleSystemRenderer>();
         puffers = new GameObject[] { puffer };
+
+        LoadCatapultDFN();
+    }
+
+    /// <summary>
+    /// The Catapult's definition, first of newMechs, as the scene held it: a placeholder rig with
+    /// the nodes that the mech code looks up (the cockpit under the torso), placeholder clips
+    /// and its numbers.
+    /// </summary>
+    void LoadCatapultDFN()
+    {
+        NewMechDFN dfn = GetNewMechDFN(Mech.Chassis.Catapult);
+        GameObject holder = new GameObject("Catapult rig");
+        holder.transform.SetParent(dfn.transform);
+        holder.SetActive(false);
+        dfn.rig = new GameObject("Model");
+        dfn.rig.transform.SetParent(holder.transform);
+        // name, parent index, position, whether it is a mesh
+        var nodes = new (string name, int parent, Vector3 pos, bool mesh)[]
+        {
+            ("catapult", -1, Vector3.zero, false), ("hip", 0, new Vector3(0, 6, 0), false),
+            ("torso", 1, new Vector3(0, 2, 0), false), ("torso_polys", 2, Vector3.zero, true),
+            ("head", 2, new Vector3(0, 2, 0), true), ("cockpit", 2, new Vector3(0, 1, 1), true),
+            ("rarm", 2, new Vector3(3, 1, 0), true), ("fp_rarm", 6, Vector3.zero, false),
+            ("larm", 2, new Vector3(-3, 1, 0), true), ("fp_larm", 8, Vector3.zero, false),
+            ("fp_torso", 2, new Vector3(0, 1, 1), false),
+            ("rthigh", 1, new Vector3(1, 0, 0), true), ("rcalf", 11, new Vector3(0, -3, 0), true),
+            ("rfoot", 12, new Vector3(0, -3, 0), true), ("lthigh", 1, new Vector3(-1, 0, 0), true),
+            ("lcalf", 14, new Vector3(0, -3, 0), true), ("lfoot", 15, new Vector3(0, -3, 0), true),
+        };
+        Transform[] t = new Transform[nodes.Length];
+        for (int i = 0; i < nodes.Length; i++)
+        {
+            t[i] = new GameObject(nodes[i].name).transform;
+            t[i].SetParent(i == 0 ? dfn.rig.transform : t[nodes[i].parent]);
+            t[i].localPosition = nodes[i].pos;
+            if (nodes[i].mesh)
+            {
+                t[i].gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+                t[i].gameObject.AddComponent<MeshRenderer>();
+            }
+        }
+        dfn.cockpit = t[5].gameObject;
+
+        AnimationClip[] clips = new AnimationClip[11];
+        string[] gaits = { "stand", "step", "walk", "trot", "run", "limp", "fallf", "fallb", "getupf", "getupb", "collapser" };
+        for (int i = 0; i < clips.Length; i++)
+        {
+            // One second with the hip at rest, so that each clip has the length the gaits time.
+            clips[i] = new AnimationClip();
+            clips[i].name = "catapult_" + gaits[i];
+            clips[i].SetCurve("catapult/hip", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0, 6), new Keyframe(1, 6)));
+        }
+        dfn.stand = clips[0];
+        dfn.step = clips[1];
+        dfn.walk = clips[2];
+        dfn.trot = clips[3];
+        dfn.run = clips[4];
+        dfn.limp = clips[5];
+        dfn.fallenF = clips[6];
+        dfn.fallenB = clips[7];
+        dfn.getUpF = clips[8];
+        dfn.getUpB = clips[9];
+        dfn.collapser = clips[10];
+
+        dfn.maxTurnRate = 60;
+        dfn.torsoLimits = new Vector3(90, -30, 30);
+        dfn.chickenWalker = true;
+        dfn.animation_Translation_Step = dfn.animation_Translation_Limp = dfn.animation_Translation_Limpb = 1;
+        dfn.animation_Translation_Walk = 4;
+        dfn.animation_Translation_Trot = 8;
+        dfn.animation_Translation_Run = 16;
+        dfn.animation_Speed_Step = dfn.animation_Speed_Walk = dfn.animation_Speed_Trot = 1;
+        dfn.animation_Speed_Run = dfn.animation_Speed_Limp = dfn.animation_Speed_Limpb = 1;
+        dfn.hipStandPosition = new Vector3(0, 6, 0);
+        dfn.torsoBox = new Bounds(new Vector3(0, 8, 0), new Vector3(6, 4, 6));
     }
 
     RawDataBlock[] _rawMainReaderData;

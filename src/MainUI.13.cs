@@ -459,6 +459,10 @@ public partial class MainUI : MonoBehaviour
 						{
 							switch (blueprint.specificType)
 							{
+								case CriticalBlueprint.SpecificType.Laser:
+								case CriticalBlueprint.SpecificType.ParticleCannon:
+								case CriticalBlueprint.SpecificType.PlasmaCannon:
+								case CriticalBlueprint.SpecificType.GaussCannon:
 								case CriticalBlueprint.SpecificType.SmallLaser:
 								case CriticalBlueprint.SpecificType.MediumLaser:
 								case CriticalBlueprint.SpecificType.LargeLaser:

@@ -320,6 +320,13 @@ public partial class MainUI : MonoBehaviour
                     // onEndEdit also fires when the field loses focus, not only on submit. The
                     // file is written to disk before the entry is added to allVariants.
                     newVarField.onEndEdit.AddListener(delegate (string val) {
+                        // As Clone does, a name that is taken is refused.
+                        Dictionary<string, Variant> taken;
+                        if (allVariants.TryGetValue(workingChassis, out taken) && taken.ContainsKey(newVarField.text))
+                        {
+                            MessageBox.QuickMessageBox("That name already exists!");
+                            return;
+                        }
                         Variant emptyVariant = new Variant(workingChassis, true);
                         emptyVariant.name = newVarField.text;
 

@@ -183,6 +183,8 @@ public class ZRoot
                                 mechaOb.transform.position = position;
                                 mechaOb.transform.rotation = Quaternion.Euler(0, rot, 0);
                                 Mech m = mechaOb.AddComponent<Mech>();
+                                // The mech lab drops the variants it has read; the chassis' are read again if so.
+                                MainUI.MechLab.ReadChassisVariants(chassisForMech);
                                 Dictionary<string, Variant> vars = MainUI.MechLab.allVariants[chassisForMech];
                                 // One of the chassis' variants is picked at random. Random.Range
                                 // with int arguments excludes the upper bound, so every index is

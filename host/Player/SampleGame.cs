@@ -82,6 +82,8 @@ public static class SampleGame
         reader["dfn_puma"] = Top(L("accel_rate", N(8), "decel_rate", N(12), "max_mass", N(35), "max_turn_rate", N(90), "chicken", N(0), "torso_limits", N(90, -30, 30))
             .Concat(gaits.SelectMany(g => L("anim_" + g, L("puma_" + g))))
             .Concat(L("attach_camera", L("desired_pos", N(0, 1, 0.5f)), "firepoints", L("Head", L("fp_torso"), "TorsoC", L("fp_torso"), "TorsoL", L("fp_larm"), "TorsoR", L("fp_rarm"), "ArmL", L("fp_larm"), "ArmR", L("fp_rarm")))).ToArray());
+        // The Catapult's dfn: its rig and clips are Main's own; only the mass and firepoints are read from here.
+        reader["dfn_catapult"] = Top(L("max_mass", N(65), "firepoints", L("Head", L("fp_torso"), "TorsoC", L("fp_torso"), "TorsoL", L("fp_larm"), "TorsoR", L("fp_rarm"), "ArmL", L("fp_larm"), "ArmR", L("fp_rarm"))));
         reader["weapons"] = Top(weapons.SelectMany((w, i) => L(w, L("damage", N(2 + i), "range", N(300 + 50 * i), "recoil", N(0.1f), "impact_force", N(1), "velocity", N(400), "acceleration", N(0),
             "recycle_time", N(2), "fire_time", N(0.5f), "heat", N(1 + i % 4)).Concat(w.StartsWith("lrm") || w.StartsWith("srm") ? L("salvo", N(1)) : L()).ToArray())).ToArray());
         // textures, mechlib, motions, sounds

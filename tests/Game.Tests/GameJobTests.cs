@@ -43,6 +43,20 @@ public class GameJobTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void ACatapultVariantIsMadeSavedAndLaunched()
+    {
+        SampleGame.Create(Path.Combine(dataPath, "game"));
+        PlayerHost.Start();
+        Assert.Equal("", Run("frames 100\nclick M E C H L A B\nframes 2\nclick Catapult\nclick New\ntype \"\" Cat\nclick Save\nkey Escape"));
+        Assert.True(File.Exists(Path.Combine(dataPath, "variants", "Catapult", "Cat.json")));
+        Mech mech = Launch("Cat");
+        Assert.Equal(Mech.Chassis.Catapult, mech.chassis);
+        Vector3 start = mech.transform.position;
+        Run("frames 130\naction Throttle max\nframes 60");
+        Assert.True(mech.transform.position.z - start.z > 1);
+    }
+
+    [Fact]
     public void InstantActionLaunchesTheChosenMissionWithTheLabsMech()
     {
         // A second mission with the AI mech elsewhere, and a multiplayer one that the selector leaves out.

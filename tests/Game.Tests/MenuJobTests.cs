@@ -130,6 +130,11 @@ public class MenuJobTests : GameTest
         Run("click Tons");
         Assert.True(cardIndex("Catapult") > cardIndex("Puma"));
 
+        // New onto a taken name is refused, as Clone is, and the saved file stays.
+        Run("click New", "type \"\" Puma Mine");
+        Assert.Contains("\"That name already exists!\"", PlayerHost.Screen());
+        Assert.Equal("Puma Mine", lab.diagram.variant.name);
+        Run("click That name already exists!");
         Run("click New", "type \"\" Blank");
         Assert.Equal("Blank", lab.diagram.variant.name);
         Run("click Delete");
@@ -184,6 +189,11 @@ public class MenuJobTests : GameTest
         Press(lab.diagram.items.First(i => i.component == sink).main.GetComponent<Button>());
         Assert.DoesNotContain(sink, v.criticals);
         rowsMatch();
+        // An anti-missile system moves outward when its row is clicked.
+        Run("click Left torso", "click Equipment", "click Anti-Missile System");
+        Critical ams = v.criticals.Last();
+        Press(lab.diagram.items.First(i => i.component == ams).main.GetComponent<Button>());
+        Assert.Equal(Critical.MechPart.ArmL, ams.mechPart);
 
         Run("click Armor");
         Press(lab.armorUI.increaseArmor);
@@ -197,6 +207,9 @@ public class MenuJobTests : GameTest
         Hover("Weapon grouping");
         Run("click Weapon grouping");
         Critical laser = v.criticals.First(c => c.blueprint.name == "Medium Laser");
+        // Lasers keep a row on the groups page.
+        PlayerHost.Frames(30);
+        Assert.True(lab.diagram.items.First(i => i.component == laser).main.gameObject.activeInHierarchy);
         lab.diagram.items.First(i => i.component == laser).group2.isOn = true;
         Assert.Equal(Critical.Group.Group1 | Critical.Group.Group2, laser.group);
 
