@@ -180,10 +180,11 @@ public class GameJobTests : GameTest, IDisposable
         Assert.True(FireUntil(() => !p.power) >= 35);
         Run("action Powerup");
         Assert.False(p.power);
-        for (int i = 0; i < 900 && p.heat >= 30; i++)
+        // Cooled under 30, the mech powers up again by itself.
+        for (int i = 0; i < 900 && !p.power; i++)
             PlayerHost.Frames(1);
-        Run("action Powerup");
         Assert.True(p.power);
+        Assert.True(p.heat < 30);
         // With the override on even the top heat level leaves the power on.
         Run("action Heat override");
         Assert.True(FireUntil(() => p.heatLevelHighest) >= 55);

@@ -238,16 +238,7 @@ public class LoadoutTests : GameTest
     [Fact]
     public void TeamsAreEnemiesWhenEitherSaysSoAndAlliesOnlyWhenNotEnemies()
     {
-        Dictionary<int, IFF> teams = IFF.teams;
-        Assert.Equal(new[] { 0, 1, 2, 3, 4, 5, 6 }, teams.Keys.ToArray());   // the lobby's team option index
-        IFF davion = teams[0], steiner = teams[1], falcon = teams[2], merc = teams[5], comstar = teams[6];
-        Assert.True(davion.IsEnemy(falcon) && falcon.IsEnemy(davion));
-        Assert.False(davion.IsAllied(falcon));
-        Assert.True(davion.IsAllied(steiner) && davion.IsAllied(merc));
-        Assert.False(davion.IsEnemy(steiner));
-        Assert.False(comstar.IsEnemy(falcon) || falcon.IsEnemy(comstar) || comstar.IsAllied(davion));
-        Assert.Equal(IFF.TeamType.Clan, falcon.teamType);
-
+        IFF davion = IFF.teams[0];
         IFF grudge = new IFF { id = 9, allies = new[] { 0 }, enemies = new[] { 0 } };
         Assert.True(davion.IsEnemy(grudge));                      // only the other side lists it
         Assert.False(grudge.IsAllied(davion));

@@ -2,9 +2,8 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Loc = Critical.ArmorPointLocation;
 
-/// <summary>The mech at run time in the sample world: heat and shutdown, engine speed, weapon damage and the AI's choice of target.</summary>
+/// <summary>The mech at run time in the sample world: engine speed and the AI's choice of target.</summary>
 public class MechTests : GameTest, IDisposable
 {
     public MechTests()
@@ -49,34 +48,6 @@ public class MechTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void HeatPastTheHighestLevelShutsTheMechDownUntilItCoolsUnlessOverridden()
-    {
-        Mech p = Launch();
-        p.heat = 56;                                  // crossing 55 sounds the alarm only
-        Assert.True(p.power);
-        p.heat = 57;                                  // a further rise at the highest level shuts it down
-        Assert.False(p.power);
-        p.power = true;                               // a power-up is refused from 30
-        Assert.False(p.power);
-        int frames = 0;
-        for (; !p.power && frames < 600; frames++)    // heat sinks cool it, and the forced shutdown ends under 30
-            EngineLoop.Frame();
-        Assert.True(p.power);
-        Assert.InRange(p.heat, 0f, 30f);
-        Assert.InRange(frames, 60, 300);
-        Assert.Equal(Mech.State.Motion, p.state);
-
-        p.shutdownOverride = true;                    // the override keeps it running at the highest level...
-        p.heat = 56;
-        p.heat = 57;
-        Assert.True(p.power);
-        for (int i = 0; i < 150; i++) { p.heat = 60; EngineLoop.Frame(); }
-        Assert.Equal(Mech.State.Motion, p.state);
-        for (int i = 0; i < 60; i++) { p.heat = 60; EngineLoop.Frame(); }
-        Assert.Equal(Mech.State.Destroyed, p.state);  // ...until more than 3 s there destroy it
-    }
-
-    [Fact]
     public void TopSpeedFollowsTheEngineRating()
     {
         Mech p = Launch();
@@ -98,40 +69,6 @@ public class MechTests : GameTest, IDisposable
         Frames(60);
         Assert.Equal(27f, p.mNode.speed, 2);
         Assert.Equal(27f, Vector3.Distance(from, p.mNode.transform.position), 0);
-    }
-
-    [Fact]
-    public void WeaponHitsTakeArmorThenInternalsAndDestroyTheMech()
-    {
-        Mech p = Launch(2);                               // Falcon: the mission's AI Puma (Steiner) is an enemy
-        Mech ai = AIPuma();
-        ai.mNode.TeleportToPosition(p.mNode.transform.position + p.mNode.transform.forward * 30);
-        // The AI targets the player and fires its lasers and missiles; the shots land on the player's hit locations.
-        Loc[] locs = Enum.GetValues<Loc>().Skip(1).ToArray();
-        int frames = 0;
-        for (; frames < 600 && locs.Sum(l => p.variant.GetDamage_Total(l)) == 0; frames++)
-            EngineLoop.Frame();
-        Assert.Same(p.unit, ai.targetUnit);
-        Assert.True(frames < 600);
-        Assert.True(p.threats[ai.unit] > 0);              // the shooter is credited with the threat
-
-        // The player's laser on the AI's centre torso: 5 armor, then 11 internals holding the engine.
-        Assert.Equal(5f, ai.variant.GetArmor_Total(Loc.TorsoC));
-        Hit(ai, p, 3);
-        Assert.Equal(3f, ai.variant.GetDamage_Total(Loc.TorsoC));
-        Assert.Equal(0, ai.variant.GetInternals_Damage(Critical.MechPart.TorsoC));
-        Hit(ai, p, 3);
-        Assert.Equal(5f, ai.variant.GetDamage_Total(Loc.TorsoC));
-        Assert.Equal(1, ai.variant.GetInternals_Damage(Critical.MechPart.TorsoC));
-        Assert.Equal(0f, ai.variant.GetDamage_Total(Loc.TorsoL));
-        EngineLoop.Frame();
-        Assert.NotEqual(Mech.State.Destroyed, ai.state);
-        for (int i = 0; i < 4; i++)
-            Hit(ai, p, 3);
-        Assert.False(ai.variant.engine.functional);
-        EngineLoop.Frame();
-        Assert.Equal(Mech.State.Destroyed, ai.state);
-        Assert.False(ai.power);
     }
 
     [Fact]

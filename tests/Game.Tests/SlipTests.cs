@@ -36,20 +36,6 @@ public class SlipTests : GameTest
         Assert.Equal(new[] { false, true, true, true, false, true }, System.Array.ConvertAll(nodes, n => n.activeSelf));
     }
 
-    [Fact]
-    public void AHitPassedUpToDestructibleSceneryCountsAsAHit()
-    {
-        PlayerHost.Start();
-        GameObject bunker = new GameObject("bunker");
-        GameObject wall = new GameObject("wall");
-        wall.transform.SetParent(bunker.transform);
-        AnimDef anim = new AnimDef() { activation = AnimDef.AnimActivation.WeaponHit, health = 10 };
-        ZAnimDefRefNode.AddRef(bunker, anim);
-
-        Assert.True(Weapon.ProjectileDef.Collide(wall, 4, 0, Vector3.zero, Vector3.zero, null, AnimDef.AnimActivation.WeaponHit));
-        Assert.Equal(6, anim.health);
-    }
-
     /// <summary>Starts on the sample game and runs frames until the main menu takes clicks.</summary>
     void StartToMainMenu()
     {

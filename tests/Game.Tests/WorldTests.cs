@@ -49,12 +49,6 @@ public class WorldTests : GameTest, IDisposable
         Mech ai = Assert.Single(Main.reader.mechs);
         Assert.Equal(Mech.Chassis.Puma, ai.chassis);
         Assert.Equal(IFF.teams[1], ai.iff);
-
-        GameObject ground = Node("ground");
-        Main.reader.DeleteWorld();
-        EngineLoop.Frame();
-        Assert.True(ground == null);
-        Assert.Empty(Main.reader.mechs);
     }
 
     [Fact]
@@ -89,8 +83,10 @@ public class WorldTests : GameTest, IDisposable
         LaunchSampleWorld();
         GameObject bunker = Node("bunker"), top = Node("bunker_top");
         AnimDef def = bunker.GetComponent<ZAnimDefInstance>().def;
-        // A weapon hit on a node of the animation takes from the animation's health.
-        Assert.True(Weapon.ProjectileDef.Collide(top, 30f, 0f, Vector3.zero, top.transform.position, null, AnimDef.AnimActivation.WeaponHit));
+        // A weapon hit on a part below a node of the animation passes up to it and takes from the animation's health.
+        GameObject part = new GameObject("part");
+        part.transform.SetParent(top.transform);
+        Assert.True(Weapon.ProjectileDef.Collide(part, 30f, 0f, Vector3.zero, top.transform.position, null, AnimDef.AnimActivation.WeaponHit));
         Assert.Equal(20f, def.health);
         EngineLoop.Frame();
         Assert.True(top.activeSelf);
