@@ -22,17 +22,19 @@ public class CriticalBlueprint
     }
     public enum SpecificType
     {
-        None, Engine, Gyro, Cockpit, LifeSupport, Sensors, HeatSink, HeatSinkDouble, HeatSinkDoubleClan, HeatSinkDoubleInner,
-        JumpJet, Laser, SmallLaser, MediumLaser, LargeLaser, ParticleCannon, PlasmaCannon, BulletCannon, GaussCannon,
-        MachineGun, MissileLauncher, BallisticAmmo, MissileAmmo, PlasmaAmmo, ammoStandard, ammoSpecial, AMS, ArtemisFCS,
-        TargetingComputer, BAP, ECM, C3Master, C3Slave, MASC, TAG, CASE, Special, ModularInternal, ModularArmor,
-        EndoSteel, Ferro_Fibrous
+        None, Engine, Gyro, Cockpit, LifeSupport, Sensors, HeatSink, HeatSinkDouble, HeatSinkDoubleClan,
+        HeatSinkDoubleInner, JumpJet, Laser, SmallLaser, MediumLaser, LargeLaser, ParticleCannon, PlasmaCannon,
+        BulletCannon, GaussCannon, MachineGun, MissileLauncher, BallisticAmmo, MissileAmmo, PlasmaAmmo, ammoStandard,
+        ammoSpecial, AMS, ArtemisFCS, TargetingComputer, BAP, ECM, C3Master, C3Slave, MASC, TAG, CASE, Special,
+        ModularInternal, ModularArmor, EndoSteel, Ferro_Fibrous
     }
 
     public int id;
     public string name;
     public string displayName;
-    /// <summary>The name the original game's data uses for this weapon (turret definitions, weapon definitions).</summary>
+    /// <summary>
+    /// The name the original game's data uses for this weapon (turret definitions, weapon definitions).
+    /// </summary>
     public string oldName;
     public int date;
     public Tech tech;
@@ -56,7 +58,9 @@ public class CriticalBlueprint
     public float impactForce;
     public int projectilesPerShot = 1;
     public float splashRad;
-    /// <summary>Guided missile ammo: how fast its missiles turn toward the target.</summary>
+    /// <summary>
+    /// Guided missile ammo: how fast its missiles turn toward the target.
+    /// </summary>
     public float turn_rate;
     public float coolingValue;
     public int engineHeatsinkCount;
@@ -64,9 +68,13 @@ public class CriticalBlueprint
     public bool canSometimesUseAmmo;
     public bool isSplitModularCustomizable;
     public Color weaponColor = Color.white;
-    /// <summary>Damage over distance travelled, as time/value pairs; empty for a flat damage.</summary>
+    /// <summary>
+    /// Damage over distance travelled, as time/value pairs; empty for a flat damage.
+    /// </summary>
     public Vector2[] damageFalloff;
-    /// <summary>Ids of the ammo blueprints this weapon takes.</summary>
+    /// <summary>
+    /// Ids of the ammo blueprints this weapon takes.
+    /// </summary>
     public int[] ammoIds;
     public string bettySoundName;
 
@@ -89,7 +97,9 @@ public class CriticalBlueprint
     [NonSerialized] bool _damageGradientMade;
     [NonSerialized] ZBallistic _weaponDfn;
 
-    /// <summary>The weapon definition of the game data that this blueprint fires (found by oldName).</summary>
+    /// <summary>
+    /// The weapon definition of the game data that this blueprint fires (found by oldName).
+    /// </summary>
     public ZBallistic weaponDfn
     {
         get
@@ -100,7 +110,10 @@ public class CriticalBlueprint
             }
             return _weaponDfn;
         }
-        set { _weaponDfn = value; }
+        set
+        {
+            _weaponDfn = value;
+        }
     }
 
     public AnimationCurve damageGradient
@@ -113,7 +126,8 @@ public class CriticalBlueprint
                 if (damageFalloff != null && damageFalloff.Length > 0)
                 {
                     Keyframe[] keys = new Keyframe[damageFalloff.Length];
-                    for (int i = 0; i < keys.Length; i++) keys[i] = new Keyframe(damageFalloff[i].x, damageFalloff[i].y);
+                    for (int i = 0; i < keys.Length; i++)
+                        keys[i] = new Keyframe(damageFalloff[i].x, damageFalloff[i].y);
                     _damageGradient = new AnimationCurve(keys);
                 }
             }
@@ -121,24 +135,36 @@ public class CriticalBlueprint
         }
     }
 
-    /// <summary>The damage curve written as "distance: damage" steps.</summary>
+    /// <summary>
+    /// The damage curve written as "distance: damage" steps.
+    /// </summary>
     public string damageGradientString
     {
         get
         {
-            if (damageGradient == null) return damage.ToString();
+            if (damageGradient == null)
+                return damage.ToString();
             string s = "";
             foreach (Keyframe k in damageGradient.keys)
             {
-                if (s != "") s += ", ";
+                if (s != "")
+                    s += ", ";
                 s += k.value + "@" + k.time + "m";
             }
             return s;
         }
     }
 
-    /// <summary>Seconds between shots: the weapon definition's recycle time.</summary>
-    public float projectileBasedRecycleType { get { return weaponDfn != null ? weaponDfn.recycleTime : 0f; } }
+    /// <summary>
+    /// Seconds between shots: the weapon definition's recycle time.
+    /// </summary>
+    public float projectileBasedRecycleType
+    {
+        get
+        {
+            return weaponDfn != null ? weaponDfn.recycleTime : 0f;
+        }
+    }
 
     public MainUI.MechLab.ItemDisplayType mechlabItemType
     {
@@ -146,10 +172,15 @@ public class CriticalBlueprint
         {
             switch (criticalType)
             {
-                case CriticalType.Weapon: return MainUI.MechLab.ItemDisplayType.Weapon;
-                case CriticalType.Ammo: return MainUI.MechLab.ItemDisplayType.Ammo;
-                case CriticalType.Equipment: return MainUI.MechLab.ItemDisplayType.Equipment;
-                default: return (filter & Filter.Armor) != 0 ? MainUI.MechLab.ItemDisplayType.Armor : MainUI.MechLab.ItemDisplayType.Generic;
+                case CriticalType.Weapon:
+                    return MainUI.MechLab.ItemDisplayType.Weapon;
+                case CriticalType.Ammo:
+                    return MainUI.MechLab.ItemDisplayType.Ammo;
+                case CriticalType.Equipment:
+                    return MainUI.MechLab.ItemDisplayType.Equipment;
+                default:
+                    return (filter & Filter.Armor) != 0
+                        ? MainUI.MechLab.ItemDisplayType.Armor : MainUI.MechLab.ItemDisplayType.Generic;
             }
         }
     }
@@ -162,39 +193,58 @@ public class CriticalBlueprint
     /// </summary>
     public bool AllowedInPart(Critical.MechPart part, Variant variant)
     {
-        if (!Critical.IsSinglePart(part)) return false;
-        if (Main.year < date) return false;
+        if (!Critical.IsSinglePart(part))
+            return false;
+        if (Main.year < date)
+            return false;
         // A heat sink on a torso goes inside the engine while the engine has room, taking no slot.
         if (specificType == SpecificType.HeatSink && variant != null && variant.extraEngineHeatSinkSpaceAvailable > 0
-            && (part == Critical.MechPart.TorsoC || part == Critical.MechPart.TorsoL || part == Critical.MechPart.TorsoR)) return true;
+            && (part == Critical.MechPart.TorsoC || part == Critical.MechPart.TorsoL
+                || part == Critical.MechPart.TorsoR))
+        {
+            return true;
+        }
         switch (specificType)
         {
             case SpecificType.Engine:
             case SpecificType.Gyro:
-                if (part != Critical.MechPart.TorsoC) return false;
+                if (part != Critical.MechPart.TorsoC)
+                    return false;
                 break;
             case SpecificType.Cockpit:
             case SpecificType.LifeSupport:
             case SpecificType.Sensors:
-                if (part != Critical.MechPart.Head) return false;
+                if (part != Critical.MechPart.Head)
+                    return false;
                 break;
             case SpecificType.JumpJet:
-                if ((part & (Critical.MechPart.TorsoC | Critical.MechPart.TorsoL | Critical.MechPart.TorsoR | Critical.MechPart.LegL | Critical.MechPart.LegR)) == 0) return false;
+                if ((part & (Critical.MechPart.TorsoC | Critical.MechPart.TorsoL | Critical.MechPart.TorsoR
+                    | Critical.MechPart.LegL | Critical.MechPart.LegR)) == 0)
+                {
+                    return false;
+                }
                 break;
             case SpecificType.CASE:
-                if (part != Critical.MechPart.TorsoL && part != Critical.MechPart.TorsoR) return false;
+                if (part != Critical.MechPart.TorsoL && part != Critical.MechPart.TorsoR)
+                    return false;
                 break;
         }
-        if (variant == null) return true;
+        if (variant == null)
+            return true;
         if (specificType == SpecificType.Engine)
         {
             foreach (Critical.MechPart p in Critical.allParts)
             {
-                if (CriticalsNeeded(p, variant) > Critical.AvailableCriticalSpaceOnPart(variant, p)) return false;
+                if (CriticalsNeeded(p, variant) > Critical.AvailableCriticalSpaceOnPart(variant, p))
+                    return false;
             }
             return true;
         }
-        if (isSplitModularCustomizable || specificType == SpecificType.ModularArmor || specificType == SpecificType.ModularInternal) return true;
+        if (isSplitModularCustomizable || specificType == SpecificType.ModularArmor
+            || specificType == SpecificType.ModularInternal)
+        {
+            return true;
+        }
         return CriticalsNeeded(part, variant) <= Critical.AvailableCriticalSpaceOnPart(variant, part);
     }
 
@@ -208,8 +258,10 @@ public class CriticalBlueprint
         switch (specificType)
         {
             case SpecificType.Engine:
-                if (part == Critical.MechPart.TorsoC) return engineFamily == EngineFamily.Comp ? 3 : 6;
-                if (part == Critical.MechPart.TorsoL || part == Critical.MechPart.TorsoR) return EngineSideCriticals();
+                if (part == Critical.MechPart.TorsoC)
+                    return engineFamily == EngineFamily.Comp ? 3 : 6;
+                if (part == Critical.MechPart.TorsoL || part == Critical.MechPart.TorsoR)
+                    return EngineSideCriticals();
                 return 0;
             case SpecificType.TargetingComputer:
                 return TargetingComputerSize(variant);
@@ -225,14 +277,21 @@ public class CriticalBlueprint
     {
         switch (engineFamily)
         {
-            case EngineFamily.XL: return tech == Tech.Clan ? 2 : 3;
-            case EngineFamily.Light: return 2;
-            case EngineFamily.XXL: return tech == Tech.Clan ? 4 : 6;
-            default: return 0;
+            case EngineFamily.XL:
+                return tech == Tech.Clan ? 2 : 3;
+            case EngineFamily.Light:
+                return 2;
+            case EngineFamily.XXL:
+                return tech == Tech.Clan ? 4 : 6;
+            default:
+                return 0;
         }
     }
 
-    /// <summary>Tons (and slots) of a targeting computer: the direct-fire weapon tons over 4 (Clan 5), rounded up, at least 1.</summary>
+    /// <summary>
+    /// Tons (and slots) of a targeting computer: the direct-fire
+    /// weapon tons over 4 (Clan 5), rounded up, at least 1.
+    /// </summary>
     internal int TargetingComputerSize(Variant variant)
     {
         float tons = 0;
@@ -240,7 +299,11 @@ public class CriticalBlueprint
         {
             foreach (Critical c in variant.criticals)
             {
-                if (c.blueprint.criticalType == CriticalType.Weapon && c.blueprint.specificType != SpecificType.MissileLauncher) tons += c.blueprint.weight;
+                if (c.blueprint.criticalType == CriticalType.Weapon
+                    && c.blueprint.specificType != SpecificType.MissileLauncher)
+                {
+                    tons += c.blueprint.weight;
+                }
             }
         }
         return Mathf.Max(1, Mathf.CeilToInt(tons / (tech == Tech.Clan ? 5f : 4f)));

@@ -31,7 +31,9 @@ public partial class MainUI
         return f;
     }
 
-    /// <summary>Builds the prefabs and registers the ones loaded by resource path.</summary>
+    /// <summary>
+    /// Builds the prefabs and registers the ones loaded by resource path.
+    /// </summary>
     public static GameObject[] BuildPrefabs()
     {
         if (prefabHolder == null)
@@ -220,7 +222,9 @@ public partial class MainUI
         return b;
     }
 
-    /// <summary>The multiplayer lobby with the panels, lists and controls that MPScreen is given in the editor.</summary>
+    /// <summary>
+    /// The multiplayer lobby with the panels, lists and controls that MPScreen is given in the editor.
+    /// </summary>
     static GameObject BuildMPScreen(Transform h)
     {
         GameObject g = PrefabNode("MPScreen", h);
@@ -303,7 +307,9 @@ public partial class MainUI
         return g;
     }
 
-    /// <summary>The HUD damage panel: the animated view, the bars with one image (and material) per section, three texts.</summary>
+    /// <summary>
+    /// The HUD damage panel: the animated view, the bars with one image (and material) per section, three texts.
+    /// </summary>
     static GameObject BuildHTALPanel(Transform h)
     {
         GameObject g = PrefabNode("HTALPanel", h);
@@ -313,7 +319,9 @@ public partial class MainUI
         panel.animated = PrefabAdd<RawImage>("Animated", g.transform);
         panel.bars = PrefabNode("Bars", g.transform);
         Image[] parts = new Image[11];
-        string[] names = { "Head", "TorsoL", "TorsoC", "TorsoR", "TorsoL_R", "TorsoC_R", "TorsoR_R", "ArmL", "ArmR", "LegL", "LegR" };
+        string[] names = {
+            "Head", "TorsoL", "TorsoC", "TorsoR", "TorsoL_R", "TorsoC_R", "TorsoR_R", "ArmL", "ArmR", "LegL", "LegR"
+        };
         for (int i = 0; i < parts.Length; i++)
         {
             parts[i] = PrefabAdd<Image>(names[i], panel.bars.transform);
@@ -337,8 +345,9 @@ public partial class MainUI
     }
 
     /// <summary>
-    /// The mech lab armor page: the tonnage buttons and labels, and the part rows that its SetUp copies: a simple row
-    /// (Slider, Location, Max) that serves the head, and a torso row (Front, Rear, Location, Max) that serves the left torso.
+    /// The mech lab armor page: the tonnage buttons and labels, and the part rows
+    /// that its SetUp copies: a simple row (Slider, Location, Max) that serves the
+    /// head, and a torso row (Front, Rear, Location, Max) that serves the left torso.
     /// </summary>
     static GameObject BuildMechlabHTAL(Transform h)
     {
@@ -375,7 +384,9 @@ public partial class MainUI
         return g;
     }
 
-    /// <summary>A number box with its value field.</summary>
+    /// <summary>
+    /// A number box with its value field.
+    /// </summary>
     static NumericSlider PrefabNumericSlider(string name, Transform parent)
     {
         NumericSlider s = PrefabAdd<NumericSlider>(name, parent);

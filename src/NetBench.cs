@@ -31,7 +31,8 @@ public class NetBench : MonoBehaviour
     public List<NetBenchPacket> dataPackets = new List<NetBenchPacket>();
     public Dictionary<int, NetBenchPersistentData> persistentData = new Dictionary<int, NetBenchPersistentData>();
     public Dictionary<string, NetBenchPersistentData> cachedData = new Dictionary<string, NetBenchPersistentData>();
-    public Dictionary<string, NetBenchPersistentData> pendingCachedDataUpload = new Dictionary<string, NetBenchPersistentData>();
+    public Dictionary<string, NetBenchPersistentData> pendingCachedDataUpload =
+        new Dictionary<string, NetBenchPersistentData>();
     public Dictionary<string, bool> serverFlags = new Dictionary<string, bool>();
     public Dictionary<string, int> serverInts = new Dictionary<string, int>();
 
@@ -39,7 +40,9 @@ public class NetBench : MonoBehaviour
 
     private Connection connection;
 
-    /// <summary>Starts connecting to the server; a failure arrives later as a ConnTerminated packet.</summary>
+    /// <summary>
+    /// Starts connecting to the server; a failure arrives later as a ConnTerminated packet.
+    /// </summary>
     public void QuickJoin(string ip, int port)
     {
         ShutDown();
@@ -47,7 +50,9 @@ public class NetBench : MonoBehaviour
         connection = new Connection(ip, port);
     }
 
-    /// <summary>Queues a packet; TCP delivers every packet in order, so the channel makes no difference.</summary>
+    /// <summary>
+    /// Queues a packet; TCP delivers every packet in order, so the channel makes no difference.
+    /// </summary>
     public NetworkError SendReliableFile(NetBenchPacket packet, int channel = 0)
     {
         if (connection == null)
@@ -57,7 +62,9 @@ public class NetBench : MonoBehaviour
         return NetworkError.Ok;
     }
 
-    /// <summary>Queues a packet that replaces any such packet not yet sent.</summary>
+    /// <summary>
+    /// Queues a packet that replaces any such packet not yet sent.
+    /// </summary>
     public NetworkError SendUnreliableOnlyLast(NetBenchPacket packet)
     {
         if (connection == null)
@@ -79,7 +86,9 @@ public class NetBench : MonoBehaviour
         return NetBenchPacket.Deserialize(data);
     }
 
-    /// <summary>Asks the server whether its copy of a cached file matches; it answers CacheCRCCorrect or CacheCRCWrong.</summary>
+    /// <summary>
+    /// Asks the server whether its copy of a cached file matches; it answers CacheCRCCorrect or CacheCRCWrong.
+    /// </summary>
     public void CheckCRC(string filename, byte[] data)
     {
         MemoryStream m = new MemoryStream();
@@ -88,7 +97,13 @@ public class NetBench : MonoBehaviour
             writer.Write(filename);
             writer.Write(NetBenchPacket.Crc32(data));
         }
-        SendReliableFile(new NetBenchPacket() { msgType = NetBenchPacket.MessageType.CacheFetch, data1 = m.ToArray(), from = myClientID, to = 0 });
+        SendReliableFile(new NetBenchPacket()
+        {
+            msgType = NetBenchPacket.MessageType.CacheFetch,
+            data1 = m.ToArray(),
+            from = myClientID,
+            to = 0
+        });
     }
 
     public void ShutDown()
@@ -125,7 +140,9 @@ public class NetBench : MonoBehaviour
         ShutDown();
     }
 
-    /// <summary>Applies a received packet to the shared state; false for packets only this layer reads.</summary>
+    /// <summary>
+    /// Applies a received packet to the shared state; false for packets only this layer reads.
+    /// </summary>
     private bool Apply(NetBenchPacket p)
     {
         NetBenchPersistentData pdu;
@@ -159,8 +176,10 @@ public class NetBench : MonoBehaviour
             case NetBenchPacket.MessageType.Client_SetCustomFloat3:
                 SetClientState(ClientRecord(p.from), p);
                 // the game reads only these of them
-                return p.msgType == NetBenchPacket.MessageType.SetShard || p.msgType == NetBenchPacket.MessageType.SetShardUnidirectional
-                    || (p.msgType >= NetBenchPacket.MessageType.Client_SetCustomInt1 && p.msgType <= NetBenchPacket.MessageType.Client_SetCustomInt6);
+                return p.msgType == NetBenchPacket.MessageType.SetShard
+                    || p.msgType == NetBenchPacket.MessageType.SetShardUnidirectional
+                    || (p.msgType >= NetBenchPacket.MessageType.Client_SetCustomInt1
+                        && p.msgType <= NetBenchPacket.MessageType.Client_SetCustomInt6);
             case NetBenchPacket.MessageType.AllocationConfirm:
             case NetBenchPacket.MessageType.CompletePersistentData:
                 NetBenchPersistentData income = (NetBenchPersistentData)DeserializeData(p.data1);
@@ -177,7 +196,8 @@ public class NetBench : MonoBehaviour
                 break;
             case NetBenchPacket.MessageType.PersistentDataPatch:
                 // [int id][int field][value]; field 0 is data0
-                if (persistentData.TryGetValue(BitConverter.ToInt32(p.data1, 0), out pdu) && BitConverter.ToInt32(p.data1, 4) == 0)
+                if (persistentData.TryGetValue(BitConverter.ToInt32(p.data1, 0), out pdu)
+                    && BitConverter.ToInt32(p.data1, 4) == 0)
                 {
                     pdu.data0 = new byte[p.data1.Length - 8];
                     Array.Copy(p.data1, 8, pdu.data0, 0, pdu.data0.Length);
@@ -236,7 +256,9 @@ public class NetBench : MonoBehaviour
         return c;
     }
 
-    /// <summary>Our own name, shard and custom values go into our own record as they are sent.</summary>
+    /// <summary>
+    /// Our own name, shard and custom values go into our own record as they are sent.
+    /// </summary>
     private void OwnClientState(NetBenchPacket p)
     {
         NetBenchClient me;
@@ -255,22 +277,48 @@ public class NetBench : MonoBehaviour
         switch (p.msgType)
         {
             case NetBenchPacket.MessageType.SetShard:
-            case NetBenchPacket.MessageType.SetShardUnidirectional: c.shardChannel = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomInt1: c.customInt1 = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomInt2: c.customInt2 = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomInt3: c.customInt3 = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomInt4: c.customInt4 = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomInt5: c.customInt5 = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomInt6: c.customInt6 = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomInt7: c.customInt7 = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomInt8: c.customInt8 = (int)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomFloat1: c.customFloat1 = (float)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomFloat2: c.customFloat2 = (float)value; break;
-            case NetBenchPacket.MessageType.Client_SetCustomFloat3: c.customFloat3 = (float)value; break;
+            case NetBenchPacket.MessageType.SetShardUnidirectional:
+                c.shardChannel = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomInt1:
+                c.customInt1 = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomInt2:
+                c.customInt2 = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomInt3:
+                c.customInt3 = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomInt4:
+                c.customInt4 = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomInt5:
+                c.customInt5 = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomInt6:
+                c.customInt6 = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomInt7:
+                c.customInt7 = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomInt8:
+                c.customInt8 = (int)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomFloat1:
+                c.customFloat1 = (float)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomFloat2:
+                c.customFloat2 = (float)value;
+                break;
+            case NetBenchPacket.MessageType.Client_SetCustomFloat3:
+                c.customFloat3 = (float)value;
+                break;
         }
     }
 
-    /// <summary>The server's answer to CacheStoreRequest ([string name][bool accepted]): on yes, sends the file in chunks.</summary>
+    /// <summary>
+    /// The server's answer to CacheStoreRequest ([string name][bool accepted]): on yes, sends the file in chunks.
+    /// </summary>
     private void UploadCache(NetBenchPacket p)
     {
         string name;
@@ -290,12 +338,20 @@ public class NetBench : MonoBehaviour
         do
         {
             int length = Math.Min(cacheChunkSize, upload.data0.Length - offset);
-            SendReliableFile(new NetBenchPacket() { msgType = NetBenchPacket.MessageType.CacheStoreChunk, data1 = NetBenchPacket.CacheChunk(name, upload.data0, offset, length), from = myClientID, to = 0 });
+            SendReliableFile(new NetBenchPacket()
+            {
+                msgType = NetBenchPacket.MessageType.CacheStoreChunk,
+                data1 = NetBenchPacket.CacheChunk(name, upload.data0, offset, length),
+                from = myClientID,
+                to = 0
+            });
             offset += length;
         } while (offset < upload.data0.Length);
     }
 
-    /// <summary>Assembles a file sent by the server into cachedData; true once it is complete.</summary>
+    /// <summary>
+    /// Assembles a file sent by the server into cachedData; true once it is complete.
+    /// </summary>
     private bool ReceiveCacheChunk(NetBenchPacket p)
     {
         using (BinaryReader reader = new BinaryReader(new MemoryStream(p.data1)))
@@ -318,7 +374,9 @@ public class NetBench : MonoBehaviour
         }
     }
 
-    /// <summary>One TCP connection with its receiving and sending threads.</summary>
+    /// <summary>
+    /// One TCP connection with its receiving and sending threads.
+    /// </summary>
     private class Connection
     {
         internal readonly ConcurrentQueue<NetBenchPacket> received = new ConcurrentQueue<NetBenchPacket>();
@@ -374,7 +432,14 @@ public class NetBench : MonoBehaviour
             {
             }
             if (!closed)
-                received.Enqueue(new NetBenchPacket() { msgType = NetBenchPacket.MessageType.ConnTerminated, from = 0, to = -1 });
+            {
+                received.Enqueue(new NetBenchPacket()
+                {
+                    msgType = NetBenchPacket.MessageType.ConnTerminated,
+                    from = 0,
+                    to = -1
+                });
+            }
             Close();
         }
 

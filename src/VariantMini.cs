@@ -22,7 +22,9 @@ public class VariantMini
         public float customFloat2;
         public float hits;
         public int ammoRounds;
-        /// <summary>For a split item: the parts and the slots it takes on each.</summary>
+        /// <summary>
+        /// For a split item: the parts and the slots it takes on each.
+        /// </summary>
         public Critical.MechPart[] splitParts;
         public int[] splitSlots;
     }
@@ -32,18 +34,26 @@ public class VariantMini
     public int skin;
     public string description;
     public float armorTons;
-    /// <summary>Armor points and damage per Critical.ArmorPointLocation (by value), the unassigned pool first.</summary>
+    /// <summary>
+    /// Armor points and damage per Critical.ArmorPointLocation (by value), the unassigned pool first.
+    /// </summary>
     public float[] armor;
     public float[] armorDamage;
-    /// <summary>Internal damage per part: head, centre, left, right torso, left, right arm, left, right leg.</summary>
+    /// <summary>
+    /// Internal damage per part: head, centre, left, right torso, left, right arm, left, right leg.
+    /// </summary>
     public int[] internalDamage;
     public List<CriticalMini> criticals = new List<CriticalMini>();
 
-    /// <summary>Clears all damage and refills the ammo.</summary>
+    /// <summary>
+    /// Clears all damage and refills the ammo.
+    /// </summary>
     public void FullRepair()
     {
-        if (armorDamage != null) Array.Clear(armorDamage, 0, armorDamage.Length);
-        if (internalDamage != null) Array.Clear(internalDamage, 0, internalDamage.Length);
+        if (armorDamage != null)
+            Array.Clear(armorDamage, 0, armorDamage.Length);
+        if (internalDamage != null)
+            Array.Clear(internalDamage, 0, internalDamage.Length);
         foreach (CriticalMini c in criticals)
         {
             c.hits = 0;
@@ -53,7 +63,8 @@ public class VariantMini
 
     public static implicit operator VariantMini(Variant v)
     {
-        if (v == null) return null;
+        if (v == null)
+            return null;
         VariantMini m = new VariantMini
         {
             name = v.name,
@@ -71,7 +82,8 @@ public class VariantMini
             m.armorDamage[(int)loc] = v.armor[loc].damage;
         }
         m.internalDamage = new int[Critical.allParts.Length];
-        for (int i = 0; i < Critical.allParts.Length; i++) m.internalDamage[i] = v.GetInternals_Damage(Critical.allParts[i]);
+        for (int i = 0; i < Critical.allParts.Length; i++)
+            m.internalDamage[i] = v.GetInternals_Damage(Critical.allParts[i]);
         foreach (Critical c in v.criticals)
         {
             CriticalMini cm = new CriticalMini
@@ -98,10 +110,13 @@ public class VariantMini
         return m;
     }
 
-    /// <summary>A new Variant from this form; items whose id the stockpile lacks are left out.</summary>
+    /// <summary>
+    /// A new Variant from this form; items whose id the stockpile lacks are left out.
+    /// </summary>
     public static implicit operator Variant(VariantMini m)
     {
-        if (m == null) return null;
+        if (m == null)
+            return null;
         Variant v = new Variant(m.chassis, false);
         v.name = m.name;
         v.skin = m.skin;
@@ -109,7 +124,8 @@ public class VariantMini
         foreach (CriticalMini cm in m.criticals)
         {
             CriticalBlueprint bp;
-            if (!Main.vault.stockpile.TryGetValue(cm.id, out bp)) continue;
+            if (!Main.vault.stockpile.TryGetValue(cm.id, out bp))
+                continue;
             Critical c = new Critical
             {
                 blueprint = bp,
@@ -127,7 +143,8 @@ public class VariantMini
             if (cm.splitParts != null && cm.splitSlots != null)
             {
                 c.splitSlots = new Dictionary<Critical.MechPart, int>();
-                for (int i = 0; i < cm.splitParts.Length && i < cm.splitSlots.Length; i++) c.splitSlots[cm.splitParts[i]] = cm.splitSlots[i];
+                for (int i = 0; i < cm.splitParts.Length && i < cm.splitSlots.Length; i++)
+                    c.splitSlots[cm.splitParts[i]] = cm.splitSlots[i];
             }
             c.SpecificItemSetup_OnAddToVariant(v);
         }
@@ -136,15 +153,18 @@ public class VariantMini
         {
             foreach (Critical.ArmorPointLocation loc in Enum.GetValues(typeof(Critical.ArmorPointLocation)))
             {
-                if ((int)loc < m.armor.Length) v.armor[loc].total = m.armor[(int)loc];
-                if (m.armorDamage != null && (int)loc < m.armorDamage.Length) v.armor[loc].damage = m.armorDamage[(int)loc];
+                if ((int)loc < m.armor.Length)
+                    v.armor[loc].total = m.armor[(int)loc];
+                if (m.armorDamage != null && (int)loc < m.armorDamage.Length)
+                    v.armor[loc].damage = m.armorDamage[(int)loc];
             }
         }
         if (m.internalDamage != null)
         {
             for (int i = 0; i < Critical.allParts.Length && i < m.internalDamage.Length; i++)
             {
-                if (m.internalDamage[i] > 0) v.SetInternals_Damage(Critical.allParts[i], m.internalDamage[i]);
+                if (m.internalDamage[i] > 0)
+                    v.SetInternals_Damage(Critical.allParts[i], m.internalDamage[i]);
             }
         }
         v.modified = false;

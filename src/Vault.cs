@@ -17,34 +17,48 @@ public class Vault
 
     public Dictionary<int, CriticalBlueprint> stockpile = new Dictionary<int, CriticalBlueprint>();
 
-    /// <summary>Reads the blueprints (kept in id order) and links each weapon with its ammo both ways.</summary>
+    /// <summary>
+    /// Reads the blueprints (kept in id order) and links each weapon with its ammo both ways.
+    /// </summary>
     public Vault(string json)
     {
-        JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true, ReadCommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true };
+        JsonSerializerOptions options = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            ReadCommentHandling = JsonCommentHandling.Skip,
+            AllowTrailingCommas = true
+        };
         options.Converters.Add(new JsonStringEnumConverter());
         StockpileFile file = JsonSerializer.Deserialize<StockpileFile>(json, options);
         file.stockpile.Sort((a, b) => a.id.CompareTo(b.id));
-        foreach (CriticalBlueprint b in file.stockpile) stockpile[b.id] = b;
+        foreach (CriticalBlueprint b in file.stockpile)
+            stockpile[b.id] = b;
         foreach (CriticalBlueprint b in file.stockpile)
         {
-            if (b.ammoIds == null) continue;
+            if (b.ammoIds == null)
+                continue;
             b.ammoTypesUsed = new List<CriticalBlueprint>();
             foreach (int id in b.ammoIds)
             {
                 CriticalBlueprint ammo;
-                if (!stockpile.TryGetValue(id, out ammo)) continue;
+                if (!stockpile.TryGetValue(id, out ammo))
+                    continue;
                 b.ammoTypesUsed.Add(ammo);
-                if (!ammo.ammoUsers.Contains(b)) ammo.ammoUsers.Add(b);
+                if (!ammo.ammoUsers.Contains(b))
+                    ammo.ammoUsers.Add(b);
             }
         }
     }
 
-    /// <summary>The first blueprint (lowest id) of a type that exists in the current year, or null.</summary>
+    /// <summary>
+    /// The first blueprint (lowest id) of a type that exists in the current year, or null.
+    /// </summary>
     public CriticalBlueprint FirstOf(CriticalBlueprint.SpecificType type)
     {
         foreach (CriticalBlueprint b in stockpile.Values)
         {
-            if (b.specificType == type && Main.year >= b.date) return b;
+            if (b.specificType == type && Main.year >= b.date)
+                return b;
         }
         return null;
     }
