@@ -15,84 +15,18 @@ public partial class MainUI : MonoBehaviour
     /// <summary>
     /// The canvas size in UI units.
     /// </summary>
-    public static float uiWidth
-    {
-        get
-        {
-            return mainUI != null ? (mainUI.transform as RectTransform).rect.width : Screen.width;
-        }
-    }
-    public static float uiHeight
-    {
-        get
-        {
-            return mainUI != null ? (mainUI.transform as RectTransform).rect.height : Screen.height;
-        }
-    }
+    public static float uiWidth { get { return mainUI != null ? (mainUI.transform as RectTransform).rect.width : Screen.width; } }
+    public static float uiHeight { get { return mainUI != null ? (mainUI.transform as RectTransform).rect.height : Screen.height; } }
 
-    public static ZSound ui_sfx_button2
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("ui_sfx_button2", "SETS/common");
-        }
-    }
-    public static ZSound ui_sfx_button6
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("ui_sfx_button6", "SETS/common");
-        }
-    }
-    public static ZSound mechlab_move
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("mechlab_move", "SETS/MECHLAB");
-        }
-    }
-    public static ZSound mechlab_error
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("mechlab_error", "SETS/MECHLAB");
-        }
-    }
-    public static ZSound mechlab_select
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("mechlab_select", "SETS/MECHLAB");
-        }
-    }
-    public static ZSound mechlab_rollover
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("mechlab_rollover", "SETS/MECHLAB");
-        }
-    }
-    public static ZSound mechlab_rolloverTick
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("mechlab_rollovertick", "SETS/MECHLAB");
-        }
-    }
-    public static ZSound mechlab_ballistic
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("mechlab_ballistic", "SETS/MECHLAB");
-        }
-    }
-    public static ZSound mechlab_energy
-    {
-        get
-        {
-            return Mech.QuickSoundLoad("mechlab_energy", "SETS/MECHLAB");
-        }
-    }
+    public static ZSound ui_sfx_button2 { get { return Mech.QuickSoundLoad("ui_sfx_button2", "SETS/common"); } }
+    public static ZSound ui_sfx_button6 { get { return Mech.QuickSoundLoad("ui_sfx_button6", "SETS/common"); } }
+    public static ZSound mechlab_move { get { return Mech.QuickSoundLoad("mechlab_move", "SETS/MECHLAB"); } }
+    public static ZSound mechlab_error { get { return Mech.QuickSoundLoad("mechlab_error", "SETS/MECHLAB"); } }
+    public static ZSound mechlab_select { get { return Mech.QuickSoundLoad("mechlab_select", "SETS/MECHLAB"); } }
+    public static ZSound mechlab_rollover { get { return Mech.QuickSoundLoad("mechlab_rollover", "SETS/MECHLAB"); } }
+    public static ZSound mechlab_rolloverTick { get { return Mech.QuickSoundLoad("mechlab_rollovertick", "SETS/MECHLAB"); } }
+    public static ZSound mechlab_ballistic { get { return Mech.QuickSoundLoad("mechlab_ballistic", "SETS/MECHLAB"); } }
+    public static ZSound mechlab_energy { get { return Mech.QuickSoundLoad("mechlab_energy", "SETS/MECHLAB"); } }
 
     // Set in the editor (by Main.CreateUI here).
     public GameObject[] prefabs;
@@ -166,286 +100,46 @@ public partial class MainUI : MonoBehaviour
     TargetingTriangle _targeting;
     HeatBar _heatBar;
 
-    public Sprite sprite_UI_cursorOrange
-    {
-        get
-        {
-            return cachedSprites.GetByName("ui_cursor_orange");
-        }
-    }
-    public Sprite sprite_progressFilled
-    {
-        get
-        {
-            return cachedSprites.GetByName("ui_progress_filled");
-        }
-    }
-    public Sprite sprite_progressUnfilled
-    {
-        get
-        {
-            return cachedSprites.GetByName("ui_progress_unfilled");
-        }
-    }
-    public Sprite sprite_dropDownGraphic1
-    {
-        get
-        {
-            return cachedSprites.GetByName("ui_dropdown1", new Vector4(4, 4, 4, 4));
-        }
-    }
-    public Sprite sprite_dropDownGraphic2
-    {
-        get
-        {
-            return cachedSprites.GetByName("ui_dropdown2", new Vector4(4, 4, 4, 4));
-        }
-    }
-    public Sprite sprite_popupBox
-    {
-        get
-        {
-            return cachedSprites.GetByName("ui_popup_box", new Vector4(16, 16, 16, 16));
-        }
-    }
-    public Sprite sprite_checked
-    {
-        get
-        {
-            return cachedSprites.GetByName("ui_checked");
-        }
-    }
-    public Sprite sprite_unchecked
-    {
-        get
-        {
-            return cachedSprites.GetByName("ui_unchecked");
-        }
-    }
-    public Sprite sprite_HUD_reticleBlue
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_reticle_blue");
-        }
-    }
-    public Sprite sprite_HUD_reticleGreen
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_reticle_green");
-        }
-    }
-    public Sprite sprite_HUD_reticleYellow
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_reticle_yellow");
-        }
-    }
-    public Sprite sprite_HUD_reticleRed
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_reticle_red");
-        }
-    }
-    public Sprite sprite_HUD_enArrowUp
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_en_arrow_up");
-        }
-    }
-    public Sprite sprite_HUD_enArrowLeft
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_en_arrow_left");
-        }
-    }
-    public Sprite sprite_HUD_enArrowRight
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_en_arrow_right");
-        }
-    }
-    public Sprite sprite_HUD_allyArrowLeft
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_ally_arrow_left");
-        }
-    }
-    public Sprite sprite_HUD_allyArrowRight
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_ally_arrow_right");
-        }
-    }
-    public Sprite sprite_HUD_waypointCenter
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_waypoint_center");
-        }
-    }
-    public Sprite sprite_hud_mech_ally_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_mech_ally_sm");
-        }
-    }
-    public Sprite sprite_hud_mech_enemy_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_mech_enemy_sm");
-        }
-    }
-    public Sprite sprite_hud_mech_other_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_mech_other_sm");
-        }
-    }
-    public Sprite sprite_hud_veh_ally_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_veh_ally_sm");
-        }
-    }
-    public Sprite sprite_hud_veh_enemy_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_veh_enemy_sm");
-        }
-    }
-    public Sprite sprite_hud_veh_other_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_veh_other_sm");
-        }
-    }
-    public Sprite sprite_hud_target_ally_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_target_ally_sm");
-        }
-    }
-    public Sprite sprite_hud_target_enemy_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_target_enemy_sm");
-        }
-    }
-    public Sprite sprite_hud_target_other_sm
-    {
-        get
-        {
-            return cachedSprites.GetByName("hud_target_other_sm");
-        }
-    }
-    public Sprite sprite_Mechlab_glow
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_glow");
-        }
-    }
-    public Sprite sprite_Mechlab_Groups_green
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_groups_green");
-        }
-    }
-    public Sprite sprite_Mechlab_Groups_red
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_groups_red");
-        }
-    }
-    public Sprite sprite_Mechlab_overview_green
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_overview_green");
-        }
-    }
-    public Sprite sprite_Mechlab_overview_red
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_overview_red");
-        }
-    }
-    public Sprite sprite_Mechlab_mainEdit_green
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_mainedit_green");
-        }
-    }
-    public Sprite sprite_Mechlab_mainEdit_red
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_mainedit_red");
-        }
-    }
-    public Sprite sprite_Mechlab_AcceptGreen
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_accept_green");
-        }
-    }
-    public Sprite sprite_Mechlab_AcceptRed
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_accept_red");
-        }
-    }
-    public Sprite sprite_lab_togglel_green
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_togglel_green");
-        }
-    }
-    public Sprite sprite_lab_toggler_green
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_toggler_green");
-        }
-    }
-    public Sprite lab_arrow_left
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_arrow_left");
-        }
-    }
-    public Sprite lab_arrow_right
-    {
-        get
-        {
-            return cachedSprites.GetByName("lab_arrow_right");
-        }
-    }
+    public Sprite sprite_UI_cursorOrange { get { return cachedSprites.GetByName("ui_cursor_orange"); } }
+    public Sprite sprite_progressFilled { get { return cachedSprites.GetByName("ui_progress_filled"); } }
+    public Sprite sprite_progressUnfilled { get { return cachedSprites.GetByName("ui_progress_unfilled"); } }
+    public Sprite sprite_dropDownGraphic1 { get { return cachedSprites.GetByName("ui_dropdown1", new Vector4(4, 4, 4, 4)); } }
+    public Sprite sprite_dropDownGraphic2 { get { return cachedSprites.GetByName("ui_dropdown2", new Vector4(4, 4, 4, 4)); } }
+    public Sprite sprite_popupBox { get { return cachedSprites.GetByName("ui_popup_box", new Vector4(16, 16, 16, 16)); } }
+    public Sprite sprite_checked { get { return cachedSprites.GetByName("ui_checked"); } }
+    public Sprite sprite_unchecked { get { return cachedSprites.GetByName("ui_unchecked"); } }
+    public Sprite sprite_HUD_reticleBlue { get { return cachedSprites.GetByName("hud_reticle_blue"); } }
+    public Sprite sprite_HUD_reticleGreen { get { return cachedSprites.GetByName("hud_reticle_green"); } }
+    public Sprite sprite_HUD_reticleYellow { get { return cachedSprites.GetByName("hud_reticle_yellow"); } }
+    public Sprite sprite_HUD_reticleRed { get { return cachedSprites.GetByName("hud_reticle_red"); } }
+    public Sprite sprite_HUD_enArrowUp { get { return cachedSprites.GetByName("hud_en_arrow_up"); } }
+    public Sprite sprite_HUD_enArrowLeft { get { return cachedSprites.GetByName("hud_en_arrow_left"); } }
+    public Sprite sprite_HUD_enArrowRight { get { return cachedSprites.GetByName("hud_en_arrow_right"); } }
+    public Sprite sprite_HUD_allyArrowLeft { get { return cachedSprites.GetByName("hud_ally_arrow_left"); } }
+    public Sprite sprite_HUD_allyArrowRight { get { return cachedSprites.GetByName("hud_ally_arrow_right"); } }
+    public Sprite sprite_HUD_waypointCenter { get { return cachedSprites.GetByName("hud_waypoint_center"); } }
+    public Sprite sprite_hud_mech_ally_sm { get { return cachedSprites.GetByName("hud_mech_ally_sm"); } }
+    public Sprite sprite_hud_mech_enemy_sm { get { return cachedSprites.GetByName("hud_mech_enemy_sm"); } }
+    public Sprite sprite_hud_mech_other_sm { get { return cachedSprites.GetByName("hud_mech_other_sm"); } }
+    public Sprite sprite_hud_veh_ally_sm { get { return cachedSprites.GetByName("hud_veh_ally_sm"); } }
+    public Sprite sprite_hud_veh_enemy_sm { get { return cachedSprites.GetByName("hud_veh_enemy_sm"); } }
+    public Sprite sprite_hud_veh_other_sm { get { return cachedSprites.GetByName("hud_veh_other_sm"); } }
+    public Sprite sprite_hud_target_ally_sm { get { return cachedSprites.GetByName("hud_target_ally_sm"); } }
+    public Sprite sprite_hud_target_enemy_sm { get { return cachedSprites.GetByName("hud_target_enemy_sm"); } }
+    public Sprite sprite_hud_target_other_sm { get { return cachedSprites.GetByName("hud_target_other_sm"); } }
+    public Sprite sprite_Mechlab_glow { get { return cachedSprites.GetByName("lab_glow"); } }
+    public Sprite sprite_Mechlab_Groups_green { get { return cachedSprites.GetByName("lab_groups_green"); } }
+    public Sprite sprite_Mechlab_Groups_red { get { return cachedSprites.GetByName("lab_groups_red"); } }
+    public Sprite sprite_Mechlab_overview_green { get { return cachedSprites.GetByName("lab_overview_green"); } }
+    public Sprite sprite_Mechlab_overview_red { get { return cachedSprites.GetByName("lab_overview_red"); } }
+    public Sprite sprite_Mechlab_mainEdit_green { get { return cachedSprites.GetByName("lab_mainedit_green"); } }
+    public Sprite sprite_Mechlab_mainEdit_red { get { return cachedSprites.GetByName("lab_mainedit_red"); } }
+    public Sprite sprite_Mechlab_AcceptGreen { get { return cachedSprites.GetByName("lab_accept_green"); } }
+    public Sprite sprite_Mechlab_AcceptRed { get { return cachedSprites.GetByName("lab_accept_red"); } }
+    public Sprite sprite_lab_togglel_green { get { return cachedSprites.GetByName("lab_togglel_green"); } }
+    public Sprite sprite_lab_toggler_green { get { return cachedSprites.GetByName("lab_toggler_green"); } }
+    public Sprite lab_arrow_left { get { return cachedSprites.GetByName("lab_arrow_left"); } }
+    public Sprite lab_arrow_right { get { return cachedSprites.GetByName("lab_arrow_right"); } }
 
     void Awake()
     {
