@@ -436,14 +436,6 @@ public class MPScreen : MonoBehaviour
 		PlayerListMP_Refill();
 		UpdateRelations();
 		UpdateYear();
-		yield return new WaitForSeconds(1f);
-		// Setting the last option and then 0 forces onValueChanged to fire even when the dropdown
-		// already showed 0, so the first area gets selected.
-		if (_area == null && worlds.options.Count > 0)
-		{
-			worlds.value = worlds.options.Count - 1;
-			worlds.value = 0;
-		}
 	}
 
 	private void UpdateRelations()

@@ -252,13 +252,18 @@ public partial class MainUI : MonoBehaviour
                 // up through the row-to-key map built above.
                 MPScreen.main.area = reader.netBenchWrapper.customAreas[reallyStupid[MPScreen.main.worlds.value]];
             });
-            // Stays -1 when the selected area is hidden, missing or null, and in that case the
-            // dropdown keeps whatever value it had.
+            // Stays -1 when the selected area is hidden, missing or null.
             if (num2 != -1)
             {
                 // Sets the row without firing onValueChanged, so restoring the selection does not
                 // reassign the area.
                 MPScreen.main.worlds.SetValueWithoutNotify(num2);
+            }
+            // With no area chosen, the first row is the area.
+            else if (MPScreen.main.area == null && list.Count > 0)
+            {
+                MPScreen.main.worlds.SetValueWithoutNotify(0);
+                MPScreen.main.area = reader.netBenchWrapper.customAreas[reallyStupid[0]];
             }
             MPAreaTabUI.RefreshAllDropnodes();
         }

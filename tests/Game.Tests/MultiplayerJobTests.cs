@@ -254,17 +254,14 @@ public class MultiplayerJobTests : GameTest, IDisposable
         alice.Run("click ALLEGIANCE", "type \"" + Lobby + "Allegiance panel/Teams\" Jade Falcon", "click OK");
         // drop points for each team (named in the order they are made), and a contested Jade Falcon point 70 m ahead
         // of where the mechs come down
-        alice.Console("adminlogin secret", "newareadata Arena", "areaforceid 7", "areascorelimit " + scoreLimit, "areasubmit", "newareadata Second", "areaforceid 8", "areasubmit",
+        // (the one area, made after she joined, is the area chosen; Bob, joining later, gets it chosen too)
+        alice.Console("adminlogin secret", "newareadata Arena", "areaforceid 7", "areascorelimit " + scoreLimit, "areasubmit",
             "areaspawnpointteam 0,0,0,0,davion,7,false,true");
-        alice.Until("Areas {Second}", true, "type " + Lobby + "Areas Second");
-        alice.Run("type " + Lobby + "Areas Arena");
         alice.Until("Label \"Op Point Able\"");
         alice.Console("areaspawnpointteam 0,0,-60,0,falcon,7,false,true");
         alice.Until("Label \"Nav Beta\"");
         alice.Console("areaspawnpointteam 0,0,70,0,falcon,7,true,false");
         Player bob = Join("Bob");
-        bob.Until("Areas {Second}", true, "type " + Lobby + "Areas Second");
-        bob.Run("type " + Lobby + "Areas Arena");
         foreach (var (p, dropPoint) in new[] { (alice, "Nav Beta"), (bob, "Op Point Able") })
         {
             PickRosterMech(p);
