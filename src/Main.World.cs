@@ -135,8 +135,10 @@ public partial class Main
         }
         ui.ProgressLoadingBar(1f);
 
-        loadingWorld = false;
+        // MainUI's WorldReady closes the letterbox over a quarter second; play begins when loading ends.
         ui.stage = MainUI.Stage.WorldReady;
+        yield return new WaitForSeconds(0.25f);
+        loadingWorld = false;
     }
 
     void SpawnPlayerMech()
@@ -218,6 +220,7 @@ public partial class Main
                 n.object3D = new ZObject3D();
                 Mesh mesh = ZMesh.ToUnity(meshes[d.meshIndex.Value], world.materials, n.unityOb);
                 n.object3D.bboxes.unk140 = mesh.bounds;
+                n.object3D.flags.altitude_surface = (d.flags & NodeFlags.AltitudeSurface) != 0;
                 BoxCollider box = n.unityOb.AddComponent<BoxCollider>();
                 box.center = mesh.bounds.center;
                 box.size = mesh.bounds.size;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -58,6 +59,7 @@ public partial class Main : MonoBehaviour
         cWorld = quickSettings.map;
         LoadData();
         MainUI.MechLab.ReadAllVariants();
+        ReadUserMechs();
         StartNetwork();
         CreateUI();
     }
@@ -72,6 +74,22 @@ public partial class Main : MonoBehaviour
         }
         catch (Exception e) {
             Debug.LogError("Settings file could not be read: " + e.Message);
+        }
+    }
+
+    /// <summary>The lobby roster that the lobby's mech lab saved (usermechs.json), taken from the variants read; a variant no longer there keeps its slot as it was.</summary>
+    static void ReadUserMechs()
+    {
+        string path = Application.persistentDataPath + "/usermechs.json";
+        if (!File.Exists(path)) {
+            return;
+        }
+        UserMechListEntry[] entries = JsonUtility.FromJson<UserMechList>(File.ReadAllText(path)).variants;
+        for (int i = 0; i < entries.Length && i < variantSelection.Length; i++) {
+            Dictionary<string, Variant> variants;
+            if (MainUI.MechLab.allVariants.TryGetValue(entries[i].chassis, out variants) && variants.ContainsKey(entries[i].name)) {
+                variantSelection[i] = variants[entries[i].name];
+            }
         }
     }
 

@@ -486,7 +486,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_ArmR != null ? lastUsed_ArmR.Value : null;
+                    return lastUsed_ArmR.Value;
                 }
             case Critical.MechPart.ArmL:
                 {
@@ -508,7 +508,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_ArmL != null ? lastUsed_ArmL.Value : null;
+                    return lastUsed_ArmL.Value;
                 }
             case Critical.MechPart.TorsoC:
                 {
@@ -530,7 +530,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorC != null ? lastUsed_TorC.Value : null;
+                    return lastUsed_TorC.Value;
                 }
             case Critical.MechPart.TorsoL:
                 {
@@ -552,7 +552,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorL != null ? lastUsed_TorL.Value : null;
+                    return lastUsed_TorL.Value;
                 }
             case Critical.MechPart.TorsoR:
                 {
@@ -574,7 +574,7 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorR != null ? lastUsed_TorR.Value : null;
+                    return lastUsed_TorR.Value;
                 }
             default:
                 return null;
@@ -604,7 +604,7 @@ public partial class Mech : MonoBehaviour
         set
         {
             // Writes are ignored unless the mech is alive, so the value freezes at death.
-            if (state == State.Motion)
+            if (state != State.Destroyed)
             {
                 _instability = value;
             }
@@ -631,7 +631,7 @@ public partial class Mech : MonoBehaviour
         {
             // A variant belongs to at most one mech. The old one is released first, and a variant
             // already owned by another mech is refused with an error. Assigning also switches
-            // chassis to the variant's and resets its actuators.
+            // chassis to the variant's, resets its actuators and takes its hip actuators.
             if (value != _variant)
             {
                 if (_variant != null && _variant.mechUser == this) // removing control from previously used
@@ -644,6 +644,8 @@ public partial class Mech : MonoBehaviour
                     _variant.mechUser = this;
                     chassis = _variant.chassis; // update to related chassis
                     value.ActuatorsReset();
+                    hipActuatorL = value.legActuators[Critical.MechPart.LegL][0];
+                    hipActuatorR = value.legActuators[Critical.MechPart.LegR][0];
                 }
                 else
                 {

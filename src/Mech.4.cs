@@ -751,10 +751,9 @@ public partial class Mech : MonoBehaviour
             // off.
             if (legRed > 0 || legRed2 > 0)
             {
-                // if Z-Mech was modded, use direct checks instead. A loadout without hip actuator
-                // criticals (actuators counted per leg) leaves them unset: only the leg counts.
-                legsOk = (hipActuatorL == null || hipActuatorL.functional) && !variant.legLblownOff;
-                legs2Ok = (hipActuatorR == null || hipActuatorR.functional) && !variant.legRblownOff;
+                // if Z-Mech was modded, use direct checks instead.
+                legsOk = hipActuatorL.functional && !variant.legLblownOff;
+                legs2Ok = hipActuatorR.functional && !variant.legRblownOff;
 
                 if (this.mascEngaged == true)
                 {

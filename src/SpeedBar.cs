@@ -71,6 +71,7 @@ public class SpeedBar : MonoBehaviour
         float top = node.speedTarget >= 0 ? node.topForwardSpeed : Mathf.Abs(node.topBackwardSpeed);
         float targetShare = top > 0 ? Mathf.Clamp(node.speedTarget / top, -1, 1) : 0;
         targetMarker.localPosition = new Vector3(0, targetShare * barHeight, 0);
-        speedLabel.text = Mathf.RoundToInt(node.speed) + " km/h";
+        // node.speed is in metres per second.
+        speedLabel.text = Mathf.RoundToInt(node.speed * 3.6f) + " km/h";
     }
 }

@@ -71,7 +71,11 @@ public class Variant
 
     float _armorTons;
     readonly Dictionary<Critical.MechPart, float> internalDamage = new Dictionary<Critical.MechPart, float>();
-    readonly Dictionary<Critical.MechPart, int> actuatorsLost = new Dictionary<Critical.MechPart, int>();
+    /// <summary>Each leg's four actuators, the hip first; critical hits on a leg may land on them (they are not loadout items).</summary>
+    public readonly Dictionary<Critical.MechPart, Critical[]> legActuators = new Dictionary<Critical.MechPart, Critical[]>
+    {
+        { Critical.MechPart.LegL, LegActuators(Critical.MechPart.LegL) }, { Critical.MechPart.LegR, LegActuators(Critical.MechPart.LegR) }
+    };
     Critical.MechPart partsBlownOff;
     C3Coms _c3MasterComs, _c3SlaveComs;
     bool building;
@@ -449,7 +453,7 @@ public class Variant
 
     /// <summary>
     /// Damage to a location: the armor takes it first; the rest (when internals is set) goes into the part's
-    /// internal structure, where each hit may cause a critical hit (5 in 12); a part whose structure is gone
+    /// internal structure, where each whole point lost may cause a critical hit (5 in 12); a part whose structure is gone
     /// blows off and the damage left passes inward (arms and legs to their side torso, side torsos to the centre
     /// torso). The attacker (fromUnit) is credited with the threat. With broadcast, a networked player's mech
     /// tells the others of critical hits and lost parts.
@@ -477,7 +481,9 @@ public class Variant
         float total = GetInternals_Total(part);
         float after = Mathf.Min(total, before + damage);
         internalDamage[part] = after;
-        if (Random.value < 5f / 12f) CriticalHit(part, broadcast);
+        // One roll for each whole point of structure lost, so a beam's slices roll as its whole damage would.
+        for (int point = Mathf.FloorToInt(before); point < Mathf.FloorToInt(after); point++)
+            if (Random.value < 5f / 12f) CriticalHit(part, broadcast);
         if (after >= total)
         {
             PartBlowOff(part);
@@ -511,16 +517,12 @@ public class Variant
             int n = c.CriticalsUsedOnPart(part);
             for (int i = 0; i < n; i++) slots.Add(c);
         }
-        int actuators = (part == Critical.MechPart.LegL || part == Critical.MechPart.LegR) ? WorkingLegActuators(part) : 0;
-        int pick = Random.Range(0, slots.Count + actuators);
-        if (pick >= slots.Count)
-        {
-            if (actuators > 0) actuatorsLost[part] = 4 - actuators + 1;
-            return;
-        }
-        Critical hit = slots[pick];
+        Critical[] actuators;
+        if (legActuators.TryGetValue(part, out actuators)) slots.AddRange(System.Array.FindAll(actuators, a => a.functional));
+        if (slots.Count == 0) return;
+        Critical hit = slots[Random.Range(0, slots.Count)];
         hit.hits += Critical.criticalHitMultiplier;
-        if (broadcast && mechUser != null && mechUser.networkedLocalPlayer) mechUser.Network_CriticalHitInfo(criticals.IndexOf(hit), hit.hits);
+        if (broadcast && mechUser != null && mechUser.networkedLocalPlayer && hit.blueprint != actuatorBlueprint) mechUser.Network_CriticalHitInfo(criticals.IndexOf(hit), hit.hits);
     }
 
     /// <summary>A part is lost: every item on it is destroyed and a lost leg is marked; a side torso takes its arm with it.</summary>
@@ -541,14 +543,22 @@ public class Variant
     /// <summary>Working actuators of a leg (of 4).</summary>
     public int WorkingLegActuators(Critical.MechPart leg)
     {
-        int lost;
-        actuatorsLost.TryGetValue(leg, out lost);
-        return Mathf.Clamp(4 - lost, 0, 4);
+        return System.Array.FindAll(legActuators[leg], a => a.functional).Length;
     }
 
     public void ActuatorsReset()
     {
-        actuatorsLost.Clear();
+        foreach (Critical[] leg in legActuators.Values)
+            foreach (Critical a in leg) a.hits = 0;
+    }
+
+    static readonly CriticalBlueprint actuatorBlueprint = new CriticalBlueprint { name = "Actuator" };
+
+    static Critical[] LegActuators(Critical.MechPart leg)
+    {
+        Critical[] actuators = new Critical[4];
+        for (int i = 0; i < 4; i++) actuators[i] = new Critical { blueprint = actuatorBlueprint, mechPart = leg };
+        return actuators;
     }
     #endregion
 }

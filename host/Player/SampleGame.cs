@@ -99,14 +99,14 @@ public static class SampleGame
         foreach (string g in gaits)
             motion["puma_" + g] = new { loopTime = 1f, parts = new[] { "hip", "torso", "rthigh", "lthigh" }.Select(p => new { name = p, frames = Enumerable.Range(0, 4).Select(f => new { translation = V(0, p == "hip" ? 5 : 0, p == "hip" ? f : 0), rotation = new { x = 0f, y = 0f, z = 0f, w = 1f } }) }) };
         a["zbd/sounds.zbd"] = soundSets.SelectMany(s => s.Value.Split(' ')).Distinct().ToDictionary(k => k + ".wav", k => (object)Wav(k == "beacon_hum" ? 1000 : 1));
-        // world c1: World, ground, beacon (startup sequence), bunker (health 50, hit sequence)
+        // world c1: World, ground (an altitude surface), beacon (startup sequence), bunker (health 50, hit sequence)
         a["zbd/" + World + "/rtexture.zbd"] = new Dictionary<string, object> { ["ground"] = Png(8, 8) };
         a["zbd/" + World + "/gamez.zbd"] = new Dictionary<string, object>
         {
             ["gametype"] = "MW",
             ["materials"] = L(new { texture = "ground" }, new { color = new { r = 1f, g = 0f, b = 0f } }),
             ["meshes"] = L(Quad(100, 0), Quad(4, 1), Wall(4, 1)),
-            ["nodes"] = L(WNode("World", null, 0, 0, null), WNode("ground", 0, 0, 0, 0), WNode("beacon", 0, 20, 30, 1), WNode("lamp_a", 2, 0, 2, null), WNode("lamp_b", 2, 0, 3, null),
+            ["nodes"] = L(WNode("World", null, 0, 0, null), WNode("ground", 0, 0, 0, 0, "AltitudeSurface"), WNode("beacon", 0, 20, 30, 1), WNode("lamp_a", 2, 0, 2, null), WNode("lamp_b", 2, 0, 3, null),
                 WNode("bunker", 0, -20, 40, 2), WNode("bunker_top", 5, 0, 4, 1)),
         };
         a["zbd/" + World + "/anim.zbd"] = new Dictionary<string, object>
@@ -145,9 +145,9 @@ public static class SampleGame
         return new { nodes = nodes.Select(n => new { n.name, parent = n.parent < 0 ? (int?)null : n.parent, translation = V(n.x, n.y, 0), rotation = V(0, 0, 0), scale = V(1, 1, 1), meshIndex = n.mesh ? 0 : (int?)null, active = true }), meshes = L(Quad(1, 0)) };
     }
 
-    public static object WNode(string name, int? parent, float x, float z, int? mesh)
+    public static object WNode(string name, int? parent, float x, float z, int? mesh, string flags = "None")
     {
-        return new { name, parent, translation = V(x, 0, z), rotation = V(0, 0, 0), scale = V(1, 1, 1), meshIndex = mesh, active = true };
+        return new { name, parent, translation = V(x, 0, z), rotation = V(0, 0, 0), scale = V(1, 1, 1), meshIndex = mesh, active = true, flags };
     }
 
     /// <summary>A square of the given half size on the ground plane.</summary>

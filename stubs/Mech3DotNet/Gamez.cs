@@ -41,6 +41,14 @@ namespace Mech3DotNet.Types.Gamez
         public List<Polygon> polygons = new List<Polygon>();
     }
 
+    [System.Flags]
+    public enum NodeFlags
+    {
+        None = 0,
+        /// <summary>Has collision in Y: the ground and structures that falling objects land on.</summary>
+        AltitudeSurface = 1 << 3,
+    }
+
     /// <summary>A node of a world or model hierarchy.</summary>
     public class NodeData
     {
@@ -54,6 +62,7 @@ namespace Mech3DotNet.Types.Gamez
         /// <summary>Index of the node's mesh in the meshes list, or null.</summary>
         public int? meshIndex;
         public bool active = true;
+        public NodeFlags flags;
     }
 }
 

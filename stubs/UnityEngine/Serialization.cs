@@ -58,7 +58,8 @@ namespace UnityEngine
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     FieldInfo field = f;
                     JsonPropertyInfo p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
-                    p.Get = o => field.GetValue(o);
+                    // As in Unity, a null string is written as an empty one.
+                    p.Get = field.FieldType == typeof(string) ? o => field.GetValue(o) ?? "" : o => field.GetValue(o);
                     p.Set = (o, v) => field.SetValue(o, v);
                     info.Properties.Add(p);
                 }

@@ -126,6 +126,13 @@ public class FightJobTests : GameTest, IDisposable
         }
         Assert.True(Damage(ai) > before);
 
+        // Critical hits roll on the structure lost, however a beam slices its damage: a point in 60 slices rolls once at most.
+        ai.variant.AddArmor_Damage(Loc.TorsoC, ai.variant.GetArmor_Total(Loc.TorsoC) - ai.variant.GetDamage_Total(Loc.TorsoC), false);
+        float hits = ai.variant.criticals.Sum(c => c.hits);
+        for (int i = 0; i < 60; i++)
+            ai.variant.AddArmor_Damage(Loc.TorsoC, 1f / 60);
+        Assert.InRange(ai.variant.criticals.Sum(c => c.hits) - hits, 0, Critical.criticalHitMultiplier);
+
         for (int i = 0; i < 60 && ai.state != Mech.State.Destroyed; i++)
         {
             Aim(ai.torso.position);

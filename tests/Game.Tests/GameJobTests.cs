@@ -75,6 +75,8 @@ public class GameJobTests : GameTest, IDisposable
             PlayerHost.Frames(1);
         Assert.Equal(MainUI.Stage.InGame, Main.reader.ui.stage);
         Assert.False(Main.reader.ui.loadingLogos.gameObject.activeSelf);
+        Assert.Equal(0f, Main.reader.ui.swipeMat.GetFloat("_LetterOpen"));   // the letterbox closed before play began
+        Assert.True(Main.reader.world.nodes.Values.Single(n => n.name == "ground").object3D.flags.altitude_surface);
 
         Assert.Equal("reader02", Main.reader.world.missionName);
         Assert.Equal(7, Main.reader.world.nodes.Count);
@@ -147,7 +149,13 @@ public class GameJobTests : GameTest, IDisposable
         Run("action Throttle max\nframes 60");
         Assert.True(p.mNode.speedForward > 0);
         Assert.True(p.transform.position.z - start.z > 5);
-        Assert.DoesNotContain("\"0 km/h\"", PlayerHost.Screen());
+        Run("frames 60");
+        Assert.Contains("\"65 km/h\"", PlayerHost.Screen());   // the mech lab's 64.8 Kph at full throttle
+        // A critical hit on the left hip actuator costs that leg half the engine rating: 21.6 km/h.
+        p.variant.legActuators[Critical.MechPart.LegL][0].hits = Critical.criticalHitMultiplier;
+        Run("frames 150");
+        Assert.Contains("\"22 km/h\"", PlayerHost.Screen());
+        p.variant.ActuatorsReset();
         start = p.transform.position;
         Run("action Throttle reverse\nframes 120");
         Assert.True(p.mNode.speedTarget < 0);
@@ -189,6 +197,13 @@ public class GameJobTests : GameTest, IDisposable
         Assert.True(FireUntil(() => p.heatLevelHighest) >= 55);
         PlayerHost.Frames(60);
         Assert.True(p.power);
+
+        // A fallen mech is alive: its instability goes on settling.
+        p.instability = 1;
+        p.myAnimator.state = CustomAnimator.State.FallenForward;
+        PlayerHost.Frames(60);
+        Assert.Equal(Mech.State.Fallen, p.state);
+        Assert.InRange(p.instability, 0.4f, 0.6f);
 
         // Eject: the mech is lost and the camera leaves the cockpit.
         Run("action Eject\nframes 2");

@@ -215,6 +215,11 @@ public class MultiplayerJobTests : GameTest, IDisposable
         alice.Until("Year \"3050\"");
         bob.Until("Year \"3050\"");
         Assert.Contains("wait a while before changing it again", bob.Run("click " + Lobby + "Year"));
+
+        // The roster survives a restart: the next start reads usermechs.json back.
+        players.Remove(alice);
+        alice.Dispose();
+        Assert.Contains("Text \"35ton Puma Prime\"", Join("Alice").Run());
     }
 
     [Fact]
