@@ -1,6 +1,9 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUISkin, GUIStyle) and RectOffset:
-// OnGUI code runs, nothing is drawn or clicked, so buttons return false and fields return their values unchanged.
+// OnGUI code runs and nothing is drawn; the labels and buttons of the frame's OnGUI are kept as text, a button the host
+// clicks returns true in the next frame, and fields return their values unchanged.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -56,6 +59,29 @@ namespace UnityEngine
 
     public static class GUILayout
     {
+        static readonly List<string> s_Drawn = new List<string>();
+        static string s_Clicked;
+        static int s_ClickedNumber;
+        static int s_ClickFrame = -1;
+
+        /// <summary>Stand-in only: what the last frame's OnGUI drew, in order: a label's text, or "TEXT [button]".</summary>
+        public static IReadOnlyList<string> drawn { get { return s_Drawn; } }
+
+        /// <summary>
+        /// Stand-in only: clicks the number-th (from 1) button of the last frame with that text; it returns true in the
+        /// next frame. False when there is none.
+        /// </summary>
+        public static bool Click(string text, int number)
+        {
+            if (s_Drawn.Count(d => string.Equals(d, text + " [button]", StringComparison.OrdinalIgnoreCase)) < number) return false;
+            s_Clicked = text;
+            s_ClickedNumber = number;
+            s_ClickFrame = Time.frameCount + 1;
+            return true;
+        }
+
+        internal static void BeginFrame() { s_Drawn.Clear(); }
+
         public static GUILayoutOption Width(float width) { return new GUILayoutOption("Width", width); }
         public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("MinWidth", minWidth); }
         public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption("MaxWidth", maxWidth); }
@@ -71,9 +97,13 @@ namespace UnityEngine
         public static void FlexibleSpace() { }
         public static void Space(float pixels) { }
 
-        public static void Label(string text, params GUILayoutOption[] options) { }
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
+        public static void Label(string text, params GUILayoutOption[] options) { s_Drawn.Add(text); }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { s_Drawn.Add(text); }
+        public static bool Button(string text, params GUILayoutOption[] options)
+        {
+            s_Drawn.Add(text + " [button]");
+            return Time.frameCount == s_ClickFrame && string.Equals(text, s_Clicked, StringComparison.OrdinalIgnoreCase) && --s_ClickedNumber == 0;
+        }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Input System package: keyboard and mouse state that a host sets (InputState.Change,
-// ButtonControl.SetPressed) with per-frame pressed/released edges, and input actions read from those controls
-// through their bindings' paths (".inputactions" JSON, binding overrides, interactive rebinding, PlayerInput).
+// ButtonControl.SetPressed, Mouse.Move) with per-frame pressed/released edges and mouse delta, and input actions
+// read from those controls through their bindings' paths (".inputactions" JSON, binding overrides, interactive
+// rebinding, PlayerInput).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -122,7 +123,24 @@ namespace UnityEngine.InputSystem
         }
         internal IEnumerable<ButtonControl> buttons { get { return new[] { leftButton, rightButton, middleButton }; } }
 
+        Vector2 m_Moved;
+
+        /// <summary>Moves the cursor from code: the position changes, the delta does not (it is the device's motion).</summary>
         public void WarpCursorPosition(Vector2 position) { InputState.Change(this.position, position); }
+
+        /// <summary>Stand-in only: the user moves the mouse to position; the movement adds to the coming frame's delta.</summary>
+        public void Move(Vector2 position)
+        {
+            m_Moved += position - this.position.value;
+            InputState.Change(this.position, position);
+        }
+
+        /// <summary>The delta is the motion since the last frame, as the device reports it; (0,0) when the mouse stayed.</summary>
+        internal void BeginFrame()
+        {
+            InputState.Change(delta, m_Moved);
+            m_Moved = Vector2.zero;
+        }
     }
 
     public class Keyboard : InputDevice
@@ -747,8 +765,8 @@ namespace UnityEngine.InputSystem
             }
 
             /// <summary>
-            /// Applies the queued button changes at the start of a frame (frameCount is the new frame), then finds the
-            /// actions' edges and lets a waiting rebinding see the presses.
+            /// Applies the queued button changes and the mouse's motion at the start of a frame (frameCount is the new
+            /// frame), then finds the actions' edges and lets a waiting rebinding see the presses.
             /// </summary>
             public static void BeginFrame()
             {
@@ -762,6 +780,7 @@ namespace UnityEngine.InputSystem
                     if (b.device is Keyboard kb && b != kb.anyKey && !was && b.isPressed) kb.anyKey.m_PressFrame = Time.frameCount;
                 }
                 s_Pending.Clear();
+                Mouse.current.BeginFrame();
                 InputAction.UpdateAll();
                 InputActionRebindingExtensions.RebindingOperation.UpdateAll();
             }

@@ -214,6 +214,7 @@ namespace UnityEngine
 
             foreach (Behaviour b in s_Active.ToArray())
                 if (Live(b) && b.m_Started) Call(b, "LateUpdate");
+            GUILayout.BeginFrame();
             foreach (Behaviour b in s_Active.ToArray())
                 if (Live(b) && b.m_Started) Call(b, "OnGUI");
             RunCoroutines(WaitPhase.EndOfFrame);

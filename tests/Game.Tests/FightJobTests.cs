@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 using Part = Critical.MechPart;
 using Loc = Critical.ArmorPointLocation;
@@ -50,12 +51,11 @@ public class FightJobTests : GameTest, IDisposable
         return (p, ai);
     }
 
-    /// <summary>Moves the mouse (the reticle) onto a point of the world.</summary>
+    /// <summary>Puts the cursor (the reticle) on a point of the world; warped, not moved, so the torso does not twist.</summary>
     static void Aim(Vector3 at)
     {
-        Vector3 screen = Camera.main.WorldToScreenPoint(at);
-        Assert.Equal("", PlayerHost.Execute("mouse " + Mathf.RoundToInt(screen.x) + " " + Mathf.RoundToInt(screen.y)));
-        PlayerHost.Frames(1);
+        Mouse.current.WarpCursorPosition(Camera.main.WorldToScreenPoint(at));
+        PlayerHost.Frames(2);
     }
 
     static GameObject Node(string name)

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.UI;
 using Xunit;
 
@@ -65,8 +64,7 @@ public class GameJobTests : GameTest, IDisposable
         Assert.Contains("{c1}", PlayerHost.Screen());
         Dropdown missions = UnityEngine.Object.FindObjectsOfType<Dropdown>().Single(d => d.options.Any(o => o.text.StartsWith("reader")));
         Assert.Equal(new[] { "reader01", "reader02" }, missions.options.Select(o => o.text).OrderBy(t => t));
-        // (The mission dropdown has no path of its own for the host's "type": it is picked here.)
-        missions.value = missions.options.FindIndex(o => o.text == "reader02");
+        Run("type " + missions.options[missions.value].text + " reader02");
         Assert.Contains("{reader02}", PlayerHost.Screen());
         Run("click LAUNCH\nframes 20");
         Assert.True(Main.loadingWorld || Main.reader.ui.stage == MainUI.Stage.LoadWorld_GoTo);
@@ -156,9 +154,9 @@ public class GameJobTests : GameTest, IDisposable
         float yaw = p.transform.eulerAngles.y;
         Hold(Key.D, 60);
         Assert.True(Mathf.Abs(Mathf.DeltaAngle(yaw, p.transform.eulerAngles.y)) > 20);
-        InputState.Change(Mouse.current.delta, new Vector2(0.5f, 0));
-        PlayerHost.Frames(30);
-        InputState.Change(Mouse.current.delta, Vector2.zero);
+        Vector2 mouse = Mouse.current.position.ReadValue();
+        for (int i = 1; i <= 30; i++)
+            Run("mouse " + (mouse.x + i * 0.5f) + " " + mouse.y);
         Assert.True(p.torsoTwist.x > 20);
 
         // Jump jets lift the mech and drain the fuel that the JJ bar shows.

@@ -147,7 +147,7 @@ public class MultiplayerJobTests : GameTest, IDisposable
     {
         Player p = Start(name);
         Connect(p, name, port == 0 ? server.Port : port);
-        p.Until("MPScreen(Clone)");
+        p.Until("stage MultiplayerLobby\n");
         p.Until("Name \"" + name + "\"");
         return p;
     }
@@ -182,7 +182,7 @@ public class MultiplayerJobTests : GameTest, IDisposable
         Player carl = Start("Carl");
         Connect(carl, "Carl", FreePort());
         string s = carl.Until("\"Message 2\"");   // reader.strings[2] of the sample game
-        Assert.DoesNotContain("MPScreen(Clone)", s);
+        Assert.DoesNotContain("stage MultiplayerLobby\n", s);
     }
 
     [Fact]
@@ -327,8 +327,8 @@ public class MultiplayerJobTests : GameTest, IDisposable
         alice.Until("Bob has been defeated by you.", true, "action Fire");
         foreach (var (p, message) in new[] { (bob, "Comment 12: Federated Suns"), (alice, "Comment 13: Federated Suns") })
         {
-            string s = p.Until(message);
-            Assert.Contains("MPScreen(Clone)", s);
+            p.Until(message);
+            string s = p.Until("stage MultiplayerLobby\n");
             Assert.DoesNotContain("Speed bar", s);
         }
     }
@@ -355,7 +355,7 @@ public class MultiplayerJobTests : GameTest, IDisposable
         alice.Until("Name \"Bob\"");
 
         bob.Run("click " + Lobby + "Back", "frames 150");
-        bob.Until("MPScreen(Clone)", false);
+        bob.Until("stage Main\n");
         alice.Until("Name \"Bob\"", false);
 
         // the server goes away: both players, back at the main menu, can join another server
