@@ -32,7 +32,23 @@ public class Critical
     };
 
     public CriticalBlueprint blueprint;
-    public MechPart mechPart = MechPart.Unassigned;
+    MechPart _mechPart = MechPart.Unassigned;
+    /// <summary>
+    /// The part or parts the item is on. Moving an item drops its split slots, so that it takes its
+    /// whole slots on the part it moved to.
+    /// </summary>
+    public MechPart mechPart
+    {
+        get
+        {
+            return _mechPart;
+        }
+        set
+        {
+            _mechPart = value;
+            splitSlots = null;
+        }
+    }
     public Group group;
     public float hits;
     public int customInt1;
@@ -680,19 +696,20 @@ public class Critical
             {
                 blueprint = blueprint,
                 mechPart = MechPart.None,
-                customInt1 = blueprint.customInt1,
-                splitSlots = new Dictionary<MechPart, int>()
+                customInt1 = blueprint.customInt1
             };
+            Dictionary<MechPart, int> slots = new Dictionary<MechPart, int>();
             MechPart p = MechPart.TorsoL;
             for (int i = 0; i < allParts.Length && need > 0; i++, p = AdjacentPart_Outward(p))
             {
                 int take = Mathf.Min(need, AvailableCriticalSpaceOnPart(variant, p));
                 if (take <= 0)
                     continue;
-                c.splitSlots[p] = take;
+                slots[p] = take;
                 c.mechPart |= p;
                 need -= take;
             }
+            c.splitSlots = slots;
             c.owner = variant;
             return c;
         }

@@ -194,6 +194,7 @@ public class MenuJobTests : GameTest
         Critical ams = v.criticals.Last();
         Press(lab.diagram.items.First(i => i.component == ams).main.GetComponent<Button>());
         Assert.Equal(Critical.MechPart.ArmL, ams.mechPart);
+        Assert.Equal(1, ams.CriticalsUsedOnPart(Critical.MechPart.ArmL));
 
         Run("click Armor");
         Press(lab.armorUI.increaseArmor);
