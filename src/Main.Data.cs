@@ -125,7 +125,8 @@ public partial class Main
             // One second with the hip at rest, so that each clip has the length the gaits time.
             clips[i] = new AnimationClip();
             clips[i].name = "catapult_" + gaits[i];
-            clips[i].SetCurve("catapult/hip", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0, 6), new Keyframe(1, 6)));
+            clips[i].SetCurve("catapult/hip", typeof(Transform), "localPosition.y",
+                new AnimationCurve(new Keyframe(0, 6), new Keyframe(1, 6)));
         }
         dfn.stand = clips[0];
         dfn.step = clips[1];

@@ -90,7 +90,8 @@ public partial class Main : MonoBehaviour
         UserMechListEntry[] entries = JsonUtility.FromJson<UserMechList>(File.ReadAllText(path)).variants;
         for (int i = 0; i < entries.Length && i < variantSelection.Length; i++) {
             Dictionary<string, Variant> variants;
-            if (MainUI.MechLab.allVariants.TryGetValue(entries[i].chassis, out variants) && variants.ContainsKey(entries[i].name)) {
+            if (MainUI.MechLab.allVariants.TryGetValue(entries[i].chassis, out variants)
+                && variants.ContainsKey(entries[i].name)) {
                 variantSelection[i] = variants[entries[i].name];
             }
         }

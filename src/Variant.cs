@@ -734,8 +734,8 @@ public class Variant
     /// Damage to a location: the armor takes it first; the rest (when internals is set) goes into the part's
     /// internal structure, where each whole point lost may cause a critical hit (5 in 12); a part whose
     /// structure is gone blows off and the damage left passes inward (arms and legs to their side torso,
-    /// side torsos to the centre torso). The attacker (fromUnit) is credited with the threat. With broadcast, a networked player's mech
-    /// tells the others of critical hits and lost parts.
+    /// side torsos to the centre torso). The attacker (fromUnit) is credited with the threat. With
+    /// broadcast, a networked player's mech tells the others of critical hits and lost parts.
     /// </summary>
     public void AddArmor_Damage(Critical.ArmorPointLocation location, float damage, bool internals = true,
         UnitEntity fromUnit = null, bool broadcast = true)
