@@ -718,10 +718,14 @@ public class Variant
     {
         return Mech.Internals_Defaults(Mathf.RoundToInt(tonnage), part);
     }
+    /// <summary>
+    /// Whole points of structure lost: a part reads as gone only once it is (the value that is sent
+    /// to the other clients, where it may blow the part off).
+    /// </summary>
     public int GetInternals_Damage(Critical.MechPart part)
     {
         float d;
-        return internalDamage.TryGetValue(part, out d) ? Mathf.CeilToInt(d) : 0;
+        return internalDamage.TryGetValue(part, out d) ? Mathf.FloorToInt(d) : 0;
     }
     public void SetInternals_Damage(Critical.MechPart part, int value)
     {
