@@ -267,6 +267,7 @@ public class MultiplayerJobTests : GameTest, IDisposable
         alice.Until("Label \"Nav Beta\"");
         alice.Console("areaspawnpointteam 0,0,70,0,falcon,7,true,false");
         Player bob = Join("Bob");
+        bob.Until("Label \"Op Point Able\"");
         foreach (var (p, dropPoint) in new[] { (alice, "Nav Beta"), (bob, "Op Point Able") })
         {
             PickRosterMech(p);
