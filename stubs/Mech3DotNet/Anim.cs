@@ -456,8 +456,8 @@ namespace Mech3DotNet.Types.Anim.Events
         public bool value;
     }
 
-    [JsonConverter(typeof(UnionConverter<If, If.Variants>))]
-    public class If : Union<If.Variants>
+    /// <summary>The condition of an If or ElseIf event: one of the variants with its value.</summary>
+    public abstract class Condition : Union<Condition.Variants>
     {
         public enum Variants
         {
@@ -474,22 +474,14 @@ namespace Mech3DotNet.Types.Anim.Events
         public BoolValue AsHwRender() { return As<BoolValue>(Variants.HWRender); }
     }
 
-    [JsonConverter(typeof(UnionConverter<ElseIf, ElseIf.Variants>))]
-    public class ElseIf : Union<ElseIf.Variants>
+    [JsonConverter(typeof(UnionConverter<If, Condition.Variants>))]
+    public class If : Condition
     {
-        public enum Variants
-        {
-            [Payload(typeof(FloatValue))] RandomWeight,
-            [Payload(typeof(FloatValue))] PlayerRange,
-            [Payload(typeof(BoolValue))] FirstPerson,
-            [Payload(typeof(UIntValue))] AnimationLOD,
-            [Payload(typeof(BoolValue))] HWRender,
-        }
-        public FloatValue AsRandomWeight() { return As<FloatValue>(Variants.RandomWeight); }
-        public FloatValue AsPlayerRange() { return As<FloatValue>(Variants.PlayerRange); }
-        public BoolValue AsPlayerFirstPerson() { return As<BoolValue>(Variants.FirstPerson); }
-        public UIntValue AsAnimationLod() { return As<UIntValue>(Variants.AnimationLOD); }
-        public BoolValue AsHwRender() { return As<BoolValue>(Variants.HWRender); }
+    }
+
+    [JsonConverter(typeof(UnionConverter<ElseIf, Condition.Variants>))]
+    public class ElseIf : Condition
+    {
     }
 
     public class PufferTextures
