@@ -893,7 +893,7 @@ public partial class Mech : MonoBehaviour
 						all = new Dictionary<int, Weapon>();
 						foreach (KeyValuePair<int, Weapon> p in weapons)
 						{
-							if ((p.Value.crit.group & weap_old.crit.group) != Critical.Group.None && p.Value.crit.functional)
+							if (p.Value == weap_old || ((p.Value.crit.group & weap_old.crit.group) != Critical.Group.None && p.Value.crit.functional))
 							{
 								all.Add(p.Key, p.Value);
 							}

@@ -176,9 +176,16 @@ public class GameJobTests : GameTest, IDisposable
         float yaw = p.transform.eulerAngles.y;
         Hold(Key.D, 60);
         Assert.True(Mathf.Abs(Mathf.DeltaAngle(yaw, p.transform.eulerAngles.y)) > 20);
+        // The mouse moves only the reticle; the arrow keys twist the torso, and so does the mouse with the torso locked.
         Vector2 mouse = Mouse.current.position.ReadValue();
+        Run("mouse " + (mouse.x + 200) + " " + mouse.y + "\nframes 2");
+        Assert.Equal(0, p.torsoTwist.x);
+        Run("hold RightArrow 30");
+        Assert.True(p.torsoTwist.x > 20);
+        Run("frames 120\naction Lock torso");
+        mouse = Mouse.current.position.ReadValue();
         for (int i = 1; i <= 30; i++)
-            Run("mouse " + (mouse.x + i * 0.5f) + " " + mouse.y);
+            Run("mouse " + (mouse.x + i * 5) + " " + mouse.y);
         Assert.True(p.torsoTwist.x > 20);
 
         // Jump jets lift the mech and drain the fuel that the JJ bar shows.
