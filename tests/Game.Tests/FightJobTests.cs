@@ -145,15 +145,15 @@ public class FightJobTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void ReleasingTheTriggerWithTheCurrentWeaponLostAndItsGroupMateOutOfAmmoReturns()
+    public async System.Threading.Tasks.Task ReleasingTheTriggerWithTheCurrentWeaponLostAndItsGroupMateOutOfAmmoReturns()
     {
-        var (p, ai) = Launch(40, false, true);
+        var (p, _) = Launch(40, false, true);
         Weapon laser = p.currentWeapon;
         Assert.Equal("Medium Laser", laser.crit.blueprint.name);
         laser.crit.hits = Critical.criticalHitMultiplier;
         p.variant.criticals.Single(c => c.blueprint.id == 73).hits = Critical.criticalHitMultiplier;
         // The selection cycles through group 1 and comes back to the lost laser, which it started from.
-        Assert.True(System.Threading.Tasks.Task.Run(() => PlayerHost.Execute("action Fire")).Wait(TimeSpan.FromSeconds(30)));
+        await System.Threading.Tasks.Task.Run(() => PlayerHost.Execute("action Fire")).WaitAsync(TimeSpan.FromSeconds(30));
         Assert.Same(laser, p.currentWeapon);
     }
 
