@@ -1608,7 +1608,7 @@ public class AnimDef
                         // The definition's far range is scaled by 8 for Unity's range. Example:
                         // range.y 5 gives 40.
                         lightComp.range = range.y * 8f;
-                        if (at_node != null)
+                        if (at_node != null && at_node.ptr != null && at_node.ptr.node != null)
                         {
                             // Requires a resolved at-node target. The light is placed at the
                             // target plus the translation and then parented to it, so it follows
@@ -2134,6 +2134,8 @@ public class AnimDef
                     runTime = Mathf.MoveTowards(runTime, runTimeMax, Time.deltaTime);
                     // t runs from 0 to 1. Example: runTimeMax 4 after 1 s gives t 0.25.
                     float t = runTime / runTimeMax;
+                    if (common.actualNode == null)
+                        return;
                     if (translate != null)
                     {
                         common.actualNode.transform.localPosition = Vector3.Lerp(translate.from, translate.to, t);
@@ -2203,6 +2205,8 @@ public class AnimDef
                 public void Execute()
                 {
                     ellapsedTime = Mathf.MoveTowards(ellapsedTime, totalTime, Time.deltaTime);
+                    if (common.actualNode == null)
+                        return;
 
                     foreach (var frame in sisAnim.frames)
                     {
@@ -3458,7 +3462,7 @@ public class AnimDef
                         {
                             case Execution.ExecType.ByRange:
                                 {
-                                    if (Main.reader.playerMech != null)
+                                    if (Main.reader.playerMech != null && cachedAnimDef.mainManagerNode != null)
                                     {
                                         float dist = Vector3.Distance(cachedAnimDef.mainManagerNode.unityOb.transform.position, Main.reader.playerMech.transform.position);
                                         if (dist > cachedAnimDef.execution.ByRange.x)
@@ -3487,7 +3491,7 @@ public class AnimDef
                                 {
                                     if (parameters.atNode != null)
                                     {
-                                        if (parameters.atNode.ptr != null)
+                                        if (parameters.atNode.ptr != null && parameters.atNode.ptr.node != null)
                                         {
                                             // The target animation's main node is moved to the
                                             // at-node's position, without the translation.
