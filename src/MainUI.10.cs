@@ -60,6 +60,7 @@ public partial class MainUI : MonoBehaviour
 							results = new Dictionary<string, Variant>();
 							MechLab.allVariants.Add(this.workingChassis, results);
 						}
+						newClone.filename = directory + "/" + iField.text + ".json";
 						results.Add(iField.text, newClone);
 						this.ResetVariantDiagram(newClone);
 						this.VarlistRefill(this.workingChassis, false);
@@ -597,20 +598,27 @@ public partial class MainUI : MonoBehaviour
 			{
 				UnityAction a = delegate()
 				{
-					// Unlike the list-button path, this restore has no try/catch, so a missing or
-					// unreadable file throws and DoChange is never reached.
-					string filename = MechLab.allVariants[this.diagram.variant.chassis][this.diagram.variant.name].filename;
-					VariantMini miniMech = JsonUtility.FromJson<VariantMini>(File.ReadAllText(filename));
-					bool flag3 = miniMech != null;
-					if (flag3)
+					// As in the list-button path, a missing or unreadable file lands in the catch
+					// below, and DoChange still runs.
+					try
 					{
-						Variant checkMech = miniMech;
-						checkMech.filename = filename;
-						MechLab.allVariants[this.diagram.variant.chassis][this.diagram.variant.name] = checkMech;
+						string filename = MechLab.allVariants[this.diagram.variant.chassis][this.diagram.variant.name].filename;
+						VariantMini miniMech = JsonUtility.FromJson<VariantMini>(File.ReadAllText(filename));
+						bool flag3 = miniMech != null;
+						if (flag3)
+						{
+							Variant checkMech = miniMech;
+							checkMech.filename = filename;
+							MechLab.allVariants[this.diagram.variant.chassis][this.diagram.variant.name] = checkMech;
+						}
+						else
+						{
+							MessageBox.QuickMessageBox("Failed to restore " + this.diagram.variant.name + "\nfrom archive!");
+						}
 					}
-					else
+					catch
 					{
-						MessageBox.QuickMessageBox("Failed to restore " + this.diagram.variant.name + "\nfrom archive!");
+						MessageBox.QuickMessageBox("Incorrect filename operation.");
 					}
 					DoChange();
 				};

@@ -229,5 +229,12 @@ public class MenuJobTests : GameTest
         Run("click Done");
         Assert.Contains("\"You've made some unsaved changes to this config...\"", PlayerHost.Screen());
         Assert.NotNull(MainUI.mainUI.mechLab);
+
+        // Discarding the changes for another lance slot reads the clone back from its file, then switches.
+        Run("click You've made some unsaved changes to this config...");
+        Press(lab.center.GetComponentsInChildren<Button>().Where(b => b.name == "Listing(Clone)").ElementAt(1));
+        Run("frames 2", "click OK");
+        Assert.NotSame(v, MainUI.MechLab.allVariants[v.chassis]["Puma Mine"]);
+        Assert.Equal(Main.variantSelection[1], lab.diagram.variant);
     }
 }
