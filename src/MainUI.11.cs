@@ -176,8 +176,8 @@ public partial class MainUI
             if (mainUI.mechLab.diagram == this) mainUI.mechLab.diagram = null;
             if (mainUI.mechLab.armorUI != null) UnityEngine.Object.Destroy(mainUI.mechLab.armorUI.main.gameObject);
             }
-         UnityEngine.Object.Destroy(main);
-         UnityEngine.Object.Destroy(mainContainer);
+         UnityEngine.Object.Destroy(main.gameObject);
+         UnityEngine.Object.Destroy(mainContainer.gameObject);
          // Stops Update from touching the destroyed objects.
          _destroyed = true;
          }
@@ -203,7 +203,7 @@ public partial class MainUI
             legR.Update();
             foreach (var item in items) { item.Update(); }
             }
-         else
+         else if (!_destroyed)
             {
             mainContainer.gameObject.SetActive(false);
             }
