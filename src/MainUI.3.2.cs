@@ -51,7 +51,8 @@ public partial class MainUI
 
       private bool parentAllowsFatCriticals { get => panel != null ? panel.owner.fatCriticalDisplay : false; }
       /// <summary>
-      /// True only when both the owning diagram and this item allow fat criticals.
+      /// True only when both the owning diagram and this item allow fat criticals. An item with no
+      /// panel, such as a stockpile row, follows its own flag.
       /// </summary>
       private bool fAllowFatCriticals
          {
@@ -62,7 +63,7 @@ public partial class MainUI
                if (fatCritical) return parentAllowsFatCriticals;
                else return fatCritical;
                }
-            else return fatCritical;
+            else return panel == null && fatCritical;
             } 
          }
       /// <summary>
