@@ -491,7 +491,7 @@ public partial class MainUI: MonoBehaviour {
 							    }
 							    
 							    Sprite newSprite = null;
-							    if (screenPoint.x >= width) {
+							    if (screenPoint.x >= screenHalf.x) {
 							    	newSprite = right;
 							    }else{
 							    	newSprite = left;
