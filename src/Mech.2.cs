@@ -302,6 +302,11 @@ public partial class Mech : MonoBehaviour
         _firePoints_TorC = null;
         _firePoints_TorL = null;
         _firePoints_TorR = null;
+        lastUsed_ArmL = null;
+        lastUsed_ArmR = null;
+        lastUsed_TorC = null;
+        lastUsed_TorL = null;
+        lastUsed_TorR = null;
     }
     public LinkedList<Firepoint> firePoints_Head
     {
@@ -486,7 +491,11 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_ArmR.Value;
+                    if (lastUsed_ArmR != null)
+                    {
+                        return lastUsed_ArmR.Value;
+                    }
+                    return null;
                 }
             case Critical.MechPart.ArmL:
                 {
@@ -508,7 +517,11 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_ArmL.Value;
+                    if (lastUsed_ArmL != null)
+                    {
+                        return lastUsed_ArmL.Value;
+                    }
+                    return null;
                 }
             case Critical.MechPart.TorsoC:
                 {
@@ -530,7 +543,11 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorC.Value;
+                    if (lastUsed_TorC != null)
+                    {
+                        return lastUsed_TorC.Value;
+                    }
+                    return null;
                 }
             case Critical.MechPart.TorsoL:
                 {
@@ -552,7 +569,11 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorL.Value;
+                    if (lastUsed_TorL != null)
+                    {
+                        return lastUsed_TorL.Value;
+                    }
+                    return null;
                 }
             case Critical.MechPart.TorsoR:
                 {
@@ -574,7 +595,11 @@ public partial class Mech : MonoBehaviour
                             }
                         }
                     }
-                    return lastUsed_TorR.Value;
+                    if (lastUsed_TorR != null)
+                    {
+                        return lastUsed_TorR.Value;
+                    }
+                    return null;
                 }
             default:
                 return null;
