@@ -98,10 +98,12 @@ public class MessageBox : MonoBehaviour
                         accept = Instantiate(MainUI.mainUI.prefabs[14], buttonArea.transform).GetComponent<Button>();
                         cancel = Instantiate(MainUI.mainUI.prefabs[14], buttonArea.transform).GetComponent<Button>();
 
-                        // A null acceptAction or cancelAction is passed on as it stands; the close
+                        // A null acceptAction or cancelAction is not added; the close
                         // listener added next still runs.
-                        accept.onClick.AddListener(acceptAction);
-                        cancel.onClick.AddListener(cancelAction);
+                        if (acceptAction != null)
+                            accept.onClick.AddListener(acceptAction);
+                        if (cancelAction != null)
+                            cancel.onClick.AddListener(cancelAction);
 
                         accept.onClick.AddListener(() => { Destroy(backDropOccluder.gameObject); });
                         cancel.onClick.AddListener(() => { Destroy(backDropOccluder.gameObject); });
