@@ -699,6 +699,9 @@ public class NetWrapper : MonoBehaviour
                                     m.Flush();
                                 }
 
+                                if (string.IsNullOrEmpty(id) || id != Path.GetFileName(id) || id == "." || id == "..")
+                                    break;
+
                                 // shouldn't be possible... but safe programming first
                                 NetBenchPersistentData data = null;
                                 netBench.cachedData.TryGetValue(id, out data);
