@@ -19,7 +19,7 @@ public class OpPointNode : MonoBehaviour {
   Text hudTex;
   Image captureCircle;
   float contestBefore;
-  int iffBefore;
+  int iffBefore = -1;
   static Main reader => Main.reader;
   internal MainUI ui => MainUI.mainUI;
   RadarIcon _radarIcon = null;
@@ -139,12 +139,11 @@ public class OpPointNode : MonoBehaviour {
             localAsset.ForceNetUpdate();
           }
         }
-        if(localAsset.iff > -1) {
+        if(iffBefore > -1 && localAsset.iff == -1) {
+          HDock.AddEntry(IFF.teams[iffBefore].demonym + " " + MPScreen.OpPointGenericName(localAsset) + " now neutral.", 0F, float.PositiveInfinity);
+        } else if(localAsset.iff > -1) {
           IFF iff = IFF.teams[localAsset.iff];
-          if(contestBefore > 0f && localAsset.deployProgress == 0 || contestBefore == 0f && localAsset.deployProgress == 0f) {
-            HDock.AddEntry(iff.demonym + " " + MPScreen.OpPointGenericName(localAsset) + " now neutral.", 0F, float.PositiveInfinity);
-          }
-          else if(contestBefore < 1f && localAsset.deployProgress == 1f) {
+          if(contestBefore < 1f && localAsset.deployProgress == 1f) {
             HDock.AddEntry(MPScreen.OpPointGenericName(localAsset) + " fully captured by " + IFF.teams[localAsset.iff].title, 0F, float.PositiveInfinity);
           }
         } else if(prevIFF != -1 && contestBefore == 1f && localAsset.deployProgress < 1f) {

@@ -296,9 +296,12 @@ public class MultiplayerJobTests : GameTest, IDisposable
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "Bob's mech did not move on Alice's screen");
         bob.Run("action Throttle stop");
 
-        // Bob stands within the Jade Falcon point, Alice out of it: it turns neutral, then his team's, on both screens
+        // Bob stands within the Jade Falcon point, Alice out of it: it turns neutral (her screen tells so, not as his
+        // capture begins), then his team's, on both screens
+        alice.Until("Jade Falcon Node 2 now neutral.");
         alice.Until("Op Point Charlie fully captured by Federated Suns");
         bob.Until("Op Point Charlie fully captured by Federated Suns");
+        Assert.DoesNotContain("Davion Op Point Charlie now neutral.", alice.Run() + bob.Run());
 
         // her shots at the middle of the screen hit his mech (the console's debugdamageon lists the hits on her HUD)
         alice.Console("debugdamageon");
