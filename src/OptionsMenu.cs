@@ -20,7 +20,7 @@ public class OptionsMenu : MonoBehaviour
 
         // Clearing the field uses SetTextWithoutNotify so the rejection does not re-enter this
         // listener. A valid path is stored and saved immediately.
-        pmLocation.onValueChanged.AddListener(a =>
+        pmLocation.onEndEdit.AddListener(a =>
         {
             if (!TestPMLocation(pmLocation.text))
             {
@@ -682,7 +682,7 @@ public class OptionsMenu : MonoBehaviour
             sle.preferredWidth = 224;
             // The slider shows only the magnitude, and the toggle holds the sign.
             slider.SetValueWithoutNotify(Mathf.Abs(reader.quickSettings.axisZsens));
-            slider.value = reader.quickSettings.axisZsens;
+            slider.value = Mathf.Abs(reader.quickSettings.axisZsens);
             // Two-decimal magnitude for display. -0.456 shows as 0.46, and the sign is dropped
             // because the Invert toggle shows it.
             number.text = Mathf.Abs(Mathf.Round(reader.quickSettings.axisZsens * 100) / 100).ToString();
@@ -812,7 +812,7 @@ public class OptionsMenu : MonoBehaviour
             var sle = slider.gameObject.AddComponent<LayoutElement>();
             sle.preferredWidth = 224;
             slider.SetValueWithoutNotify(Mathf.Abs(reader.quickSettings.axisYsens));
-            slider.value = reader.quickSettings.axisYsens;
+            slider.value = Mathf.Abs(reader.quickSettings.axisYsens);
             number.text = Mathf.Abs(Mathf.Round(reader.quickSettings.axisYsens * 100) / 100).ToString();
             slider.onValueChanged.AddListener((float a) =>
             {
@@ -936,7 +936,7 @@ public class OptionsMenu : MonoBehaviour
             var sle = slider.gameObject.AddComponent<LayoutElement>();
             sle.preferredWidth = 224;
             slider.SetValueWithoutNotify(Mathf.Abs(reader.quickSettings.axisXsens));
-            slider.value = reader.quickSettings.axisXsens;
+            slider.value = Mathf.Abs(reader.quickSettings.axisXsens);
             number.text = Mathf.Abs(Mathf.Round(reader.quickSettings.axisXsens * 100) / 100).ToString();
             slider.onValueChanged.AddListener((float a) =>
             {
@@ -1167,6 +1167,7 @@ public class OptionsMenu : MonoBehaviour
             // the tint off below and paints its image black, so that look has to be reverted here.
             this.sectionTab.transition = Selectable.Transition.ColorTint;
             this.sectionTab.colors = this.tabColors;
+            this.sectionTab.image.color = Color.white;
             this.sectionPanel.gameObject.SetActive(false);
             this.section = s;
             this.sectionTab.transition = Selectable.Transition.None;
@@ -1297,7 +1298,11 @@ public class OptionsMenu : MonoBehaviour
                 if (paths != null && paths.Length > 0)
                 {
                     var dirName = System.IO.Path.GetDirectoryName(paths[0]);
-                    TestPMLocation(dirName);
+                    if (TestPMLocation(dirName))
+                    {
+                        reader.quickSettings.pmLocation = dirName;
+                        Main.reader.SaveSettings();
+                    }
                 }
             }
 
@@ -1323,8 +1328,8 @@ public class OptionsMenu : MonoBehaviour
         try
         {
             reader.LoadMechlibPM(trimmed + "/zbd");
-            // This assignment goes through pmLocation.text, so the field's onValueChanged
-            // listeners run when the text actually changes.
+            // The field shows the tested path; setting its text does not run its onEndEdit
+            // listener.
             pmLocation.text = trimmed;
             string response = "Pirate's Moon successfully located!";
             bool needSave = false;

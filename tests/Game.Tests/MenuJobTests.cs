@@ -87,7 +87,7 @@ public class MenuJobTests : GameTest
         Assert.Equal("R", cell.GetComponentInChildren<Text>().text);
 
         Environment.SetEnvironmentVariable("SFB_ANSWER", Path.Combine(game, "Mech3.exe"));
-        Run("click SYSTEM", "click Browse", "click LATER", "click LATER");
+        Run("click SYSTEM", "click Browse", "click LATER");
         Environment.SetEnvironmentVariable("SFB_ANSWER", null);
         Run("click B A C K", "frames 20");
         Assert.Equal(MainUI.Stage.Main, MainUI.mainUI.stage);
