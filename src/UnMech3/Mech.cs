@@ -942,7 +942,7 @@ using Mech3DotNet;
         private void LockedTorsoTwistProcess()
         {
             float zoomFactor = 1;
-            if (retZoom)
+            if (reticleZoomed)
             {
                 zoomFactor = 0.5f;
             }
