@@ -348,6 +348,8 @@ public partial class MainUI : MonoBehaviour
                             allVariants.Add(workingChassis, foundVarFromFile);
                         }
 
+                        emptyVariant.filename = saveDir + "/" + newVarField.text + ".json";
+
                         // The key is the typed text, and Save and Delete build the file path from
                         // that same key.
                         foundVarFromFile.Add(newVarField.text, emptyVariant);
@@ -417,6 +419,7 @@ public partial class MainUI : MonoBehaviour
                                         // diagram holds exactly what was written to disk.
                                         ResetVariantDiagram((Variant)variantMini2);
                                         File.WriteAllText(saveDir2 + "/" + saveVar.Key + ".json", JsonUtility.ToJson(variantMini2, true));
+                                        diagram.variant.filename = saveDir2 + "/" + saveVar.Key + ".json";
                                         MessageBox.QuickMessageBox("Variant " + Path.GetFileNameWithoutExtension(saveVar.Key) + " saved");
 
                                         // This replaces the dictionary entry during the foreach.
