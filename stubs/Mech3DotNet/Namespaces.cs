@@ -8,7 +8,7 @@ namespace Mech3DotNet.Types.World
 
 namespace Mech3DotNet.Massives
 {
-    /// <summary>Imported by Mech.9.cs.</summary>
+    /// <summary>Imported by Mech.AnimUpdate.cs.</summary>
     public static class MassiveTypes { }
 }
 
@@ -16,7 +16,7 @@ namespace Mech3DotNet.Data
 {
     public static class WorldData
     {
-        /// <summary>Imported statically by Mech.2.cs.</summary>
+        /// <summary>Imported statically by Mech.Systems.cs.</summary>
         public static class HeightMap { }
     }
 }

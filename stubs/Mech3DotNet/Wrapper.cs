@@ -22,7 +22,7 @@ namespace Mech3AxInterop
             }
         }
 
-        /// <summary>Named by an alias in MainUI.8.cs; no member of it is read.</summary>
+        /// <summary>Named by an alias in MainUI.RadarAndTargeting.cs; no member of it is read.</summary>
         public static class Constants
         {
         }
