@@ -43,8 +43,7 @@ public partial class MainUI : MonoBehaviour
 						newClone.name = iField.text;
 						string path = Application.persistentDataPath + "/variants/";
 						string directory = path + this.workingChassis.ToString() + "/";
-						bool flag = !Directory.Exists(directory);
-						if (flag)
+						if (!Directory.Exists(directory))
 						{
 							Directory.CreateDirectory(directory);
 						}
@@ -54,8 +53,7 @@ public partial class MainUI : MonoBehaviour
 						File.WriteAllText(directory + "/" + iField.text + ".json", JsonUtility.ToJson(mini, true));
 						Dictionary<string, Variant> results = null;
 						MechLab.allVariants.TryGetValue(this.workingChassis, out results);
-						bool flag2 = results == null;
-						if (flag2)
+						if (results == null)
 						{
 							results = new Dictionary<string, Variant>();
 							MechLab.allVariants.Add(this.workingChassis, results);
@@ -64,8 +62,7 @@ public partial class MainUI : MonoBehaviour
 						results.Add(iField.text, newClone);
 						this.ResetVariantDiagram(newClone);
 						this.VarlistRefill(this.workingChassis, false);
-						bool flag3 = onEndNamingAction != null;
-						if (flag3)
+						if (onEndNamingAction != null)
 						{
 							onEndNamingAction();
 						}
@@ -89,8 +86,7 @@ public partial class MainUI : MonoBehaviour
 			// Destroy is deferred, so the close delegate still runs while the lab's objects exist;
 			// mechLab is cleared last.
 			UnityEngine.Object.Destroy(this.main.gameObject);
-			bool flag = this.CloseDelegate != null;
-			if (flag)
+			if (this.CloseDelegate != null)
 			{
 				this.CloseDelegate();
 			}
@@ -102,8 +98,7 @@ public partial class MainUI : MonoBehaviour
 			// The previous model's rotation is carried over so switching variants keeps the
 			// turntable angle.
 			Quaternion rot = Quaternion.identity;
-			bool flag = this.mechVisual != null;
-			if (flag)
+			if (this.mechVisual != null)
 			{
 				rot = this.mechVisual.transform.rotation;
 				this.mechVisual.SetActive(false);
@@ -113,15 +108,13 @@ public partial class MainUI : MonoBehaviour
 			{
 				// With forceReload the cached model for this chassis is destroyed so a new one is
 				// built with the current skin; without it, the cached model is reused.
-				bool flag2 = this.mechVisuals.TryGetValue(chas, out this.mechVisual);
-				if (flag2)
+				if (this.mechVisuals.TryGetValue(chas, out this.mechVisual))
 				{
 					UnityEngine.Object.Destroy(this.mechVisual);
 					this.mechVisuals.Remove(chas);
 				}
 			}
-			bool flag3 = !this.mechVisuals.TryGetValue(chas, out this.mechVisual);
-			if (flag3)
+			if (!this.mechVisuals.TryGetValue(chas, out this.mechVisual))
 			{
 				this.mechVisual = Mech.MechModel(chas, this.diagram.variant.skin);
 				this.mechVisuals.Add(chas, this.mechVisual);
@@ -172,8 +165,7 @@ public partial class MainUI : MonoBehaviour
 
 		public void ArmorUI_Reset()
 		{
-			bool flag = this.armorUI != null;
-			if (flag)
+			if (this.armorUI != null)
 			{
 				UnityEngine.Object.Destroy(this.armorUI.gameObject);
 				this.armorUI = null;
@@ -191,8 +183,7 @@ public partial class MainUI : MonoBehaviour
         {
 			get
             {
-				bool flag = MechLab._allVariants == null;
-				if (flag)
+				if (MechLab._allVariants == null)
 				{
 					MechLab._allVariants = new Dictionary<Mech.Chassis, Dictionary<string, Variant>>();
 				}
@@ -207,9 +198,8 @@ public partial class MainUI : MonoBehaviour
 				// With no variant loaded, the chassis comes from a separate stored value, and the
 				// setter only writes it in that case; once a variant is loaded, assigning has no
 				// effect.
-				bool flag = this.diagram != null && this.diagram.variant != null;
 				Mech.Chassis result;
-				if (flag)
+				if (this.diagram != null && this.diagram.variant != null)
 				{
 					result = this.diagram.variant.chassis;
 				}
@@ -221,8 +211,7 @@ public partial class MainUI : MonoBehaviour
 			}
 			set
 			{
-				bool flag = this.diagram != null && this.diagram.variant != null;
-				if (!flag)
+				if (!(this.diagram != null && this.diagram.variant != null))
 				{
 					this._workingVoidChassis = value;
 				}
@@ -234,8 +223,7 @@ public partial class MainUI : MonoBehaviour
             // Chassis IDs 0 to 31 are probed, loading only those ChassisAvailable reports.
             for(int chassisIndex = 0; chassisIndex < 32; chassisIndex++)
             {
-				bool flag = Mech.ChassisAvailable((Mech.Chassis)chassisIndex);
-				if (flag)
+				if (Mech.ChassisAvailable((Mech.Chassis)chassisIndex))
 				{
 					MechLab.ReadChassisVariants((Mech.Chassis)chassisIndex, false);
 				}
@@ -245,16 +233,14 @@ public partial class MainUI : MonoBehaviour
         {
 			// A hard reset drops this chassis's cached list so the code below reads stock and
 			// saved files again; otherwise an existing list is returned unchanged.
-			bool flag = hardReset && allVariants.ContainsKey(forChassis);
-				if (flag)
+				if (hardReset && allVariants.ContainsKey(forChassis))
 				{
 					allVariants.Remove(forChassis);
 				}
 			Dictionary<string, Variant> variants = null;
 			allVariants.TryGetValue(forChassis, out variants);
 
-			bool flag2 = variants == null;
-			if (flag2)
+			if (variants == null)
 			{
 				allVariants.Add(forChassis, new Dictionary<string, Variant>());
 				variants = allVariants[forChassis];
@@ -273,16 +259,13 @@ public partial class MainUI : MonoBehaviour
 						{
 							Debug.LogError("Could not read variant for chassis ID " + forChassis.ToString());
 						}
-						bool flag3 = miniMech != null;
-						if (flag3)
+						if (miniMech != null)
 						{
 							Variant checkMech = miniMech;
-							bool flag4 = checkMech.chassis == forChassis;
-							if (flag4)
+							if (checkMech.chassis == forChassis)
 							{
 								string name = miniMech.name;
-								bool flag5 = name == null || name == "";
-								if (flag5)
+								if (name == null || name == "")
 								{
 									miniMech.name = Path.GetFileNameWithoutExtension(file.name);
 								}
@@ -292,8 +275,7 @@ public partial class MainUI : MonoBehaviour
 								checkMech.readOnly = true;
 								Variant lookup = null;
 								variants.TryGetValue(file.name, out lookup);
-								bool flag6 = lookup == null;
-								if (flag6)
+								if (lookup == null)
 								{
 									variants.Add(file.name, checkMech);
 								}
@@ -304,8 +286,7 @@ public partial class MainUI : MonoBehaviour
 				}
 				string path = Application.persistentDataPath + "/variants";
 				string directory = path + "/" + forChassis.ToString();
-				bool flag6e = !Directory.Exists(directory);
-				if (flag6e)
+				if (!Directory.Exists(directory))
 				{
 					Directory.CreateDirectory(directory);
 				}
@@ -324,8 +305,7 @@ public partial class MainUI : MonoBehaviour
 						{
 							Debug.LogError("Could not read variant for chassis ID " + forChassis.ToString());
 						}
-						bool flag7 = miniMech2 != null;
-						if (flag7)
+						if (miniMech2 != null)
 						{
 							string name = miniMech2.name;
 							if (name == null || name == "")
@@ -336,12 +316,10 @@ public partial class MainUI : MonoBehaviour
 							// Saved variants are keyed by their stored name, falling back to the
 							// file name; a saved name equal to a stock name is skipped, so stock
 							// entries take precedence.
-							bool flag8 = !variants.TryGetValue(miniMech2.name, out lookup);
-							if (flag8)
+							if (!variants.TryGetValue(miniMech2.name, out lookup))
 							{
 								Variant checkMech = miniMech2;
-								bool flag9 = checkMech.chassis == forChassis;
-								if (flag9)
+								if (checkMech.chassis == forChassis)
 								{
 									variants.Add(miniMech2.name, checkMech);
 									// The key is kept as read, while the stored name has any
@@ -371,14 +349,12 @@ public partial class MainUI : MonoBehaviour
 			Variant returnVar = null;
 			// ReadChassisVariants always leaves an entry for this chassis, so list2 is never null
 			// here.
-			bool flag = list2.Count <= 0;
-			if (flag)
+			if (list2.Count <= 0)
 			{
 				returnVar = new Variant(forChassis, true);
 				string path = Application.persistentDataPath + "/variants";
 				string directory = path + "/" + forChassis.ToString();
-				bool flag2 = !Directory.Exists(directory);
-				if (flag2)
+				if (!Directory.Exists(directory))
 				{
 					Directory.CreateDirectory(directory);
 				}
@@ -388,8 +364,7 @@ public partial class MainUI : MonoBehaviour
 				returnVar.name = "Empty";
 				list2.Add(path2, returnVar);
 			}
-			bool flag3 = list2.Count > 0;
-			if (flag3)
+			if (list2.Count > 0)
 			{
 				Dictionary<Variant, VariantListItem> variantsAndTheirButt = new Dictionary<Variant, VariantListItem>();
 				foreach (KeyValuePair<string, Variant> item in list2)
@@ -432,8 +407,7 @@ public partial class MainUI : MonoBehaviour
 								entryButton.Select();
 								// The 3D model is rebuilt only when the skin changes, since the
 								// cached model per chassis carries its skin.
-								bool flag4 = vli.myVariant.skin != pSkin;
-								if (flag4)
+								if (vli.myVariant.skin != pSkin)
 								{
 									this.skinsList.SetValueWithoutNotify(vli.myVariant.skin);
 									this.MechVisualUpdate(vli.myVariant.chassis, true);
@@ -455,8 +429,7 @@ public partial class MainUI : MonoBehaviour
 											// lands in the catch below, and DoChange still runs.
 											string filename = MechLab.allVariants[this.diagram.variant.chassis][this.diagram.variant.name].filename;
 											VariantMini miniMech = JsonUtility.FromJson<VariantMini>(File.ReadAllText(filename));
-											bool flag4 = miniMech != null;
-											if (flag4)
+											if (miniMech != null)
 											{
 												Variant checkMech2 = miniMech;
 												checkMech2.filename = filename;
@@ -465,8 +438,7 @@ public partial class MainUI : MonoBehaviour
 												// The dictionary is keyed by variant instance, so
 												// the restored copy must replace the old key, or
 												// later lookups for this list entry would miss.
-												bool flag5 = variantsAndTheirButt.TryGetValue(this.diagram.variant, out vli2);
-												if (flag5)
+												if (variantsAndTheirButt.TryGetValue(this.diagram.variant, out vli2))
 												{
 													variantsAndTheirButt.Remove(this.diagram.variant);
 													vli2.myVariant = checkMech2;
@@ -520,8 +492,7 @@ public partial class MainUI : MonoBehaviour
 				GameObject listing = UnityEngine.Object.Instantiate<GameObject>(listingPref);
 				listing.transform.SetParent(listingPref.transform.parent, false);
 				listing.SetActive(true);
-				bool flag2 = Mech.ChassisFromGame(lv.chassis) == Mech.ChassisGame.UnMech3;
-				if (flag2)
+				if (Mech.ChassisFromGame(lv.chassis) == Mech.ChassisGame.UnMech3)
 				{
 					UnityEngine.Object.DestroyImmediate(listing.GetComponent<ZImageReplacer>());
 					listing.GetComponent<Image>().sprite = this.reader.GetNewMechDFN(lv.chassis).icons[0];
@@ -532,8 +503,7 @@ public partial class MainUI : MonoBehaviour
 					// The icon at editingIndex is drawn yellow and the rest green; thisEdIndex is
 					// copied below so each click handler keeps its own index rather than the final
 					// loop value.
-					bool flag3 = this.editingIndex == i2;
-					if (flag3)
+					if (this.editingIndex == i2)
 					{
 						repl.replaceWith = MainUI.MechIcon_Yellow(lv.chassis);
 					}
@@ -559,8 +529,7 @@ public partial class MainUI : MonoBehaviour
 					});
 				selButt.transition = Selectable.Transition.SpriteSwap;
 				SpriteState mySpriteState = default(SpriteState);
-				bool flag4 = Mech.ChassisFromGame(lv.chassis) == Mech.ChassisGame.UnMech3;
-				if (flag4)
+				if (Mech.ChassisFromGame(lv.chassis) == Mech.ChassisGame.UnMech3)
 				{
 					mySpriteState.pressedSprite = this.reader.GetNewMechDFN(lv.chassis).icons[1];
 				}
@@ -604,8 +573,7 @@ public partial class MainUI : MonoBehaviour
 					{
 						string filename = MechLab.allVariants[this.diagram.variant.chassis][this.diagram.variant.name].filename;
 						VariantMini miniMech = JsonUtility.FromJson<VariantMini>(File.ReadAllText(filename));
-						bool flag3 = miniMech != null;
-						if (flag3)
+						if (miniMech != null)
 						{
 							Variant checkMech = miniMech;
 							checkMech.filename = filename;
@@ -637,8 +605,7 @@ public partial class MainUI : MonoBehaviour
 		{
 			// The flag stops several requests in one frame from each queuing a rebuild; only one
 			// coroutine runs until it clears the flag.
-			bool flag = !this._updatingLanceIcons;
-			if (flag)
+			if (!this._updatingLanceIcons)
 			{
 				this._updatingLanceIcons = true;
 				this.main.StartCoroutine(this.LanceIconsUpdateC());
@@ -650,8 +617,7 @@ public partial class MainUI : MonoBehaviour
 			// Deferred to end of frame so the old party bar is destroyed and rebuilt once, after
 			// everything else this frame has changed the selection.
 			yield return new WaitForEndOfFrame();
-			bool flag = this.partySel != null;
-			if (flag)
+			if (this.partySel != null)
 			{
 				UnityEngine.Object.Destroy(this.partySel.gameObject);
 				this.partySel = null;
@@ -665,13 +631,11 @@ public partial class MainUI : MonoBehaviour
 		{
 			// When v is null the old diagram is destroyed but not replaced, so diagram.variant
 			// afterwards belongs to a destroyed diagram.
-			bool flag = this.diagram != null && v != this.diagram.variant;
-			if (flag)
+			if (this.diagram != null && v != this.diagram.variant)
 			{
                 this.diagram.Destroy();
                 Main.lastMechlabVariant = v;
-				bool flag2 = v != null;
-				if (flag2)
+				if (v != null)
 				{
 					this.diagram = new MainUI.MechlabLayoutDiagram(v);
 					this.ArmorUI_Reset();
@@ -684,13 +648,11 @@ public partial class MainUI : MonoBehaviour
 
 		public void HideAllStockpileItems()
         {
-			bool flag = this.stockpileUI != null;
-			if (flag)
+			if (this.stockpileUI != null)
             {
 				foreach (MainUI.CriticalLabItem item in this.stockpileUI.items)
 				{
-					bool flag2 = item.blueprint != null;
-					if (flag2)
+					if (item.blueprint != null)
 					{
 						item.main.gameObject.SetActive(false);
 					}
@@ -702,8 +664,7 @@ public partial class MainUI : MonoBehaviour
 		{
 			this.diagram.Update();
 			this.stockpileUI.Update();
-			bool flag = this.page == MainUI.MechLab.Page.Overview;
-			if (flag)
+			if (this.page == MainUI.MechLab.Page.Overview)
 			{
 				this.variantsPanel.gameObject.SetActive(true);
 				this.chassisPanel.gameObject.SetActive(true);
@@ -716,21 +677,19 @@ public partial class MainUI : MonoBehaviour
 				this.loadoutPanel.gameObject.SetActive(false);
 			}
 			(this.armorUI.transform as RectTransform).localPosition = Vector3.zero;
-			bool flag2 = this.displayType == MainUI.MechLab.ItemDisplayType.Armor && this.page != MainUI.MechLab.Page.Overview;
-			if (flag2 != this.armorUI.gameObject.activeInHierarchy)
+			bool armorPageShown = this.displayType == MainUI.MechLab.ItemDisplayType.Armor && this.page != MainUI.MechLab.Page.Overview;
+			if (armorPageShown != this.armorUI.gameObject.activeInHierarchy)
 			{
-				this.armorUI.gameObject.SetActive(flag2);
+				this.armorUI.gameObject.SetActive(armorPageShown);
 			}
 			this.mechImg.transform.localPosition = new Vector3(0f, MainUI.uiHeight * 0.125f);
 			// The preview turns at 45 degrees per second, independent of frame rate.
 			this.mechVisual.transform.Rotate(0f, -45f * Time.deltaTime, 0f, Space.Self);
 			// Escape from a subpage returns to Overview; Escape on Overview closes the lab and
 			// returns at once, since its objects are being destroyed.
-			bool flag3 = Keyboard.current[Key.Escape].wasPressedThisFrame;
-			if (flag3)
+			if (Keyboard.current[Key.Escape].wasPressedThisFrame)
 			{
-				bool flag4 = this.page == MainUI.MechLab.Page.Overview;
-				if (flag4)
+				if (this.page == MainUI.MechLab.Page.Overview)
 				{
 					this.CloseLab();
 					return;

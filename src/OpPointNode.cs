@@ -125,7 +125,6 @@ public class OpPointNode : MonoBehaviour {
             }
           }
           if(localAsset.iff > -1) {
-            IFF iForgotWhatThisIsFor = IFF.teams[localAsset.iff];
             // Unless contestBefore is negative, both branches reduce to progress being 0. The
             // point is then made neutral and sent at once.
             if(contestBefore > 0f && localAsset.deployProgress == 0 || contestBefore == 0f && localAsset.deployProgress == 0f) {
@@ -142,7 +141,6 @@ public class OpPointNode : MonoBehaviour {
         if(iffBefore > -1 && localAsset.iff == -1) {
           HDock.AddEntry(IFF.teams[iffBefore].demonym + " " + MPScreen.OpPointGenericName(localAsset) + " now neutral.", 0F, float.PositiveInfinity);
         } else if(localAsset.iff > -1) {
-          IFF iff = IFF.teams[localAsset.iff];
           if(contestBefore < 1f && localAsset.deployProgress == 1f) {
             HDock.AddEntry(MPScreen.OpPointGenericName(localAsset) + " fully captured by " + IFF.teams[localAsset.iff].title, 0F, float.PositiveInfinity);
           }
