@@ -7,7 +7,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 1-3 from the start through the host: main menu, options, mech lab.</summary>
+/// <summary>The menus from the start through the host: main menu, options, mech lab.</summary>
 public class MenuJobTests : GameTest
 {
     string game;

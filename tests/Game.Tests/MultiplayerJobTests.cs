@@ -13,7 +13,7 @@ using System.Threading;
 using Xunit;
 
 /// <summary>
-/// Job 9, multiplayer, as users play it: the NetBench server stand-in in-process on a free loopback port and each
+/// Multiplayer as users play it: the NetBench server stand-in in-process on a free loopback port and each
 /// player a host process (Player.dll beside the tests, own persistent-data folder, the same sample game), driven
 /// through its standard input and read through its `screen` output.
 /// </summary>
