@@ -17,11 +17,11 @@ public partial class Mech : MonoBehaviour
 				// At most 10 advances. With 7 group states, this visits every group at least once.
 				// If no group has a usable weapon, the group ends wherever the tenth step lands
 				// instead of looping forever.
-				byte b = 10;
-				bool flag;
+				byte stepsLeft = 10;
+				bool groupUsable;
 				do
 				{
-					b--;
+					stepsLeft--;
 					switch (weaponGroup)
 					{
 						case Critical.Group.Group1:
@@ -44,7 +44,7 @@ public partial class Mech : MonoBehaviour
 							weaponGroup = Critical.Group.Group1;
 							break;
 					}
-					flag = false;
+					groupUsable = false;
 					foreach (Weapon weapon in weapons.Values)
 					{
 						// A group counts as usable when it holds at least one functional weapon
@@ -54,18 +54,18 @@ public partial class Mech : MonoBehaviour
 						{
 							if (weapon.crit.unlimitedAmmo)
 							{
-								flag = true;
+								groupUsable = true;
 								break;
 							}
 							if (weapon.crit.currentAmmo != null && weapon.crit.totalAmmo > 0 && !weapon.OSdepleted)
 							{
-								flag = true;
+								groupUsable = true;
 								break;
 							}
 						}
 					}
 				}
-				while (!flag && b > 0);
+				while (!groupUsable && stepsLeft > 0);
 				break;
 		}
 	}
@@ -161,23 +161,23 @@ public partial class Mech : MonoBehaviour
 			// A worked example: 30 tons or less gives 0, 80 tons or more gives 1, and 55 tons
 			// gives 0.5. A working gyro gives 3 at 30 tons and 4.5 at 80 tons; with customInt1 ==
 			// 3 it gives 3.45 to 5.175. A broken gyro gives 0 at any tonnage.
-			float num = Mathf.Clamp01(Main.Remap(tonnage, 30f, 80f, 0f, 1f));
-			float num2 = 3f;
+			float tonnageFactor = Mathf.Clamp01(Main.Remap(tonnage, 30f, 80f, 0f, 1f));
+			float baseInstability = 3f;
 			if (variant.gyro != null)
 			{
 				if (variant.gyro.functional)
 				{
 					if (variant.gyro.customInt1 == 3)
 					{
-						num2 += num2 * 0.15f;
+						baseInstability += baseInstability * 0.15f;
 					}
 				}
 				else
 				{
-					num2 = 0f;
+					baseInstability = 0f;
 				}
 			}
-			return Mathf.Lerp(num2, num2 * 1.5f, num);
+			return Mathf.Lerp(baseInstability, baseInstability * 1.5f, tonnageFactor);
 		}
 	}
 
@@ -196,13 +196,13 @@ public partial class Mech : MonoBehaviour
 		}
 		if (c3Master)
 		{
-			foreach (Mech mech in variant.c3MasterComs.alliedSlaves)
+			foreach (Mech alliedSlave in variant.c3MasterComs.alliedSlaves)
 			{
-				if (mech != this && mech.c3Slave)
+				if (alliedSlave != this && alliedSlave.c3Slave)
 				{
-					foreach (Mech mech2 in mech.variant.c3SlaveComs.enemies)
+					foreach (Mech slaveEnemy in alliedSlave.variant.c3SlaveComs.enemies)
 					{
-						if (b == mech2.unit)
+						if (b == slaveEnemy.unit)
 						{
 							return true;
 						}
@@ -213,9 +213,9 @@ public partial class Mech : MonoBehaviour
 			{
 				if (c3m != this && c3m.c3Master)
 				{
-					foreach (Mech mech3 in c3m.variant.c3MasterComs.enemies)
+					foreach (Mech masterEnemy in c3m.variant.c3MasterComs.enemies)
 					{
-						if (b == mech3.unit)
+						if (b == masterEnemy.unit)
 						{
 							return true;
 						}
@@ -227,24 +227,24 @@ public partial class Mech : MonoBehaviour
 		{
 			return false;
 		}
-		foreach (Mech mech4 in variant.c3SlaveComs.alliedMasters)
+		foreach (Mech alliedMaster in variant.c3SlaveComs.alliedMasters)
 		{
-			if (mech4 != this && mech4.c3Master)
+			if (alliedMaster != this && alliedMaster.c3Master)
 			{
-				foreach (Mech mech5 in mech4.variant.c3MasterComs.enemies)
+				foreach (Mech masterEnemy in alliedMaster.variant.c3MasterComs.enemies)
 				{
-					if (b == mech5.unit)
+					if (b == masterEnemy.unit)
 					{
 						return true;
 					}
 				}
-				foreach (Mech mech6 in mech4.variant.c3MasterComs.alliedSlaves)
+				foreach (Mech masterSlave in alliedMaster.variant.c3MasterComs.alliedSlaves)
 				{
-					if (b == mech6.unit && mech6 != this)
+					if (b == masterSlave.unit && masterSlave != this)
 					{
-						foreach (Mech mech7 in mech6.variant.c3SlaveComs.enemies)
+						foreach (Mech slaveEnemy in masterSlave.variant.c3SlaveComs.enemies)
 						{
-							if (b == mech7.unit)
+							if (b == slaveEnemy.unit)
 							{
 								return true;
 							}
@@ -303,7 +303,7 @@ public partial class Mech : MonoBehaviour
 		}
 		else
 		{
-			UnitEntity x = targetUnit;
+			UnitEntity originalTarget = targetUnit;
 			switch (controlMode)
 			{
 				case UnitEntity.ControlMode.AI:
@@ -323,17 +323,17 @@ public partial class Mech : MonoBehaviour
 			}
 			// The AI branch may already have retargeted onto a mech that is attacking this one.
 			// Target cycling only happens when the target is still the one held on entry.
-			if (x == targetUnit)
+			if (originalTarget == targetUnit)
 			{
-				LinkedList<UnitEntity> linkedList = new LinkedList<UnitEntity>();
-				foreach (Mech mech2 in Main.reader.mechs)
+				LinkedList<UnitEntity> nearbyEnemies = new LinkedList<UnitEntity>();
+				foreach (Mech mech in Main.reader.mechs)
 				{
-					if (mech2 != this && iff.IsEnemy(mech2.iff) && (mech2.power || (!mech2.power && activeProbe)) && Vector3.Distance(mech2.mNode.transform.position, mNode.transform.position) < 1000f)
+					if (mech != this && iff.IsEnemy(mech.iff) && (mech.power || (!mech.power && activeProbe)) && Vector3.Distance(mech.mNode.transform.position, mNode.transform.position) < 1000f)
 					{
-						linkedList.AddLast(mech2.unit);
+						nearbyEnemies.AddLast(mech.unit);
 					}
 				}
-				LinkedListNode<UnitEntity> next = linkedList.Find(targetUnit);
+				LinkedListNode<UnitEntity> next = nearbyEnemies.Find(targetUnit);
 				while (next != null)
 				{
 					// Cycles forward through the nearby-enemy list, wrapping to the first entry
@@ -341,7 +341,7 @@ public partial class Mech : MonoBehaviour
 					// it comes back round to the current target. If the current target is not in
 					// the list, Find returns null and the target is left unchanged.
 					next = next.Next ?? next.List.First;
-					if (next.Value == x || (next.Value.iff.IsEnemy(iff) && (next.Value.power || (!next.Value.power && activeProbe))))
+					if (next.Value == originalTarget || (next.Value.iff.IsEnemy(iff) && (next.Value.power || (!next.Value.power && activeProbe))))
 					{
 						break;
 					}
@@ -363,24 +363,24 @@ public partial class Mech : MonoBehaviour
 		// The search radius starts at 1000. The first visible unit is always taken, even if it is
 		// farther away, so the starting value does not limit range; CanSeeOnRadar provides the
 		// real range rule.
-		float num = 1000f;
+		float nearestDistance = 1000f;
 		UnitEntity result = null;
 		foreach (UnitEntity unitEntity in Main.reader.units)
 		{
 			if (!(!unitEntity.iff.IsEnemy(iff) || !unitEntity.alive || unitEntity == unit) && (unitEntity.power || (!unitEntity.power && activeProbe)) && (!specific || (specific && specificType == unitEntity.unitType)))
 			{
-				float num2 = Vector3.Distance(unitEntity.transform.position, mNode.transform.position);
+				float distance = Vector3.Distance(unitEntity.transform.position, mNode.transform.position);
 				if (CanSeeOnRadar(unitEntity))
 				{
 					if (result == null)
 					{
 						result = unitEntity;
-						num = num2;
+						nearestDistance = distance;
 					}
-					else if (num2 < num)
+					else if (distance < nearestDistance)
 					{
 						result = unitEntity;
-						num = num2;
+						nearestDistance = distance;
 					}
 				}
 			}
@@ -398,10 +398,10 @@ public partial class Mech : MonoBehaviour
 		path.Update();
 		if (path.currentPath.Count > 0)
 		{
-			AStar.Node value = path.currentPath.Last.Value;
+			AStar.Node waypoint = path.currentPath.Last.Value;
 			// Flattens the waypoint into the walker's local horizontal plane, so height
 			// differences along the path do not skew steering.
-			Vector3 position = mNode.transform.InverseTransformPoint(value.position);
+			Vector3 position = mNode.transform.InverseTransformPoint(waypoint.position);
 			position.y = 0f;
 			position = mNode.transform.TransformPoint(position);
 			DriveTowardsPoint(mNode, position, 7.5f, 0f, path.checkDistance);
@@ -491,16 +491,16 @@ public partial class Mech : MonoBehaviour
 						// torsoTwist changes here; the actual rotation is left to whatever applies
 						// torsoTwist.
 						Quaternion rotation = torso.rotation;
-						float num = Main.SignedVectorAngle(-torso.parent.forward, (targetUnit.mainBody.position - torso.parent.position).normalized, torso.parent.up);
+						float yawToTarget = Main.SignedVectorAngle(-torso.parent.forward, (targetUnit.mainBody.position - torso.parent.position).normalized, torso.parent.up);
 						Vector3 from = torso.parent.InverseTransformPoint(targetUnit.mainBody.position);
 						// from and to start equal; flattening from removes the vertical component,
-						// so num2 is the pitch to the target measured about the local right axis.
+						// so pitchToTarget is the pitch to the target measured about the local right axis.
 						Vector3 to = torso.parent.InverseTransformPoint(targetUnit.mainBody.position);
 						from.y = 0f;
-						float num2 = Main.SignedVectorAngle(from, to, Vector3.right);
-						float num3 = 240f;
-						torsoTwist.x = Mathf.MoveTowards(torsoTwist.x, -num, Time.deltaTime * num3);
-						torsoTwist.y = Mathf.MoveTowards(torsoTwist.y, -num2, Time.deltaTime * num3);
+						float pitchToTarget = Main.SignedVectorAngle(from, to, Vector3.right);
+						float twistRate = 240f;
+						torsoTwist.x = Mathf.MoveTowards(torsoTwist.x, -yawToTarget, Time.deltaTime * twistRate);
+						torsoTwist.y = Mathf.MoveTowards(torsoTwist.y, -pitchToTarget, Time.deltaTime * twistRate);
 						torso.rotation = rotation;
 					}
 					break;
@@ -554,31 +554,31 @@ public partial class Mech : MonoBehaviour
 		}
 		if (targetMainBody != null)
 		{
-			float num = 5f;
+			float maxScatter = 5f;
 			aimInaccuracyTimer = Mathf.MoveTowards(aimInaccuracyTimer, 0f, Time.deltaTime);
 			if (aimInaccuracyTimer == 0f)
 			{
 				// Aim scatter grows from a radius of 1 at 30 units to 5 at 120 units. A new random
 				// offset is chosen every 0.5 to 1.5 seconds and approached at 10 units per second.
-				aimInaccuracyMax = Random.insideUnitSphere * Mathf.Clamp(Main.Remap(Vector3.Distance(torso.position, targetMainBody.position), 30f, 120f, 1f, num), 1f, num);
+				aimInaccuracyMax = Random.insideUnitSphere * Mathf.Clamp(Main.Remap(Vector3.Distance(torso.position, targetMainBody.position), 30f, 120f, 1f, maxScatter), 1f, maxScatter);
 				aimInaccuracyTimer = Random.Range(0.5f, 1.5f);
 			}
 			aimInaccuracy = Vector3.MoveTowards(aimInaccuracy, aimInaccuracyMax, Time.deltaTime * 10f);
-			Vector3 vector = aimPoint.position - torso.position;
+			Vector3 aimOffset = aimPoint.position - torso.position;
 			// The forward-facing direction here is -torso.forward. Both aim directions are limited
 			// to 90 degrees off it, and each frame the aim point moves at most 45 degrees toward
 			// the target.
 			Quaternion fromRotation = Quaternion.LookRotation(-torso.forward, torso.up);
-			Quaternion toRotation = Quaternion.LookRotation(vector.normalized, torso.up);
-			Vector3 vector2 = Quaternion.RotateTowards(fromRotation, toRotation, 90f) * Vector3.forward;
-			vector = vector2.normalized * vector.magnitude;
-			aimPoint.position = torso.position + vector;
-			Vector3 vector3 = targetMainBody.transform.position + aimInaccuracy - torso.position;
+			Quaternion toRotation = Quaternion.LookRotation(aimOffset.normalized, torso.up);
+			Vector3 clampedDirection = Quaternion.RotateTowards(fromRotation, toRotation, 90f) * Vector3.forward;
+			aimOffset = clampedDirection.normalized * aimOffset.magnitude;
+			aimPoint.position = torso.position + aimOffset;
+			Vector3 targetOffset = targetMainBody.transform.position + aimInaccuracy - torso.position;
 			Quaternion fromRotation2 = Quaternion.LookRotation(-torso.forward, torso.up);
-			Quaternion toRotation2 = Quaternion.LookRotation(vector3.normalized, torso.up);
-			vector2 = Quaternion.RotateTowards(fromRotation2, toRotation2, 90f) * Vector3.forward;
-			vector3 = vector2.normalized * vector3.magnitude;
-			aimPoint.position = torso.position + Vector3.RotateTowards(aimPoint.position - torso.position, vector3, 0.7853982f, 30f);
+			Quaternion toRotation2 = Quaternion.LookRotation(targetOffset.normalized, torso.up);
+			clampedDirection = Quaternion.RotateTowards(fromRotation2, toRotation2, 90f) * Vector3.forward;
+			targetOffset = clampedDirection.normalized * targetOffset.magnitude;
+			aimPoint.position = torso.position + Vector3.RotateTowards(aimPoint.position - torso.position, targetOffset, 0.7853982f, 30f);
 			return;
 		}
 		aimPoint.position = Vector3.MoveTowards(aimPoint.position, torso.position + -torso.forward * 30f, Time.deltaTime * 60f);
@@ -600,36 +600,36 @@ public partial class Mech : MonoBehaviour
 	public static bool CanSeePoint(Vector3 point, Vector3 from)
 	{
 		RaycastHit raycastHit;
-		int num = -65029;
+		int layerMask = -65029;
 		// The ray stops 10 units short of the point, so the target's own colliders near the point
 		// do not count as blocking. At distances under 10 the length is negative and the point is
 		// treated as visible.
-		return !Physics.Raycast(from, point - from, out raycastHit, Vector3.Distance(from, point) - 10f, num);
+		return !Physics.Raycast(from, point - from, out raycastHit, Vector3.Distance(from, point) - 10f, layerMask);
 	}
 
 	public static float SteerTowardsPoint(MovementNode mNode, Vector3 point, float faceAngle, bool apply = true)
 	{
-		float num = Main.SignedVectorAngle(mNode.transform.forward, (point - mNode.transform.position).normalized, mNode.transform.up);
+		float angleToPoint = Main.SignedVectorAngle(mNode.transform.forward, (point - mNode.transform.position).normalized, mNode.transform.up);
 		if (apply)
 		{
 			// Inside ±faceAngle neither turn flag is set, which gives a dead zone that prevents
 			// oscillation.
-			mNode.rightNeed = (num < -faceAngle);
-			mNode.leftNeed = (num > faceAngle);
+			mNode.rightNeed = (angleToPoint < -faceAngle);
+			mNode.leftNeed = (angleToPoint > faceAngle);
 		}
-		return num;
+		return angleToPoint;
 	}
 
 	public static float SteerTowardsPoint(MovementNode mNode, Vector3 point, float faceAngle, float away, bool apply = true)
 	{
-		float num = Main.SignedVectorAngle(mNode.transform.forward, (point - mNode.transform.position).normalized, mNode.transform.up);
-		num += away;
+		float angleToPoint = Main.SignedVectorAngle(mNode.transform.forward, (point - mNode.transform.position).normalized, mNode.transform.up);
+		angleToPoint += away;
 		if (apply)
 		{
-			mNode.rightNeed = (num < -faceAngle);
-			mNode.leftNeed = (num > faceAngle);
+			mNode.rightNeed = (angleToPoint < -faceAngle);
+			mNode.leftNeed = (angleToPoint > faceAngle);
 		}
-		return num;
+		return angleToPoint;
 	}
 
 	public static AStar.Path GetPathToSubject(MovementNode mNode, GameObject sbj, Vector3 followerPosition)
@@ -650,13 +650,13 @@ public partial class Mech : MonoBehaviour
 		{
 			return;
 		}
-		float num = Vector3.Distance(torso.position, task.mBody.position);
-		bool flag = false;
+		float distance = Vector3.Distance(torso.position, task.mBody.position);
+		bool driveStraight = false;
 		RaycastHit raycastHit;
 		int layerMask = -517;
 		// Pathfinding is used only when something blocks the straight line. A clear line, or no
 		// reachable AI net, falls back to driving straight at the target.
-		if (Physics.Raycast(torso.position, task.mBody.position - torso.position, out raycastHit, num, layerMask))
+		if (Physics.Raycast(torso.position, task.mBody.position - torso.position, out raycastHit, distance, layerMask))
 		{
 			if (path == null)
 			{
@@ -668,45 +668,45 @@ public partial class Mech : MonoBehaviour
 			}
 			else
 			{
-				flag = true;
+				driveStraight = true;
 			}
 		}
 		else
 		{
 			path = null;
-			flag = true;
+			driveStraight = true;
 		}
-		if (flag)
+		if (driveStraight)
 		{
-			float num2 = Mathf.Clamp01(Main.Remap(num, 20f, 40f, 0f, 1f));
+			float distanceFactor = Mathf.Clamp01(Main.Remap(distance, 20f, 40f, 0f, 1f));
 			// Close targets (20 or less) allow 80 degrees of heading error before turning; at 40
 			// and beyond this tightens to 5 degrees.
-			float faceAngle = Mathf.Lerp(80f, 5f, num2);
+			float faceAngle = Mathf.Lerp(80f, 5f, distanceFactor);
 			DriveTowardsPoint(mNode, task.mTarget.transform.transform.position, faceAngle, 20f, 20f);
 		}
 	}
 
 	public static void DriveTowardsPoint(MovementNode mNode, Vector3 point, float faceAngle, float approachMargin = 0f, float maxDist = 20f)
 	{
-		float num = mNode.speedTarget;
-		float num2 = SteerTowardsPoint(mNode, point, faceAngle, false);
-		float num3 = Mathf.Clamp(Vector3.Distance(point, mNode.transform.position), approachMargin, float.PositiveInfinity);
+		float targetSpeed = mNode.speedTarget;
+		float angleToPoint = SteerTowardsPoint(mNode, point, faceAngle, false);
+		float distance = Mathf.Clamp(Vector3.Distance(point, mNode.transform.position), approachMargin, float.PositiveInfinity);
 		// Heading factor: 1 when facing the point, 0 at 24.5 degrees off, and negative (down to -1
 		// at 49 degrees) beyond that. Multiplied by distance, this selects full forward at 0.5 or
 		// more, or reverse at -0.5 or less. Otherwise the previous speed target is kept, scaled by
-		// the average of num5 and 1.
-		float num5 = Mathf.Clamp(Main.Remap(Mathf.Abs(num2), 0f, 24.5f, 1f, 0f), -1f, 1f);
-		float num4 = num5 * Mathf.Clamp01(Main.Remap(num3, approachMargin, maxDist, 0f, 1f));
+		// the average of headingFactor and 1.
+		float headingFactor = Mathf.Clamp(Main.Remap(Mathf.Abs(angleToPoint), 0f, 24.5f, 1f, 0f), -1f, 1f);
+		float driveFactor = headingFactor * Mathf.Clamp01(Main.Remap(distance, approachMargin, maxDist, 0f, 1f));
 		SteerTowardsPoint(mNode, point, faceAngle, true);
-		if (num4 >= 0.5f)
+		if (driveFactor >= 0.5f)
 		{
-			num = mNode.topForwardSpeed;
+			targetSpeed = mNode.topForwardSpeed;
 		}
-		if (num4 <= -0.5f && mNode.speedForward > mNode.speedBackward)
+		if (driveFactor <= -0.5f && mNode.speedForward > mNode.speedBackward)
 		{
-			num = -mNode.topBackwardSpeed;
+			targetSpeed = -mNode.topBackwardSpeed;
 		}
-		mNode.speedTarget = num * Mathf.Lerp(num5, 1f, 0.5f);
+		mNode.speedTarget = targetSpeed * Mathf.Lerp(headingFactor, 1f, 0.5f);
 	}
 
 	private void HeatUpdate()

@@ -93,9 +93,9 @@ public partial class Mech : MonoBehaviour
         if (arrays != null)
         {
             var al = new ArrayList();
-            foreach (var array in arrays)
+            foreach (var chunk in arrays)
             {
-                foreach (var element in array)
+                foreach (var element in chunk)
                 {
                     al.Add(element);
                 }
