@@ -427,11 +427,11 @@ public class AnimDef
                 object existing = rez.sequences[seq.name];
                 if (existing is SeqDef)
                 {
-                    var list = new List<SeqDef>();
-                    list.Add(existing as SeqDef);
-                    list.Add(seq);
+                    var duplicates = new List<SeqDef>();
+                    duplicates.Add(existing as SeqDef);
+                    duplicates.Add(seq);
                     rez.sequences.Remove(seq.name);
-                    rez.sequences.Add(seq.name, list);
+                    rez.sequences.Add(seq.name, duplicates);
                 }
                 else if (existing is List<SeqDef>)
                 {
@@ -467,11 +467,11 @@ public class AnimDef
                 }
                 else if (existing is AnimDef)
                 {
-                    var list = new List<AnimDef>();
-                    list.Add(existing as AnimDef);
-                    list.Add(def);
+                    var duplicates = new List<AnimDef>();
+                    duplicates.Add(existing as AnimDef);
+                    duplicates.Add(def);
                     res.Remove(def.anim_name);
-                    res.Add(def.anim_name, list);
+                    res.Add(def.anim_name, duplicates);
                 }
             }
         }
@@ -1441,9 +1441,9 @@ public class AnimDef
 
                                 // The LOOPED flag is read only from the common set. Sounds found
                                 // in the world set never loop.
-                                foreach (var item2 in t)
+                                foreach (var token in t)
                                 {
-                                    JSONNode tt = (JSONNode)item2;
+                                    JSONNode tt = (JSONNode)token;
                                     if (tt == "LOOPED")
                                     {
                                         looping = true;
@@ -2584,9 +2584,9 @@ public class AnimDef
                 /// </summary>
                 public static Vector3 EulerHack(Vector3 eulerDegrees)
                 {
-                    Quaternion.Euler(eulerDegrees).ToAngleAxis(out float a, out Vector3 b);
-                    b.z *= -1f;
-                    eulerDegrees = Quaternion.AngleAxis(a, b).eulerAngles;
+                    Quaternion.Euler(eulerDegrees).ToAngleAxis(out float angle, out Vector3 axis);
+                    axis.z *= -1f;
+                    eulerDegrees = Quaternion.AngleAxis(angle, axis).eulerAngles;
                     if (Main.mirrorData)
                     {
                         eulerDegrees.z *= -1f;

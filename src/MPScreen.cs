@@ -207,11 +207,11 @@ public class MPScreen : MonoBehaviour
 	{
 		if (main == null)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(MainUI.mainUI.prefabs[8]);
-			gameObject.transform.SetParent(MainUI.mainUI.page_MultiplayerSetup, worldPositionStays: false);
-			gameObject.transform.localPosition = new Vector3(MainUI.uiWidth, 0f, 0f);
-			main = gameObject.GetComponent<MPScreen>();
-			MainUI.SetRectSize(gameObject.transform as RectTransform, MainUI.uiWidth, MainUI.uiHeight);
+			GameObject lobby = UnityEngine.Object.Instantiate(MainUI.mainUI.prefabs[8]);
+			lobby.transform.SetParent(MainUI.mainUI.page_MultiplayerSetup, worldPositionStays: false);
+			lobby.transform.localPosition = new Vector3(MainUI.uiWidth, 0f, 0f);
+			main = lobby.GetComponent<MPScreen>();
+			MainUI.SetRectSize(lobby.transform as RectTransform, MainUI.uiWidth, MainUI.uiHeight);
 		}
 	}
 
@@ -241,11 +241,11 @@ public class MPScreen : MonoBehaviour
 			{
 				teams.ClearOptions();
 				List<Dropdown.OptionData> options = new List<Dropdown.OptionData>();
-				Dropdown.OptionData item = null;
-				foreach (IFF value in IFF.teams.Values)
+				Dropdown.OptionData option = null;
+				foreach (IFF team in IFF.teams.Values)
 				{
-					item = new Dropdown.OptionData(value.demonym);
-					options.Add(item);
+					option = new Dropdown.OptionData(team.demonym);
+					options.Add(option);
 				}
 				teams.AddOptions(options);
 				// The option index is used as the team number. This holds only if IFF.teams
@@ -447,14 +447,14 @@ public class MPScreen : MonoBehaviour
 		// This throws if the saved team number is not a key of IFF.teams.
 		IFF myTeam = IFF.teams[ui.reader.quickSettings.team];
 		relations.text = "Your banner: " + myTeam.title;
-		foreach (Text item in enemyTeamsListed)
+		foreach (Text enemyLabel in enemyTeamsListed)
 		{
-			UnityEngine.Object.Destroy(item.gameObject);
+			UnityEngine.Object.Destroy(enemyLabel.gameObject);
 		}
 		enemyTeamsListed.Clear();
-		foreach (Text item2 in alliedTeamsListed)
+		foreach (Text allyLabel in alliedTeamsListed)
 		{
-			UnityEngine.Object.Destroy(item2.gameObject);
+			UnityEngine.Object.Destroy(allyLabel.gameObject);
 		}
 		alliedTeamsListed.Clear();
 		List<IFF> enemies = new List<IFF>();
@@ -604,11 +604,11 @@ public class MPScreen : MonoBehaviour
 
 	public static string FullVariantName(Variant variant)
 	{
-		string text = variant.name;
+		string displayName = variant.name;
 		// An empty or null name falls back to the chassis. Example: a 75.4 tonnage variant with no
 		// name gives "75ton" followed by the chassis.
-		text = ((!(text == "") && text != null) ? variant.name : variant.chassis.ToString());
-		return Mathf.RoundToInt((float)variant.tonnage) + "ton " + text;
+		displayName = ((!(displayName == "") && displayName != null) ? variant.name : variant.chassis.ToString());
+		return Mathf.RoundToInt((float)variant.tonnage) + "ton " + displayName;
 	}
 
 	private void ScrollAfter()
@@ -754,8 +754,8 @@ public class MPScreen : MonoBehaviour
 			{
 				return;
 			}
-			// flag is never set to true, so the spawn point markers are always drawn.
-			bool flag = false;
+			// skipSpawnPoints is never set to true, so the spawn point markers are always drawn.
+			bool skipSpawnPoints = false;
 			if (value != null)
 			{
 				Transform launchTransform = launchButton.transform;
@@ -778,11 +778,11 @@ public class MPScreen : MonoBehaviour
 				SatMap.LoadSatmaps();
 				if (SatMap.satmapParents.TryGetValue(value.basedOnWorldID, out var satmapParent))
 				{
-					GameObject gameObject = UnityEngine.Object.Instantiate(satmapParent.gameObject);
-					gameObject.transform.SetParent(map.transform, worldPositionStays: false);
-					gameObject.transform.localScale = Vector3.one;
-					gameObject.transform.localPosition = Vector3.zero;
-					gameObject.SetActive(value: true);
+					GameObject satmap = UnityEngine.Object.Instantiate(satmapParent.gameObject);
+					satmap.transform.SetParent(map.transform, worldPositionStays: false);
+					satmap.transform.localScale = Vector3.one;
+					satmap.transform.localPosition = Vector3.zero;
+					satmap.SetActive(value: true);
 				}
 				Vector3 spawnSum = Vector3.zero;
 				int spawnCount = 0;
@@ -826,7 +826,7 @@ public class MPScreen : MonoBehaviour
 						}
 					}
 				});
-				if (!flag && value.spawnPoints != null)
+				if (!skipSpawnPoints && value.spawnPoints != null)
 				{
 					foreach (SerVector3 spawnPoint in value.spawnPoints)
 					{
@@ -880,27 +880,27 @@ public class MPScreen : MonoBehaviour
 			// This line runs even when value is null, and then _area.ID throws on the null area.
 			reader.netBenchWrapper.JoinRoom(_area.ID);
 			listedNavsList.Refresh();
-			string text = "Area details:\n";
-			text += "\nPlanet: Tranquil I\nDamocles sector " + MainUI.AreaIDtoCodename(area.basedOnWorldID);
-			text = text + "\n" + area.temperature + "º Celcius";
-			text = text + "\n" + area.fogEnd + "m max visibility";
+			string details = "Area details:\n";
+			details += "\nPlanet: Tranquil I\nDamocles sector " + MainUI.AreaIDtoCodename(area.basedOnWorldID);
+			details = details + "\n" + area.temperature + "º Celcius";
+			details = details + "\n" + area.fogEnd + "m max visibility";
 			if (area.lowTonnageLimit != -1f || area.tonnageLimit != -1f)
 			{
 				if (area.lowTonnageLimit > 0f && area.tonnageLimit > 0f)
 				{
-					text = text + "\n" + area.lowTonnageLimit + "t to " + area.tonnageLimit + "t tonnage";
+					details = details + "\n" + area.lowTonnageLimit + "t to " + area.tonnageLimit + "t tonnage";
 				}
 				else if (area.lowTonnageLimit == -1f && area.tonnageLimit > 0f)
 				{
-					text = text + "\n" + area.tonnageLimit + "t max tonnage";
+					details = details + "\n" + area.tonnageLimit + "t max tonnage";
 				}
 			}
 			if (area.scoreLimit > 0)
 			{
-				text = text + "\nScore limit: " + area.scoreLimit;
+				details = details + "\nScore limit: " + area.scoreLimit;
 			}
 			string radarFeed = area.radarFeed.ToString();
-			text = text + "\nRadar feed: " + radarFeed;
+			details = details + "\nRadar feed: " + radarFeed;
 			int teamSpawnCount = 0;
 			foreach (AreaAsset areaAsset in reader.netBenchWrapper.customAreaAssets.Values)
 			{
@@ -911,8 +911,8 @@ public class MPScreen : MonoBehaviour
 			}
 			// Any team spawn asset in the area makes it team-based. Without one the area is free
 			// for all.
-			text = ((teamSpawnCount <= 0) ? (text + "\nFree for all") : (text + "\nTeams required"));
-			mapDetails.text = text;
+			details = ((teamSpawnCount <= 0) ? (details + "\nFree for all") : (details + "\nTeams required"));
+			mapDetails.text = details;
 		}
 	}
 
@@ -956,17 +956,17 @@ public class MPScreen : MonoBehaviour
 		{
 			PlayerListMP_AddEntry(client);
 		}
-		Dictionary<int, List<PlayerListEntry>> dictionary = new Dictionary<int, List<PlayerListEntry>>();
+		Dictionary<int, List<PlayerListEntry>> areaGroups = new Dictionary<int, List<PlayerListEntry>>();
 		foreach (KeyValuePair<NetBenchClient, PlayerListEntry> pair in playerListEntries)
 		{
 			// Players are grouped by customInt3, which is used here as the area number.
-			if (!dictionary.TryGetValue(pair.Key.customInt3, out var entries))
+			if (!areaGroups.TryGetValue(pair.Key.customInt3, out var entries))
 			{
-				entries = (dictionary[pair.Key.customInt3] = new List<PlayerListEntry>());
+				entries = (areaGroups[pair.Key.customInt3] = new List<PlayerListEntry>());
 			}
 			entries.Add(pair.Value);
 		}
-		foreach (KeyValuePair<int, List<PlayerListEntry>> group in dictionary)
+		foreach (KeyValuePair<int, List<PlayerListEntry>> group in areaGroups)
 		{
 			GameObject areaLabel = UnityEngine.Object.Instantiate(mpPlayerListArea.gameObject);
 			areaLabel.transform.SetParent(mpPlayerListName.transform.parent, worldPositionStays: false);
@@ -1011,14 +1011,14 @@ public class MPScreen : MonoBehaviour
 	{
 		if (!Main.minimal && reader.networked && reader.network.fullAuthLocal && client != null && !playerListEntries.ContainsKey(client))
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(mpPlayerListName);
-			gameObject.transform.SetParent(mpPlayerListName.transform.parent, worldPositionStays: false);
-			gameObject.SetActive(value: true);
+			GameObject nameTab = UnityEngine.Object.Instantiate(mpPlayerListName);
+			nameTab.transform.SetParent(mpPlayerListName.transform.parent, worldPositionStays: false);
+			nameTab.SetActive(value: true);
 			PlayerListEntry playerListEntry = new PlayerListEntry();
-			playerListEntry.tab = gameObject;
+			playerListEntry.tab = nameTab;
 			// The name tab prefab must have the team icon as child 0 and the name text as child 1.
-			playerListEntry.text = gameObject.transform.GetChild(1).GetComponent<Text>();
-			playerListEntry.teamIcon = gameObject.transform.GetChild(0).GetComponent<Image>();
+			playerListEntry.text = nameTab.transform.GetChild(1).GetComponent<Text>();
+			playerListEntry.teamIcon = nameTab.transform.GetChild(0).GetComponent<Image>();
 			// This is set before the entry is added, so the team setter's icon lookup uses the
 			// client's current team.
 			playerListEntry.team = client.customInt4;
@@ -1071,30 +1071,30 @@ public class MPScreen : MonoBehaviour
 		foreach (KeyValuePair<int, NetBenchClient> client in reader.network.clients)
 		{
 			NetBenchClient netClient = client.Value;
-			GameObject gameObject = UnityEngine.Object.Instantiate(scoreBoard.rectTransform.GetChild(0).gameObject);
-			gameObject.transform.SetParent(scoreBoard.transform, worldPositionStays: false);
+			GameObject scoreRow = UnityEngine.Object.Instantiate(scoreBoard.rectTransform.GetChild(0).gameObject);
+			scoreRow.transform.SetParent(scoreBoard.transform, worldPositionStays: false);
 			if (client.Key == reader.network.myClientID)
 			{
-				gameObject.transform.GetChild(0).GetComponent<Text>().text = reader.quickSettings.playerName;
+				scoreRow.transform.GetChild(0).GetComponent<Text>().text = reader.quickSettings.playerName;
 			}
 			else
 			{
-				gameObject.transform.GetChild(0).GetComponent<Text>().text = netClient.clientName;
+				scoreRow.transform.GetChild(0).GetComponent<Text>().text = netClient.clientName;
 			}
-			gameObject.transform.GetChild(1).GetComponent<Text>().text = netClient.customInt1.ToString();
-			gameObject.transform.GetChild(2).GetComponent<Text>().text = netClient.customInt2.ToString();
+			scoreRow.transform.GetChild(1).GetComponent<Text>().text = netClient.customInt1.ToString();
+			scoreRow.transform.GetChild(2).GetComponent<Text>().text = netClient.customInt2.ToString();
 			if (!sortedList.TryGetValue(netClient.shardChannel, out var rows))
 			{
 				rows = new List<RectTransform>();
 				sortedList.Add(netClient.shardChannel, rows);
 			}
-			rows.Add(gameObject.transform as RectTransform);
+			rows.Add(scoreRow.transform as RectTransform);
 		}
-		foreach (KeyValuePair<int, List<RectTransform>> item in sortedList)
+		foreach (KeyValuePair<int, List<RectTransform>> group in sortedList)
 		{
-			foreach (RectTransform item2 in item.Value)
+			foreach (RectTransform row in group.Value)
 			{
-				playerScores.Add(item2);
+				playerScores.Add(row);
 			}
 		}
 	}

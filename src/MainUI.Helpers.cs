@@ -63,12 +63,12 @@ public partial class MainUI : MonoBehaviour
     private void ControlsOptions(Transform pageMain)
     {
         float width = MainUI.uiWidth;
-        Component component = this.NewOptionsMenu();
-        component.transform.SetParent(pageMain, false);
+        Component controlsMenu = this.NewOptionsMenu();
+        controlsMenu.transform.SetParent(pageMain, false);
         // Placed one full UI width to the left of the page, outside the visible area.
-        component.transform.localPosition = new Vector3(-MainUI.uiWidth, 0f, 0f);
+        controlsMenu.transform.localPosition = new Vector3(-MainUI.uiWidth, 0f, 0f);
         // Height leaves 256 units of the UI height free.
-        MainUI.SetRectSize(component.transform as RectTransform, width, MainUI.uiHeight - 256f);
+        MainUI.SetRectSize(controlsMenu.transform as RectTransform, width, MainUI.uiHeight - 256f);
     }
 
     public static void UISoundPlayback(AudioSource UIaudio, AudioClip clip, float pitch = 1f, float delay = 0f, float volume = 1f)
@@ -219,48 +219,48 @@ public partial class MainUI : MonoBehaviour
         {
             MPScreen.main.worlds.ClearOptions();
             MPScreen.main.selectedOpPoint = null;
-            List<Dropdown.OptionData> list = new List<Dropdown.OptionData>();
+            List<Dropdown.OptionData> options = new List<Dropdown.OptionData>();
             // Maps a dropdown row index to its area key, because hidden areas are skipped and row
             // numbers then stop matching dictionary order. For example, with keys 3, 7 and 9 and
             // key 7 hidden, rows 0 and 1 map to keys 3 and 9.
             Dictionary<int, int> reallyStupid = new Dictionary<int, int>();
-            int num = 0;
-            int num2 = -1;
+            int row = 0;
+            int selectedRow = -1;
             foreach (KeyValuePair<int, CustomAreaData> keyValuePair in reader.netBenchWrapper.customAreas)
             {
                 if (!keyValuePair.Value.hidden)
                 {
-                    list.Add(new Dropdown.OptionData
+                    options.Add(new Dropdown.OptionData
                     {
                         text = keyValuePair.Value.name
                     });
-                    reallyStupid.Add(num, keyValuePair.Key);
+                    reallyStupid.Add(row, keyValuePair.Key);
                     // Remembers the row of the currently selected area so the dropdown can show it
                     // again after the options are rebuilt.
                     if (MPScreen.main.area != null && MPScreen.main.area == keyValuePair.Value)
                     {
-                        num2 = num;
+                        selectedRow = row;
                     }
-                    num++;
+                    row++;
                 }
             }
-            MPScreen.main.worlds.options = list;
+            MPScreen.main.worlds.options = options;
             MPScreen.main.worlds.onValueChanged.RemoveAllListeners();
-            MPScreen.main.worlds.onValueChanged.AddListener(delegate(int a)
+            MPScreen.main.worlds.onValueChanged.AddListener(delegate(int _)
             {
                 // Reads the dropdown's current value rather than the argument, and looks the area
                 // up through the row-to-key map built above.
                 MPScreen.main.area = reader.netBenchWrapper.customAreas[reallyStupid[MPScreen.main.worlds.value]];
             });
             // Stays -1 when the selected area is hidden, missing or null.
-            if (num2 != -1)
+            if (selectedRow != -1)
             {
                 // Sets the row without firing onValueChanged, so restoring the selection does not
                 // reassign the area.
-                MPScreen.main.worlds.SetValueWithoutNotify(num2);
+                MPScreen.main.worlds.SetValueWithoutNotify(selectedRow);
             }
             // With no area chosen, the first row is the area.
-            else if (MPScreen.main.area == null && list.Count > 0)
+            else if (MPScreen.main.area == null && options.Count > 0)
             {
                 MPScreen.main.worlds.SetValueWithoutNotify(0);
                 MPScreen.main.area = reader.netBenchWrapper.customAreas[reallyStupid[0]];

@@ -328,17 +328,17 @@ public partial class MainUI : MonoBehaviour
 	{
 		get
 		{
-			bool b = false;
+			bool busy = false;
 			if(mainUI != null)
 			{
 				if(mainUI.HUDdock != null)
 				{
 					// The interface counts as busy while chat is typed into, the console is open,
 					// or one of the menu stages below is shown.
-					if(mainUI.HUDdock.chatInputField.isFocused || mainUI.console) b = true;
+					if(mainUI.HUDdock.chatInputField.isFocused || mainUI.console) busy = true;
 				}
 
-				if(!b)
+				if(!busy)
 				{
 					Stage s = mainUI.stage;
 					if(
@@ -349,11 +349,11 @@ public partial class MainUI : MonoBehaviour
 						|| s == Stage.InGameHighLight
 					)
 					{
-						b = true;
+						busy = true;
 					}
 				}
 			}
-			return b;
+			return busy;
 		}
 	}
 

@@ -160,10 +160,10 @@ public class NetBenchPacket
             writer.Write(bytes.Length);
             writer.Write(bytes);
         }
-        else if (o is Array array)
+        else if (o is Array elements)
         {
-            writer.Write(array.Length);
-            foreach (object element in array)
+            writer.Write(elements.Length);
+            foreach (object element in elements)
                 WriteObject(writer, element);
         }
         else
@@ -204,10 +204,10 @@ public class NetBenchPacket
                 throw new SerializationException("Bad array length " + length);
             if (t == typeof(byte[]))
                 return reader.ReadBytes(length);
-            Array array = Array.CreateInstance(t.GetElementType(), length);
+            Array elements = Array.CreateInstance(t.GetElementType(), length);
             for (int i = 0; i < length; i++)
-                array.SetValue(ReadObject(reader), i);
-            return array;
+                elements.SetValue(ReadObject(reader), i);
+            return elements;
         }
         object o = RuntimeHelpers.GetUninitializedObject(t);
         foreach (FieldInfo f in Fields(t))
@@ -225,17 +225,17 @@ public class NetBenchPacket
                 return result;
             if (!t.IsDefined(typeof(SerializableAttribute), false))
                 throw new SerializationException(t.FullName + " is not marked [Serializable]");
-            List<FieldInfo> list = new List<FieldInfo>();
-            for (Type b = t; b != null && b != typeof(object) && b != typeof(ValueType); b = b.BaseType)
+            List<FieldInfo> ordered = new List<FieldInfo>();
+            for (Type type = t; type != null && type != typeof(object) && type != typeof(ValueType); type = type.BaseType)
             {
                 List<FieldInfo> own = new List<FieldInfo>();
-                foreach (FieldInfo f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!f.IsDefined(typeof(NonSerializedAttribute), false))
                         own.Add(f);
                 own.Sort((x, y) => x.MetadataToken.CompareTo(y.MetadataToken));
-                list.InsertRange(0, own);
+                ordered.InsertRange(0, own);
             }
-            result = list.ToArray();
+            result = ordered.ToArray();
             fields.Add(t, result);
             return result;
         }
@@ -279,9 +279,9 @@ public class NetBenchPacket
     internal static uint Crc32(byte[] data)
     {
         uint crc = 0xFFFFFFFF;
-        foreach (byte b in data)
+        foreach (byte value in data)
         {
-            crc ^= b;
+            crc ^= value;
             for (int k = 0; k < 8; k++)
                 crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
         }

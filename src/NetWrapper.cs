@@ -422,11 +422,11 @@ public class NetWrapper : MonoBehaviour
                                                 else if (o is NetworkedZNodeState)
                                                 {
                                                     NetworkedZNodeState spawner = o as NetworkedZNodeState;
-                                                    Dictionary<string, NetworkedZNodeState> dictionary = NetZNodeList(data.shardChannel);
+                                                    Dictionary<string, NetworkedZNodeState> shardNodes = NetZNodeList(data.shardChannel);
                                                     NetworkedZNodeState outState = null;
-                                                    if (!dictionary.TryGetValue(spawner.nodeName, out outState)) {
+                                                    if (!shardNodes.TryGetValue(spawner.nodeName, out outState)) {
                                                         spawner.pdu = data;
-                                                        dictionary.Add(spawner.nodeName, spawner);
+                                                        shardNodes.Add(spawner.nodeName, spawner);
                                                         if(Main.reader.world != null)
                                                             if(Main.reader.world.worldAnimation != null){
                                                                 AnimDef node = Main.reader.world.WorldAnimation_FirstOf(spawner.nodeName);
@@ -1710,10 +1710,10 @@ public class NetWrapper : MonoBehaviour
 
     private void ClearOpPoints()
     {
-        AreaAsset[] array = new AreaAsset[customAreaAssets.Count];
-        customAreaAssets.Values.CopyTo(array, 0);
+        AreaAsset[] opPoints = new AreaAsset[customAreaAssets.Count];
+        customAreaAssets.Values.CopyTo(opPoints, 0);
         
-        foreach (AreaAsset op in array)
+        foreach (AreaAsset op in opPoints)
             op.Destroy();
     }
 
@@ -1889,13 +1889,13 @@ public class NetWrapper : MonoBehaviour
                 if (netBench.myClientID != -1)
                     if (netBench.fullAuthLocal){
                         int newShard = Main.worldID;
-                        bool flag = netBench.myShardChannel != newShard && newShard != 0;
+                        bool shardChanged = netBench.myShardChannel != newShard && newShard != 0;
                         netBench.myShardChannel = newShard;
                         NetBenchPacket.MessageType messageType = NetBenchPacket.MessageType.SetShard;
                         if (unidirectional)
                             messageType = NetBenchPacket.MessageType.SetShardUnidirectional;
                         netBench.SendReliableFile(new NetBenchPacket() { msgType = messageType, data1 = netBench.SerializeData(netBench.myShardChannel).ToArray(), from = netBench.myClientID, to = destiny });
-                        if (flag)
+                        if (shardChanged)
                             StartCoroutine(AfterShardChange());
                     }
     }
@@ -2125,13 +2125,13 @@ public class NetWrapper : MonoBehaviour
                 foreach (NetBenchClient p in netBench.clients.Values) {
                     if (p.shardChannel == netBench.myShardChannel && p.id != netBench.myClientID)
                         if (p.shardChannel != 0) {
-                            bool flag = false;
+                            bool found = false;
                             foreach (Mech m in reader.mechs)
                                 if (m.controlMode == UnitEntity.ControlMode.Networked)
                                     if (m.myNetworkController.myClientData == p)
-                                        flag = true;
+                                        found = true;
 
-                            if (!flag) {
+                            if (!found) {
                                 if (findGhost == null)
                                     findGhost = new List<NetBenchClient>();
                                 findGhost.Add(p);
@@ -2157,17 +2157,17 @@ public class NetWrapper : MonoBehaviour
                 List<CustomAreaMechSpawner> camekGhosts = null;
                 foreach (CustomAreaMechSpawner p in customAMekSpawn.Values) {
                     if (p.pdu.shardChannel == netBench.myShardChannel && p.deployedBy != -1 && p.deployedBy != netBench.myClientID) {
-                        bool flag = false;
+                        bool found = false;
                         foreach (Mech m in reader.mechs)
                             switch (m.controlMode) {
                                 case UnitEntity.ControlMode.NetAILocal:
                                 case UnitEntity.ControlMode.NetAIRemote:
                                     if (m.localCamek == p)
-                                        flag = true;
+                                        found = true;
                                     break;
                             }
 
-                        if (!flag) {
+                        if (!found) {
                             if (camekGhosts == null)
                                 camekGhosts = new List<CustomAreaMechSpawner>();
                             camekGhosts.Add(p);

@@ -485,9 +485,9 @@ public class Weapon
                         {
                             // While a beam is already alive, another trigger pull does not start a
                             // new one. It re-arms every existing task to keep firing.
-                            foreach (BurstFireTask b in burstFireTasks)
+                            foreach (BurstFireTask task in burstFireTasks)
                             {
-                                b.laserFiring = true;
+                                task.laserFiring = true;
                                 StreamSound();
                             }
                         }
@@ -933,13 +933,13 @@ public class Weapon
             if (crit.blueprint.specificType == CriticalBlueprint.SpecificType.MissileLauncher)
             {
                 float lockLimit = crit.blueprint.customFloat9;
-                // This is the lock value from before this frame. b2 and b4 are compared below to
-                // find the moment the lock is gained or lost, so the network message and the alarm
-                // fire only once per transition.
+                // This is the lock value from before this frame. wasLocked and isLocked are compared
+                // below to find the moment the lock is gained or lost, so the network message and
+                // the alarm fire only once per transition.
                 float lockOnBackup = lockOn;
 
-                bool b2 = lockOnBackup >= lockLimit;
-                bool b4 = false;
+                bool wasLocked = lockOnBackup >= lockLimit;
+                bool isLocked = false;
                 // A change of target cancels any progress. Lock never carries over from one body
                 // to another.
                 if (target != unit.targetMainBody)
@@ -977,8 +977,8 @@ public class Weapon
                         }
                     }
                 }
-                b4 = lockOn >= lockLimit;
-                if (!b2 && b4)
+                isLocked = lockOn >= lockLimit;
+                if (!wasLocked && isLocked)
                 {
                     if (unit.isLocalOrPlayer)
                     {
@@ -1000,7 +1000,7 @@ public class Weapon
                     // gain or lose lock together.
                     ShareLockOn();
                 }
-                else if (b2 && !b4)
+                else if (wasLocked && !isLocked)
                 {
                     if (unit.unitType == UnitEntity.UnitType.Mech && mechOwner.controlMode == UnitEntity.ControlMode.AI)
                     {
@@ -1022,7 +1022,7 @@ public class Weapon
                     }
                     ShareLockOn();
                 }
-                else if (!b4 && !b2 && unit.unitType == UnitEntity.UnitType.Mech)
+                else if (!isLocked && !wasLocked && unit.unitType == UnitEntity.UnitType.Mech)
                 {
                     if (lockOn > lockOnBackup)
                     {
@@ -1665,14 +1665,14 @@ public class Weapon
                                 AudioSource.PlayClipAtPoint(ParticleMachine.snd_ppcHit.clip, bullet.transform.position, Main.reader.soundVolume);
                                 if (otherObject != null && ParticleMachine.fullGraphics)
                                 {
-                                    bool b = false;
+                                    bool nearCamera = false;
                                     // The scorch decal is skipped when the hit is within 5 units
                                     // of the camera.
                                     if (Vector3.Distance(Camera.main.transform.position, collisionPoint) < 5)
                                     {
-                                        b = true;
+                                        nearCamera = true;
                                     }
-                                    if (!b)
+                                    if (!nearCamera)
                                     {
                                         GameObject decal = ParticleMachine.QuickSizzle();
                                         decal.transform.position = collisionPoint;
@@ -1745,11 +1745,11 @@ public class Weapon
                 {
                     if (DamageOnPossibleUnit(otherObject, damage, heat, knockback, collisionPoint, owner, fromWeapon))
                         return true;
-                    ZAnimDefInstance[] component = otherObject.GetComponents<ZAnimDefInstance>();
+                    ZAnimDefInstance[] instances = otherObject.GetComponents<ZAnimDefInstance>();
                     // Every matching scenery animation on the object loses health, clamped at 0.
-                    if (component != null)
+                    if (instances != null)
                     {
-                        foreach (ZAnimDefInstance animeDef in component)
+                        foreach (ZAnimDefInstance animeDef in instances)
                         {
                             if (animeDef.def != null && (animeDef.def.activation & onType) != 0 && animeDef.def.health > 0f)
                             {
@@ -1757,15 +1757,15 @@ public class Weapon
                             }
                         }
                     }
-                    ZAnimDefRefNode[] component2 = otherObject.GetComponents<ZAnimDefRefNode>();
-                    bool flag = false;
-                    if (component2 != null && component2.Length != 0)
+                    ZAnimDefRefNode[] refNodes = otherObject.GetComponents<ZAnimDefRefNode>();
+                    bool hasRefNodes = false;
+                    if (refNodes != null && refNodes.Length != 0)
                     {
-                        flag = true;
+                        hasRefNodes = true;
                     }
-                    if (flag)
+                    if (hasRefNodes)
                     {
-                        foreach (ZAnimDefRefNode zanimDefRefNode in component2)
+                        foreach (ZAnimDefRefNode zanimDefRefNode in refNodes)
                         {
                             if (zanimDefRefNode.parentAnimDef != null && (zanimDefRefNode.parentAnimDef.activation & onType) != 0 && zanimDefRefNode.parentAnimDef.health > 0f)
                             {
@@ -1790,10 +1790,10 @@ public class Weapon
             zDef = null;
             if (otherObject != null)
             {
-                ZAnimDefInstance[] component = otherObject.GetComponents<ZAnimDefInstance>();
-                if (component != null)
+                ZAnimDefInstance[] instances = otherObject.GetComponents<ZAnimDefInstance>();
+                if (instances != null)
                 {
-                    foreach (ZAnimDefInstance zanimDefInstance in component)
+                    foreach (ZAnimDefInstance zanimDefInstance in instances)
                     {
                         if (zanimDefInstance.def != null && (zanimDefInstance.def.activation & onType) != 0 && zanimDefInstance.def.health > 0f)
                         {
@@ -1806,16 +1806,16 @@ public class Weapon
                         }
                     }
                 }
-                ZAnimDefRefNode[] component2 = otherObject.GetComponents<ZAnimDefRefNode>();
-                bool flag = false;
-                if (component2 != null && component2.Length != 0)
+                ZAnimDefRefNode[] refNodes = otherObject.GetComponents<ZAnimDefRefNode>();
+                bool hasRefNodes = false;
+                if (refNodes != null && refNodes.Length != 0)
                 {
-                    flag = true;
+                    hasRefNodes = true;
                 }
                 bool ss = false;
-                if (flag)
+                if (hasRefNodes)
                 {
-                    foreach (ZAnimDefRefNode zanimDefRefNode in component2)
+                    foreach (ZAnimDefRefNode zanimDefRefNode in refNodes)
                     {
                         if (zanimDefRefNode.parentAnimDef != null && (zanimDefRefNode.parentAnimDef.activation & onType) != 0 && zanimDefRefNode.parentAnimDef.health > 0f)
                         {
@@ -1838,10 +1838,10 @@ public class Weapon
             GameObject returnVal = null;
             if (tr != null)
             {
-                ZAnimDefRefNode[] component = tr.gameObject.GetComponents<ZAnimDefRefNode>();
-                if (component != null)
+                ZAnimDefRefNode[] refNodes = tr.gameObject.GetComponents<ZAnimDefRefNode>();
+                if (refNodes != null)
                 {
-                    if (component.Length != 0)
+                    if (refNodes.Length != 0)
                         returnVal = tr.gameObject;
                 }
                 if (returnVal == null)
