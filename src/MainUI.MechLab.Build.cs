@@ -339,7 +339,8 @@ public partial class MainUI : MonoBehaviour
                         }
                         // Only the VariantMini form is serialized to JSON.
                         VariantMini variantMini = (VariantMini)emptyVariant;
-                        File.WriteAllText(saveDir + "/" + newVarField.text + ".json", JsonUtility.ToJson(variantMini, true));
+                        emptyVariant.filename = saveDir + "/" + newVarField.text + ".json";
+                        File.WriteAllText(emptyVariant.filename, JsonUtility.ToJson(variantMini, true));
 
                         Dictionary<string, Variant> foundVarFromFile = null;
                         allVariants.TryGetValue(workingChassis, out foundVarFromFile);
@@ -347,8 +348,6 @@ public partial class MainUI : MonoBehaviour
                             foundVarFromFile = new Dictionary<string, Variant>();
                             allVariants.Add(workingChassis, foundVarFromFile);
                         }
-
-                        emptyVariant.filename = saveDir + "/" + newVarField.text + ".json";
 
                         // The key is the typed text, and Save and Delete build the file path from
                         // that same key.
@@ -418,8 +417,8 @@ public partial class MainUI : MonoBehaviour
                                         // The variant goes through VariantMini and back, so the
                                         // diagram holds exactly what was written to disk.
                                         ResetVariantDiagram((Variant)variantMini2);
-                                        File.WriteAllText(saveDir2 + "/" + saveVar.Key + ".json", JsonUtility.ToJson(variantMini2, true));
                                         diagram.variant.filename = saveDir2 + "/" + saveVar.Key + ".json";
+                                        File.WriteAllText(diagram.variant.filename, JsonUtility.ToJson(variantMini2, true));
                                         MessageBox.QuickMessageBox("Variant " + Path.GetFileNameWithoutExtension(saveVar.Key) + " saved");
 
                                         // This replaces the dictionary entry during the foreach.

@@ -50,7 +50,8 @@ public partial class MainUI : MonoBehaviour
 						VariantMini mini = newClone;
 						// The directory already ends in "/", so the path holds a double slash,
 						// e.g. ".../variants/X//name.json".
-						File.WriteAllText(directory + "/" + iField.text + ".json", JsonUtility.ToJson(mini, true));
+						newClone.filename = directory + "/" + iField.text + ".json";
+						File.WriteAllText(newClone.filename, JsonUtility.ToJson(mini, true));
 						Dictionary<string, Variant> results = null;
 						MechLab.allVariants.TryGetValue(this.workingChassis, out results);
 						if (results == null)
@@ -58,7 +59,6 @@ public partial class MainUI : MonoBehaviour
 							results = new Dictionary<string, Variant>();
 							MechLab.allVariants.Add(this.workingChassis, results);
 						}
-						newClone.filename = directory + "/" + iField.text + ".json";
 						results.Add(iField.text, newClone);
 						this.ResetVariantDiagram(newClone);
 						this.VarlistRefill(this.workingChassis, false);

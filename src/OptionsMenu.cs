@@ -682,7 +682,6 @@ public class OptionsMenu : MonoBehaviour
             sle.preferredWidth = 224;
             // The slider shows only the magnitude, and the toggle holds the sign.
             slider.SetValueWithoutNotify(Mathf.Abs(reader.quickSettings.axisZsens));
-            slider.value = Mathf.Abs(reader.quickSettings.axisZsens);
             // Two-decimal magnitude for display. -0.456 shows as 0.46, and the sign is dropped
             // because the Invert toggle shows it.
             number.text = Mathf.Abs(Mathf.Round(reader.quickSettings.axisZsens * 100) / 100).ToString();
@@ -812,7 +811,6 @@ public class OptionsMenu : MonoBehaviour
             var sle = slider.gameObject.AddComponent<LayoutElement>();
             sle.preferredWidth = 224;
             slider.SetValueWithoutNotify(Mathf.Abs(reader.quickSettings.axisYsens));
-            slider.value = Mathf.Abs(reader.quickSettings.axisYsens);
             number.text = Mathf.Abs(Mathf.Round(reader.quickSettings.axisYsens * 100) / 100).ToString();
             slider.onValueChanged.AddListener((float a) =>
             {
@@ -936,7 +934,6 @@ public class OptionsMenu : MonoBehaviour
             var sle = slider.gameObject.AddComponent<LayoutElement>();
             sle.preferredWidth = 224;
             slider.SetValueWithoutNotify(Mathf.Abs(reader.quickSettings.axisXsens));
-            slider.value = Mathf.Abs(reader.quickSettings.axisXsens);
             number.text = Mathf.Abs(Mathf.Round(reader.quickSettings.axisXsens * 100) / 100).ToString();
             slider.onValueChanged.AddListener((float a) =>
             {
