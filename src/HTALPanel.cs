@@ -65,16 +65,16 @@ public class HTALPanel : MonoBehaviour
             // Setting the same subject again does nothing here, but the camera selection below is
             // reapplied on every set.
             if (value!= _subject){
+                // The previous subject loses its camera selection and its on-HTAL flag before
+                // the new one, if any, is labelled.
+                if (_subject!= null){
+                    if (_subject.mechUser != null){
+                        _subject.mechUser.unit.selfCam.selected = false;
+                        _subject.mechUser.onHTAL = false;
+                    } 
+                }
                 if (value != null){
                     
-                    // The previous subject loses its camera selection and its on-HTAL flag before
-                    // the new one is labelled.
-                    if (_subject!= null){
-                        if (_subject.mechUser != null){
-                            _subject.mechUser.unit.selfCam.selected = false;
-                            _subject.mechUser.onHTAL = false;
-                        } 
-                    }
                     if (value.mechUser != null){
                         switch(value.mechUser.controlMode){
                             default:

@@ -877,7 +877,11 @@ public class MPScreen : MonoBehaviour
 				}
 			}
 			_area = value;
-			// This line runs even when value is null, and then _area.ID throws on the null area.
+			// With no area there is no room to join and nothing to list.
+			if (value == null)
+			{
+				return;
+			}
 			reader.netBenchWrapper.JoinRoom(_area.ID);
 			listedNavsList.Refresh();
 			string details = "Area details:\n";

@@ -382,12 +382,14 @@ public partial class MainUI : MonoBehaviour {
                                             bool bIgnorePartFilter = false;
                                             // When the diagram shows another part with enough room
                                             // for all of this critical's slots, that part is the
-                                            // target. The part filter is then skipped.
+                                            // target. The part filter is skipped whenever the
+                                            // diagram shows another part.
                                             if (mechLab.diagram.mechPart != critical.mechPart) {
                                                 if (Critical.AvailableCriticalSpaceOnPart(critical.ownerVariant, mechLab.diagram.mechPart) >= critical.criticals) {
                                                     destPart = mechLab.diagram.mechPart;
+                                                    RelocateCritical(destPart);
+                                                    itemMoveSuccessful = true;
                                                 }
-                                                RelocateCritical(destPart);
                                                 bIgnorePartFilter = true;
                                             }
                                             if (!bIgnorePartFilter) {

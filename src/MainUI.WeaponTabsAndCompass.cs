@@ -69,11 +69,15 @@ public partial class MainUI : MonoBehaviour
 				else
 				{
 					redArrow.gameObject.SetActive(false);
+					// WeapArrowPlace shows the arrow it places, so only a linked weapon's chain arrow
+					// is placed.
 					if (wep.mechOwner.fireMode == UnitEntity.FireMode.Linked)
+					{
 						chainArrow.gameObject.SetActive(true);
+						WeapArrowPlace (chainArrow);
+					}
 					else
 						chainArrow.gameObject.SetActive(false);
-					WeapArrowPlace (chainArrow);
 				}
 				break;
 				case UnitEntity.FireMode.Group:

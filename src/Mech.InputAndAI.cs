@@ -722,13 +722,11 @@ public partial class Mech : MonoBehaviour
 			{
 				if (power)
 				{
-					// Outside_Heatpoints is added once per call without deltaTime, so its effect
-					// depends on frame rate, unlike the movement and heatsink terms.
-					heat += Outside_Heatpoints + mNode.absoluteSpeed * 3f / mNode.topForwardSpeed * deltaTime - deltaTime * heatsinkPower;
+					heat += Outside_Heatpoints * deltaTime + mNode.absoluteSpeed * 3f / mNode.topForwardSpeed * deltaTime - deltaTime * heatsinkPower;
 				}
 				else
 				{
-					heat += Outside_Heatpoints - 2f * deltaTime * heatsinkPower;
+					heat += Outside_Heatpoints * deltaTime - 2f * deltaTime * heatsinkPower;
 				}
 			}
 			else
@@ -762,8 +760,8 @@ public partial class Mech : MonoBehaviour
 	{
 		get
 		{
-			// Ambient heat is negative below -30 and positive above 50, at one point per 10
-			// degrees beyond each limit. Between them it is zero.
+			// Ambient heat is negative below -30 and positive above 50, at one point a second per
+			// 10 degrees beyond each limit. Between them it is zero.
 			if (temperature < -30f)
 			{
 				return (this.temperature + 30f) / 10f;

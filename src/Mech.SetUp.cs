@@ -574,9 +574,10 @@ public partial class Mech : MonoBehaviour
                         deliverLightHere = NextAvailFirepoint(Critical.MechPart.TorsoC);
                 }
                 // The light takes the firepoint's placement first and is then reparented to the
-                // torso while keeping its world pose. If no firepoint is found in either part,
-                // deliverLightHere is null and this line throws.
-                headLight.transform.SetParent(deliverLightHere.transform, false);
+                // torso while keeping its world pose. If no firepoint is found in either part, it
+                // stays at the torso's origin.
+                if (deliverLightHere != null)
+                    headLight.transform.SetParent(deliverLightHere.transform, false);
                 headLight.transform.SetParent(torso);
                 headlight.transform.SetParent(headLight.transform, false);
             }

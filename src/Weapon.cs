@@ -1827,8 +1827,11 @@ public class Weapon
                 if (!ss)
                 {
                     // This walks up the hierarchy in the same way as the damage overload, until
-                    // some ZAnimDefRefNode consumes the hit or no ancestor is left.
-                    ProjectileDef.Collide(ProjectileDef.RecAnimUp(otherObject.transform.parent), damage, out zDef, onType);
+                    // some ZAnimDefRefNode consumes the hit or no ancestor is left. An instance
+                    // destroyed here is still reported when the walk destroys none.
+                    ProjectileDef.Collide(ProjectileDef.RecAnimUp(otherObject.transform.parent), damage, out ZAnimDefInstance upDef, onType);
+                    if (zDef == null)
+                        zDef = upDef;
                 }
             }
 
@@ -1933,7 +1936,7 @@ public class Weapon
                         {
                             case CriticalBlueprint.SpecificType.ParticleCannon:
                             case CriticalBlueprint.SpecificType.PlasmaCannon:
-                            case CriticalBlueprint.SpecificType.BulletCannon:
+                            case CriticalBlueprint.SpecificType.GaussCannon:
                                 returnValue.bullet = new GameObject("ShinyProjectile").transform;
                                 break;
                             default:

@@ -85,7 +85,7 @@ public static class SampleGame
         // The Catapult's dfn: its rig and clips are Main's own; only the mass and firepoints are read from here.
         reader["dfn_catapult"] = Top(L("max_mass", N(65), "firepoints", L("Head", L("fp_torso"), "TorsoC", L("fp_torso"), "TorsoL", L("fp_larm"), "TorsoR", L("fp_rarm"), "ArmL", L("fp_larm"), "ArmR", L("fp_rarm"))));
         reader["weapons"] = Top(weapons.SelectMany((w, i) => L(w, L("damage", N(2 + i), "range", N(300 + 50 * i), "recoil", N(0.1f), "impact_force", N(1), "velocity", N(400), "acceleration", N(0),
-            "recycle_time", N(2), "fire_time", N(0.5f), "heat", N(1 + i % 4)).Concat(w.StartsWith("lrm") || w.StartsWith("srm") ? L("salvo", N(1)) : L()).ToArray())).ToArray());
+            "recycle_time", N(2), "fire_time", N(0.5f), "heat", N(1 + i % 4)).Concat(w.StartsWith("lrm") || w.StartsWith("srm") || w.StartsWith("autocannon") || w.StartsWith("gauss") ? L("salvo", N(1)) : L()).ToArray())).ToArray());
         // textures, mechlib, motions, sounds
         a["zbd/rimage.zbd"] = images.Split(' ').ToDictionary(n => n, n => (object)(n == "main_mech3" ? Png(16, 4) : Png(16, 16)));
         a["zbd/mechtex.zbd"] = new Dictionary<string, object> { ["puma_skin"] = Png(4, 4), ["puma_skin_skin1"] = Png(4, 4) };

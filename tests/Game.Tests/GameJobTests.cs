@@ -44,15 +44,23 @@ public class GameJobTests : GameTest, IDisposable
     [Fact]
     public void ACatapultVariantIsMadeSavedAndLaunched()
     {
-        SampleGame.Create(Path.Combine(dataPath, "game"));
+        // This Catapult's model has no head, centre or left torso firepoint, so its headlight has none to go on.
+        SampleGame.Create(Path.Combine(dataPath, "game"), a => a["zbd/reader.zbd"]["dfn_catapult"] = SampleGame.Top(SampleGame.L("max_mass", SampleGame.N(65),
+            "firepoints", SampleGame.L("TorsoR", SampleGame.L("fp_rarm"), "ArmL", SampleGame.L("fp_larm"), "ArmR", SampleGame.L("fp_rarm")))));
         PlayerHost.Start();
-        Assert.Equal("", Run("frames 100\nclick M E C H L A B\nframes 2\nclick Catapult\nclick New\ntype \"\" Cat\nclick Save\nkey Escape"));
+        Assert.Equal("", Run("frames 100\nclick M E C H L A B\nframes 2\nclick Catapult\nclick New\ntype \"\" Cat\nhover Customize\nclick Customize\nclick Right torso\nclick Ballistic\nclick AC/10"
+            + "\nclick Ammo\nclick AC/10 Ammo\nhover Chassis and overview\nclick Chassis and overview\nclick Save\nkey Escape"));
         Assert.True(File.Exists(Path.Combine(dataPath, "variants", "Catapult", "Cat.json")));
         Mech mech = Launch("Cat");
         Assert.Equal(Mech.Chassis.Catapult, mech.chassis);
         Vector3 start = mech.transform.position;
         Run("frames 130\naction Throttle max\nframes 60");
         Assert.True(mech.transform.position.z - start.z > 1);
+
+        // The autocannon's shell is a cannon bullet, handed back to the pool when it is spent.
+        Run("action Fire\nframes 120");
+        Assert.Equal(9, mech.weapons.Values.Single().crit.totalAmmo);
+        Assert.NotNull(ParticleMachine.bulletPool.Last().GetComponent<TrailRenderer>());
     }
 
     [Fact]
@@ -212,6 +220,12 @@ public class GameJobTests : GameTest, IDisposable
             PlayerHost.Frames(1);
         Assert.True(p.power);
         Assert.True(p.heat < 30);
+        // In a 150 degree area the outside adds 10 heat a second, not a frame.
+        Main.reader.cCustomArea = new CustomAreaData { temperature = 150 };
+        float cooled = p.heat;
+        PlayerHost.Frames(60);
+        Assert.True(p.heat < cooled + 10);
+        Main.reader.cCustomArea = null;
         // With the override on even the top heat level leaves the power on.
         Run("action Heat override");
         Assert.True(FireUntil(() => p.heatLevelHighest) >= 55);

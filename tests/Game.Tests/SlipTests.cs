@@ -69,6 +69,11 @@ public class SlipTests : GameTest
         lab.diagram.mechPart = Critical.MechPart.Head;
         lab.diagram.items.First(i => i.critical == moved).main.GetComponent<Button>().Press();
         Assert.Equal(Critical.MechPart.TorsoC, moved.mechPart);   // the next part out with a free slot
+        // The diagram on another part with room: the item goes there, with the move sound and no error.
+        lab.diagram.mechPart = Critical.MechPart.ArmR;
+        lab.diagram.items.First(i => i.critical == moved).main.GetComponent<Button>().Press();
+        Assert.Equal(Critical.MechPart.ArmR, moved.mechPart);
+        Assert.Same(MainUI.mechlab_move.clip, MainUI.UIaudio.clip);
 
         Press("Chassis and overview");
         Press("Save");
